@@ -1,0 +1,28 @@
+using A5bKJBtQYSLtQrqs7Ly;
+using ygPhRi6kqNdB90N5yGl;
+
+namespace App.FileTransfer
+{
+    internal class FilePackageSender : Transport2.PackageSender
+    {
+        private string currentUserID;
+        private FileMessageHelper messageHelper;
+        private int filePackageMessageType;
+        private IP2PNetwork regularSender = null;
+        public FilePackageSender(string curUserID, int _filePackageMessageType, IP2PNetwork _regularSender, FileMessageHelper helper)
+        {
+            currentUserID = curUserID;
+            filePackageMessageType= _filePackageMessageType;
+            regularSender = _regularSender;
+            messageHelper = helper;
+        }
+
+        public void SendFilePackage(string destUserID, ESPlus.FileTransceiver.FilePackage _package)
+        {
+            Protocol2.Message __msg = messageHelper.__ne307a271807704643c00229a<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
+                _package, destUserID);
+
+            regularSender.SendMessage(__msg, destUserID, ESFramework.ActionTypeOnChannelIsBusy.Continue);
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+
+using ESFramework;
+using ESFramework.Server;
+
+using RqK3Vhf0QSsYHvDmU1;
+using FoO5QhjOn6gJXTbdnZ;
+using EDSk43D1Y9reyRx4u6;
+using HVbKTbXQWbUWrg1uBM;
+using ESBasic;
+
+namespace App.MessageFiltering
+{
+    /// <summary>
+    /// 完成上行、下行两种数据的转换.
+    /// 在构造函数中默认建立<see cref="IdentityMessageTransformer"/>对象,这可以避免在尚未建立转换器时框架已经开始工作而崩溃的情况。
+    /// </summary>
+    internal class MessageFilter : IPacketIdSource
+    {
+
+        #region 初始化PrivateMessageTransformer属性.
+
+        private IMessageTransformer messageTransformer;
+        /// <summary>
+        /// 消息变换器，变换消息的内容、类型.
+        /// </summary>
+        public IMessageTransformer MessageTransformer
+        {
+            get { return messageTransformer; }
+            set { messageTransformer = value ?? new IdentityMessageTransformer(); }
+        }
+        #endregion
+
+        #region 初始化监听器InnerMessageSpy属性.
+
+        private v.IMessageSpy innerMessageSpy;
+        /// <summary>
+        /// 在上行数据变换后监听数据;即在第一层Mananger变换了数据后被调用。
+        /// </summary>
+        public v.IMessageSpy InnerMessageSpy
+        {
+            set { if(value != null)innerMessageSpy = value ?? new NullMessageSpy(); }
+        }
+        #endregion
+
+        #region 初始化监听器GatewayMessageSpy属性.
+
+        private v.IMessageSpy gatewayMessageSpy;
+        /// <summary>
+        /// 在下行数据变换后监听数据;即在最后一层Mananger变换了数据后被调用。
+        /// </summary>
+        public v.IMessageSpy GatewayMessageSpy
+        {
+            set
+            {
+                if (value != null)
+                    gatewayMessageSpy = value ?? new NullMessageSpy();
+            }
+        }
+        #endregion
+
+
+        private CbGeneric<Protocol2.Message> messageForbidden;
+        public event CbGeneric<Protocol2.Message> MessageForbidden
+        {
+            add
+            {
+                messageForbidden = (CbGeneric<Protocol2.Message>)Delegate.Combine(messageForbidden, value);
+            }
+            remove
+            {
+                messageForbidden = (CbGeneric<Protocol2.Message>)Delegate.Remove(messageForbidden, value);
+            }
+        }
+
+
+        /// <summary>
+        /// 构造函数.
+        /// </summary>
+        public MessageFilter()
+        {
+            messageTransformer = new IdentityMessageTransformer();
+            innerMessageSpy = new NullMessageSpy();
+            gatewayMessageSpy = new NullMessageSpy();
+            MessageForbidden += new CbGeneric<Protocol2.Message>(delegate { });
+        }
+
+        #region 数据转换.
+
+        /// <summary>
+        /// 变换上行数据。
+        /// </summary>
+        public Protocol2.Message FilterOutbound(Protocol2.Message sourceMessage)
+        {
+            bool canForward;
+            //在第一层Mananger之后监听数据.
+            canForward = innerMessageSpy.YfDusfn9WF(sourceMessage);
+            if (!canForward)
+            {
+                this.messageForbidden.Invoke(sourceMessage);
+                return null;
+            }
+            Protocol2.Message destinationMessage = messageTransformer.B41u2iuMOK(sourceMessage);
+            //在最后一层Mananger之后监听数据.
+            canForward = gatewayMessageSpy.YfDusfn9WF(destinationMessage);
+            if (!canForward)
+            {
+                this.messageForbidden.Invoke(sourceMessage);
+                return null;
+            }
+            return destinationMessage;
+        }
+
+        /// <summary>
+        /// 变换下行数据。
+        /// </summary>
+        public Protocol2.Message FilterInbound(Protocol2.Message sourceMessage)
+        {
+            bool canForward;
+            //在最后一层Mananger之前监听数据.
+            canForward = gatewayMessageSpy.EDBuUj5VuW(sourceMessage);
+            if (!canForward)
+            {
+                this.messageForbidden.Invoke(sourceMessage);
+                return null;
+            }
+            Protocol2.Message destinationMessage = messageTransformer.n0UuATj5a8(sourceMessage);
+            //在第一层Mananger之前监听数据.
+            canForward = innerMessageSpy.EDBuUj5VuW(destinationMessage);
+            if (!canForward)
+            {
+                this.messageForbidden.Invoke(sourceMessage);
+                return null;
+            }
+            return destinationMessage;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,182 @@
+using System;
+using ESBasic;
+using ESFramework;
+
+namespace App.Packets
+{
+    /// <summary>
+    /// 协议数据包。
+    /// </summary>
+    internal class ProtocolPacket
+    {
+        /// <summary>
+        /// 消息校验码（就是随机数啦），用以防址检测。同一帧中的访问均为同一校验码。
+        /// 该值不是实例属性，是为了防止大量实例化。
+        /// </summary>
+        static byte checkCode;
+
+        #region 属性
+
+        private w7oQSs0Mn5rOXLQFWhi.PacketHeader header;
+        private FhWysq0jGN8miSPRqp7.PacketBody body;
+
+        #region 下面是两个辅助方法。
+
+        /// <summary>
+        /// 返回包头。
+        /// </summary>
+        public w7oQSs0Mn5rOXLQFWhi.PacketHeader GetHeader()
+        {
+            return header;
+        }
+
+        /// <summary>
+        /// 返回包体.
+        /// </summary>
+        public FhWysq0jGN8miSPRqp7.PacketBody GetBody()
+        {
+            return body;
+        }
+
+        #endregion
+        #endregion
+
+        #region 初始化
+
+        /// <summary>
+        /// 静态构造函数，初始化校验码。
+        /// </summary>
+        static ProtocolPacket()
+        {
+            //不能是0，识别时用到之。
+            checkCode = (byte)new Random().Next(1, (int)byte.MaxValue);
+        }
+
+        /// <summary>
+        /// 以包头、包体初始化。
+        /// </summary>
+        public ProtocolPacket(w7oQSs0Mn5rOXLQFWhi.PacketHeader _header, FhWysq0jGN8miSPRqp7.PacketBody _body)
+        {
+            header = _header;
+            body = _body ?? new xIjw2a0ktvfCABn0uEH.EmptyPacketBody();
+        }
+
+        #endregion
+
+        #region 包数据初始化，由包装器调用。
+
+        /// <summary>
+        /// 建立DataMessage帧。
+        /// </summary>
+        public static ProtocolPacket CreateDataMessage(
+            ulong _fromUserID, byte[] _data, int _offset, int _count, uDwTxy0UQXdF72yNtDo.qyNUNU08KUxcBk0g6Ub _deliverCounter)
+        {
+            //创建包头.
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(0, checkCode);
+
+            //创建包体.
+            is0Mp304pkgVr56dZO0.EncodedPacketBody _body = new is0Mp304pkgVr56dZO0.EncodedPacketBody(_fromUserID, _data, _offset, _count, _deliverCounter);
+
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立AuthPostMessage。
+        /// </summary>
+        public static ProtocolPacket CreateAuthPostMessage(byte[] _vertifyCode)
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(1, checkCode);
+            IlFmf20Tw67mgqCSGKO.ByteArrayPacketBody _body = new IlFmf20Tw67mgqCSGKO.ByteArrayPacketBody(_vertifyCode);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立AuthResultMessage。
+        /// </summary>
+        public static ProtocolPacket CreateAuthResultMessage(ulong _postFromUserID, ulong _postToUserID, ulong[] otherEndpointUserIDs,
+           bool _isPostFromServer)
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(2, checkCode);
+            GBtTuI0ev8KbpuMsf2X.KeyListPacketBody _body = new GBtTuI0ev8KbpuMsf2X.KeyListPacketBody(_postFromUserID, _postToUserID, otherEndpointUserIDs, _isPostFromServer);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立Heart Beat message。
+        /// </summary>
+        public static ProtocolPacket CreateHeartBeatMessage()
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(3, checkCode);
+            Timestamps.TimestampBody _body = new Timestamps.TimestampBody(DateTime.Now);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立InformUdpSocketAddressMessage。
+        /// </summary>
+        public static ProtocolPacket CreateInformUdpAddressMessage()
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(7, checkCode);
+            return new ProtocolPacket(header, null);
+        }
+
+        /// <summary>
+        /// 建立ExchangeTokenMessage.
+        /// </summary>
+        public static ProtocolPacket CreateExchangeTokenMessage()
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(8, checkCode);
+            return new ProtocolPacket(header, null);
+        }
+
+        /// <summary>
+        /// 无连接的消息.
+        /// </summary>
+        public static ProtocolPacket CreateConnectionlessMessage(DateTime _time, uint _un1, ulong _un2, uint _un3, int _n)
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(4, checkCode);
+            GgAE3x0pKNkH7bTlS5I.DateTimePacketBody _body = new GgAE3x0pKNkH7bTlS5I.DateTimePacketBody(_time, (ulong)_un1, _un2, _un3, _n);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立NetMessage.
+        /// </summary>
+        public static ProtocolPacket CreateNetMessage(ushort _userCommand)
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(5, checkCode);
+            nlmFCC0OLaCcj4gTECE.UShortPacketBody _body = new nlmFCC0OLaCcj4gTECE.UShortPacketBody(_userCommand);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        /// <summary>
+        /// 建立NetResultMessage.
+        /// </summary>
+        public static ProtocolPacket CreateNetResultMessage(ushort _resultCod)
+        {
+            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(6, checkCode);
+            gxlQXH0fYyjeUQVUg8E.CodePacketBody _body = new gxlQXH0fYyjeUQVUg8E.CodePacketBody(_resultCod);
+            return new ProtocolPacket(_header, _body);
+        }
+
+        #endregion
+
+
+        /// <summary>
+        /// 获得包的字节流.
+        /// </summary>
+        public byte[] ToStream()
+        {
+            //首先建立相应大小的数据.
+            byte[] stream = new byte[4 + body.BodyTotalLength];
+
+            //放入包头.
+            header.I2A0Jl3NZ(stream);
+
+            //放入包体.
+            body.ToStream(stream, 4);
+            return stream;
+        }
+
+    }
+}

@@ -1,0 +1,27 @@
+using v;
+
+namespace App.Policies
+{
+     /// <summary>
+     /// Lets every message through in both directions.
+     /// </summary>
+     sealed class NullMessageSpy : IMessageSpy
+    {
+
+          public NullMessageSpy()
+        {
+            
+        }
+
+		public bool AllowOutgoing(Protocol2.Message a)
+        {
+			return true;
+        }
+
+		public bool AllowIncoming(Protocol2.Message a)
+        {
+			return true;
+        }
+
+    }
+}

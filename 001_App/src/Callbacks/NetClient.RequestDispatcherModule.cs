@@ -1,0 +1,39 @@
+using System;
+
+namespace Callbacks
+{
+    internal class PendingCallback
+    {
+        private string key;
+        private t1Rr8dP4yxZB9EWnqYn.ResponseHandler handler;
+        private object state;
+        private DateTime requestTime = DateTime.Now;
+
+        public PendingCallback(string _key, t1Rr8dP4yxZB9EWnqYn.ResponseHandler handler, object _state)
+        {
+            this.key = _key;
+            this.handler = handler;
+            this.state = _state;
+        }
+
+        public string GetKey()
+        {
+            return key;
+        }
+
+        public DateTime GetRequestTime()
+        {
+            return requestTime;
+        }
+
+        public t1Rr8dP4yxZB9EWnqYn.ResponseHandler GetHandler()
+        {
+            return handler;
+        }
+
+        public object GetState()
+        {
+            return state;
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using ESFramework;
+using ESPlus.Application.Basic;
+using App.Contracts;
+using c;
+using EItoO1OoZ8k6KiUMEk;
+using Envelopes;
+using OxmHn1tTwuM5SQbOg5t;
+using Room;
+using Serialization.Bodies;
+
+namespace ConnectionNotices
+{
+    internal class BasicMessageRouter : IMessageHandler
+    {
+        private IChannel messageTransceiver;
+        private RoomClient manager;
+        private BasicMessageTypeRoom messageTypeRoom = null;
+        private FileMessageHelper messageTypeHelper = null;
+
+        public BasicMessageRouter()
+        {
+        }
+
+        public BasicMessageTypeRoom GetMessageTypes()
+        {
+            return this.messageTypeRoom;
+        }
+
+        public void SetMessageTypes(BasicMessageTypeRoom value)
+        {
+            this.messageTypeRoom = value;
+        }
+
+        public void SetHelper(FileMessageHelper value)
+        {
+            this.messageTypeHelper = value;
+        }
+
+        public void SetTransceiver(IChannel value)
+        {
+            this.messageTransceiver = value;
+        }
+
+        internal void SetNotifier(RoomClient value)
+        {
+            this.manager = value;
+        }
+
+        #region IMessageHandler Members
+
+        public bool CanProcess(int messageType)
+        {
+            return this.messageTypeRoom.Contains(messageType);
+
+        }
+
+        public Message ProcessMessage(Message msg)
+        {
+            if (msg.Header.MessageType == this.messageTypeRoom.PingByServer)
+            {
+                ResponseContext header = this.messageTypeHelper.CloneEnvelope(msg.Header);
+                header.MessageType = this.messageTypeRoom.PingAck;
+                Message pingAck = this.messageTypeHelper.Serialize<IRequestMarker>(header, null);
+                this.messageTransceiver.SendMessage(pingAck, true, ActionTypeOnChannelIsBusy.Continue);
+
+                return null;
+            }
+
+            if (msg.Header.MessageType == this.messageTypeRoom.PingByP2PChannel)
+            {
+                ResponseContext header = this.messageTypeHelper.CloneEnvelope(msg.Header);
+                header.MessageType = this.messageTypeRoom.PingAck;
+                Message pingAck = this.messageTypeHelper.Serialize<IRequestMarker>(header, null);
+                this.messageTransceiver.SendMessage(pingAck, true, ActionTypeOnChannelIsBusy.Continue);
+
+                return null;
+            }
+
+            if (msg.Header.MessageType == this.messageTypeRoom.BeingPushedOutNotify)
+            {
+                this.manager.RaisePushedOut();
+                return null;
+            }
+
+            if (msg.Header.MessageType == this.messageTypeRoom.BeingKickedOutNotify)
+            {
+                this.manager.RaiseKickedOut();
+                return null;
+            }
+
+            return null;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using ESFramework;
+using ESBasic.Threading.Engines;
+using ESBasic.Loggers;
+using ESBasic.Collections;
+using c;
+using EItoO1OoZ8k6KiUMEk;
+using OxmHn1tTwuM5SQbOg5t;
+
+namespace Dispatching2
+{
+    internal sealed class PassiveMessageDispatcher : IEngineActor, IMessageHandler, IDisposable
+    {
+        private AgileCycleEngine engine;
+        private IChannel messageTransceiver; 
+        private bool isStarted = false;
+        private Queue<Message> messageQueue = new Queue<Message>();
+        private object syn = new object();
+        private IList<IMessageHandler> processers = new List<IMessageHandler>();
+        private x.ITimer taskDispatcher = null;
+        private DispersiveKeyScope externalKeyScope = new DispersiveKeyScope();
+        private IAgileLogger logger = new EmptyAgileLogger();
+        private bool isSyn = true;
+        #region Cnstructors
+
+        public PassiveMessageDispatcher()
+        {
+        }
+
+        public PassiveMessageDispatcher(IEnumerable<IMessageHandler> processers, x.ITimer mgr)
+        {
+            this.processers = new List<IMessageHandler>(processers);
+            this.taskDispatcher = mgr;     
+        }
+
+        public void SetProcessors(IList<IMessageHandler> value)
+        {
+            this.processers = value;
+        }
+
+        public void SetResponseManager(x.ITimer value)
+        {
+            this.taskDispatcher = value;
+        }
+
+        public DispersiveKeyScope GetDirectTypes()
+        {
+            return externalKeyScope;
+        }
+
+        public void SetDirectTypes(DispersiveKeyScope value)
+        {
+            externalKeyScope = value==null ? new DispersiveKeyScope(): value; 
+        }
+
+        public void SetLogger(IAgileLogger value)
+        {
+            if (value != null)
+            {
+                this.logger = value; 
+            }
+        }
+
+        public bool IsQueueingEnabled()
+        {
+            return isSyn;
+        }
+
+        public void SetQueueingEnabled(bool value)
+        {
+            if (isStarted&&value!=this.isSyn)
+            {
+                throw new Exception(TextCodec.DecodeBase64Unicode("QwBhAG4AJwB0ACAAYwBoAGEAbgBnAGUAIAB0AGgAZQAgAHYAYQBsAHUAZQAgAG8AZgAgAEEAcwB5AG4ATQBlAHMAcwBhAGcAZQBRAHUAZQB1AGUARQBuAGEAYgBsAGUAZAAgAGEAZgB0AGUAcgAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAAuAA=="));
+            }
+
+            this.isSyn = value;
+        }
+        #endregion
+
+        public void SetTransceiver(IChannel value)
+        {
+            this.messageTransceiver = value;
+        }
+
+        public void Start2()
+        {
+            if(isSyn)
+            {
+                this.engine = new AgileCycleEngine(this);
+                this.engine.DetectSpanInSecs = 0;
+                this.engine.Start();                
+            }
+
+            this.isStarted = true;
+        }
+
+        public void AddDirectType(int messageType)
+        {
+            this.externalKeyScope.Add(messageType);
+        }
+
+        public Message ProcessMessage(Message msg)
+        {
+            if (this.externalKeyScope.Contains(msg.Header.MessageType))
+            {
+                this.taskDispatcher.PushResponse(msg);
+                return null;
+            }
+
+            if (!isSyn)
+            {
+                return this.ProcessMessageOneByOne(msg);
+            }
+            else
+            {
+                lock (this.syn)
+                {
+                    this.messageQueue.Enqueue(msg);
+                }
+                return null;
+            }
+        }
+
+        private Message ProcessMessageOneByOne(Message msg)
+        {
+            try
+            {
+                foreach (IMessageHandler processer in this.processers)
+                {
+                    if (processer.CanProcess(msg.Header.MessageType))
+                    {
+                        return processer.ProcessMessage(msg);
+                    }
+                }
+
+                this.logger.Log("", string.Format(TextCodec.DecodeBase64Unicode("QwBhAG4AJwB0ACAAZgBpAG4AZAAgAE0AZQBzAHMAYQBnAGUAIABQAHIAbwBjAGUAcwBzAGUAcgAgAGYAbwByACAATQBlAHMAcwBhAGcAZQBUAHkAcABlACAAWwB7ADAAfQBdAC4A"), msg.Header.MessageType), TextCodec.DecodeBase64Unicode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4AUABhAHMAcwBpAHYAZQAuAEMAbwBuAHQAYQBpAG4AZQByAFMAdAB5AGwAZQBQAGEAcwBzAGkAdgBlAFAAcgBvAGMAZQBzAHMAZQByAC4ASABhAG4AZABsAGUATwBuAGUATQBlAHMAcwBhAGcAZQA="), ESBasic.Loggers.ErrorLevel.High);
+                
+                return null;
+            }
+            catch (Exception e)
+            {
+                this.logger.Log(e,string.Format(TextCodec.DecodeBase64Unicode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4AUABhAHMAcwBpAHYAZQAuAEMAbwBuAHQAYQBpAG4AZQByAFMAdAB5AGwAZQBQAGEAcwBzAGkAdgBlAFAAcgBvAGMAZQBzAHMAZQByAC4ASABhAG4AZABsAGUATwBuAGUATQBlAHMAcwBhAGcAZQAgAC0AIAB7ADAAfQA="),msg.ToString()),ESBasic.Loggers.ErrorLevel.High);
+                return null;
+            }
+        }
+
+        #region IMessageHandler Members
+
+        public bool CanProcess(int messageType)
+        {
+            return true;
+        }
+
+        public bool EngineAction()
+        {
+            if (this.messageQueue.Count == 0)
+            {
+                Thread.Sleep(2);
+                return true;
+            }
+
+            Message msg = null;
+            lock (this.syn)
+            {
+                msg = this.messageQueue.Dequeue();
+            }
+
+            Message rspMsg = this.ProcessMessageOneByOne(msg);
+
+            if (rspMsg != null)
+            {
+                this.messageTransceiver.Send(rspMsg,true, ActionTypeOnChannelIsBusy.Continue);
+            }
+            return true;
+        }
+        #endregion
+
+        public void Dispose()
+        {
+            if (this.engine != null)
+            {
+                this.engine.Stop();
+            }
+        }
+    }
+}

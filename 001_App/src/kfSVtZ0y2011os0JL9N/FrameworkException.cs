@@ -1,0 +1,17 @@
+namespace kfSVtZ0y2011os0JL9N;
+
+using System;
+
+/// <summary>
+/// A framework-specific type, so callers can catch these errors apart from others.
+/// </summary>
+internal class FrameworkException : Exception
+{
+    public FrameworkException()
+    {
+    }
+
+    public FrameworkException(string msg) : base(msg)
+    {
+    }
+}
