@@ -1,5 +1,3 @@
-using flXbjAbeYOKMMVXLDiT;
-using EItoO1OoZ8k6KiUMEk;
 using Protocol2;
 
 namespace MessageDispatch
@@ -7,13 +5,13 @@ namespace MessageDispatch
     /// <summary>
     /// Delegates message handling to the inherited processing logic.
     /// </summary>
-    class MessageProcessor : G2wH66biC3xqDyqt1DM, IMessageHandler
+    class MessageProcessor : PassiveProcessor, IMessageHandler
     {
         #region IMessageProcessService 成员
 
         public Message ProcessMessage(Message message)
         {
-                      return this.wyVPGQ79h(message);
+                      return this.HandleMessage(message);
         }
 
         #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
-using Tl6wpGxl88uPkdkveM;
-using m;
+using Envelopes;
 using ESFramework;
 using App.Encoding;
 

@@ -1,7 +1,6 @@
 using System;
 using ESBasic;
-using c;
-using m;
+using Protocol2;
 using Envelopes;
 
 namespace Messages

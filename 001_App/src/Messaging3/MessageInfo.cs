@@ -1,7 +1,5 @@
 namespace Messaging3;
 
-using af;
-using ai;
 using App.Encoding;
 using Envelopes;
 using ESFramework;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ESBasic.Collections;
-using EItoO1OoZ8k6KiUMEk;
-using eG2bEf1n1bY13w256W;
+using MessageDispatch;
 
 namespace ProcessorCache
 {

@@ -7,7 +7,7 @@ namespace Timestamps
     /// Timestamp body serialized as a fixed 8-byte double holding milliseconds elapsed since a
     /// fixed reference instant.
     /// </summary>
-    class TimestampBody : FhWysq0jGN8miSPRqp7.PacketBody
+    class TimestampBody : Framing.PacketBody
     {
         DateTime time = DateTime.Now;
 

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 
 using ESFramework;
-using ESFramework.Server;
 
-using RqK3Vhf0QSsYHvDmU1;
-using FoO5QhjOn6gJXTbdnZ;
-using EDSk43D1Y9reyRx4u6;
-using HVbKTbXQWbUWrg1uBM;
+using App.Policies;
+using Messaging2;
 using ESBasic;
 
 namespace App.MessageFiltering
@@ -35,11 +32,11 @@ namespace App.MessageFiltering
 
         #region 初始化监听器InnerMessageSpy属性.
 
-        private v.IMessageSpy innerMessageSpy;
+        private IMessageSpy innerMessageSpy;
         /// <summary>
         /// 在上行数据变换后监听数据;即在第一层Mananger变换了数据后被调用。
         /// </summary>
-        public v.IMessageSpy InnerMessageSpy
+        public IMessageSpy InnerMessageSpy
         {
             set { if(value != null)innerMessageSpy = value ?? new NullMessageSpy(); }
         }
@@ -47,11 +44,11 @@ namespace App.MessageFiltering
 
         #region 初始化监听器GatewayMessageSpy属性.
 
-        private v.IMessageSpy gatewayMessageSpy;
+        private IMessageSpy gatewayMessageSpy;
         /// <summary>
         /// 在下行数据变换后监听数据;即在最后一层Mananger变换了数据后被调用。
         /// </summary>
-        public v.IMessageSpy GatewayMessageSpy
+        public IMessageSpy GatewayMessageSpy
         {
             set
             {
@@ -96,15 +93,15 @@ namespace App.MessageFiltering
         {
             bool canForward;
             //在第一层Mananger之后监听数据.
-            canForward = innerMessageSpy.YfDusfn9WF(sourceMessage);
+            canForward = innerMessageSpy.AllowOutgoing(sourceMessage);
             if (!canForward)
             {
                 this.messageForbidden.Invoke(sourceMessage);
                 return null;
             }
-            Protocol2.Message destinationMessage = messageTransformer.B41u2iuMOK(sourceMessage);
+            Protocol2.Message destinationMessage = messageTransformer.TransformOutbound(sourceMessage);
             //在最后一层Mananger之后监听数据.
-            canForward = gatewayMessageSpy.YfDusfn9WF(destinationMessage);
+            canForward = gatewayMessageSpy.AllowOutgoing(destinationMessage);
             if (!canForward)
             {
                 this.messageForbidden.Invoke(sourceMessage);
@@ -120,15 +117,15 @@ namespace App.MessageFiltering
         {
             bool canForward;
             //在最后一层Mananger之前监听数据.
-            canForward = gatewayMessageSpy.EDBuUj5VuW(sourceMessage);
+            canForward = gatewayMessageSpy.AllowIncoming(sourceMessage);
             if (!canForward)
             {
                 this.messageForbidden.Invoke(sourceMessage);
                 return null;
             }
-            Protocol2.Message destinationMessage = messageTransformer.n0UuATj5a8(sourceMessage);
+            Protocol2.Message destinationMessage = messageTransformer.TransformInbound(sourceMessage);
             //在第一层Mananger之前监听数据.
-            canForward = innerMessageSpy.EDBuUj5VuW(destinationMessage);
+            canForward = innerMessageSpy.AllowIncoming(destinationMessage);
             if (!canForward)
             {
                 this.messageForbidden.Invoke(sourceMessage);

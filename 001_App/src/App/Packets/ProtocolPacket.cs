@@ -1,6 +1,11 @@
 using System;
 using ESBasic;
 using ESFramework;
+using App.Messages.Payloads;
+using FrameKinds;
+using Framing;
+using Messages.Payload;
+using Networking;
 
 namespace App.Packets
 {
@@ -17,15 +22,15 @@ namespace App.Packets
 
         #region 属性
 
-        private w7oQSs0Mn5rOXLQFWhi.PacketHeader header;
-        private FhWysq0jGN8miSPRqp7.PacketBody body;
+        private PacketHeader header;
+        private PacketBody body;
 
         #region 下面是两个辅助方法。
 
         /// <summary>
         /// 返回包头。
         /// </summary>
-        public w7oQSs0Mn5rOXLQFWhi.PacketHeader GetHeader()
+        public PacketHeader GetHeader()
         {
             return header;
         }
@@ -33,7 +38,7 @@ namespace App.Packets
         /// <summary>
         /// 返回包体.
         /// </summary>
-        public FhWysq0jGN8miSPRqp7.PacketBody GetBody()
+        public PacketBody GetBody()
         {
             return body;
         }
@@ -55,10 +60,10 @@ namespace App.Packets
         /// <summary>
         /// 以包头、包体初始化。
         /// </summary>
-        public ProtocolPacket(w7oQSs0Mn5rOXLQFWhi.PacketHeader _header, FhWysq0jGN8miSPRqp7.PacketBody _body)
+        public ProtocolPacket(PacketHeader _header, PacketBody _body)
         {
             header = _header;
-            body = _body ?? new xIjw2a0ktvfCABn0uEH.EmptyPacketBody();
+            body = _body ?? new EmptyPacketBody();
         }
 
         #endregion
@@ -69,13 +74,13 @@ namespace App.Packets
         /// 建立DataMessage帧。
         /// </summary>
         public static ProtocolPacket CreateDataMessage(
-            ulong _fromUserID, byte[] _data, int _offset, int _count, uDwTxy0UQXdF72yNtDo.qyNUNU08KUxcBk0g6Ub _deliverCounter)
+            ulong _fromUserID, byte[] _data, int _offset, int _count, FrameKind _deliverCounter)
         {
             //创建包头.
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(0, checkCode);
+            PacketHeader _header = new PacketHeader(0, checkCode);
 
             //创建包体.
-            is0Mp304pkgVr56dZO0.EncodedPacketBody _body = new is0Mp304pkgVr56dZO0.EncodedPacketBody(_fromUserID, _data, _offset, _count, _deliverCounter);
+            EncodedPacketBody _body = new EncodedPacketBody(_fromUserID, _data, _offset, _count, _deliverCounter);
 
             return new ProtocolPacket(_header, _body);
         }
@@ -85,8 +90,8 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateAuthPostMessage(byte[] _vertifyCode)
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(1, checkCode);
-            IlFmf20Tw67mgqCSGKO.ByteArrayPacketBody _body = new IlFmf20Tw67mgqCSGKO.ByteArrayPacketBody(_vertifyCode);
+            PacketHeader _header = new PacketHeader(1, checkCode);
+            ByteArrayPacketBody _body = new ByteArrayPacketBody(_vertifyCode);
             return new ProtocolPacket(_header, _body);
         }
 
@@ -96,8 +101,8 @@ namespace App.Packets
         public static ProtocolPacket CreateAuthResultMessage(ulong _postFromUserID, ulong _postToUserID, ulong[] otherEndpointUserIDs,
            bool _isPostFromServer)
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(2, checkCode);
-            GBtTuI0ev8KbpuMsf2X.KeyListPacketBody _body = new GBtTuI0ev8KbpuMsf2X.KeyListPacketBody(_postFromUserID, _postToUserID, otherEndpointUserIDs, _isPostFromServer);
+            PacketHeader _header = new PacketHeader(2, checkCode);
+            KeyListPacketBody _body = new KeyListPacketBody(_postFromUserID, _postToUserID, otherEndpointUserIDs, _isPostFromServer);
             return new ProtocolPacket(_header, _body);
         }
 
@@ -106,7 +111,7 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateHeartBeatMessage()
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(3, checkCode);
+            PacketHeader _header = new PacketHeader(3, checkCode);
             Timestamps.TimestampBody _body = new Timestamps.TimestampBody(DateTime.Now);
             return new ProtocolPacket(_header, _body);
         }
@@ -116,7 +121,7 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateInformUdpAddressMessage()
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(7, checkCode);
+            PacketHeader header = new PacketHeader(7, checkCode);
             return new ProtocolPacket(header, null);
         }
 
@@ -125,7 +130,7 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateExchangeTokenMessage()
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(8, checkCode);
+            PacketHeader header = new PacketHeader(8, checkCode);
             return new ProtocolPacket(header, null);
         }
 
@@ -134,8 +139,8 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateConnectionlessMessage(DateTime _time, uint _un1, ulong _un2, uint _un3, int _n)
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(4, checkCode);
-            GgAE3x0pKNkH7bTlS5I.DateTimePacketBody _body = new GgAE3x0pKNkH7bTlS5I.DateTimePacketBody(_time, (ulong)_un1, _un2, _un3, _n);
+            PacketHeader _header = new PacketHeader(4, checkCode);
+            DateTimePacketBody _body = new DateTimePacketBody(_time, (ulong)_un1, _un2, _un3, _n);
             return new ProtocolPacket(_header, _body);
         }
 
@@ -144,8 +149,8 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateNetMessage(ushort _userCommand)
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(5, checkCode);
-            nlmFCC0OLaCcj4gTECE.UShortPacketBody _body = new nlmFCC0OLaCcj4gTECE.UShortPacketBody(_userCommand);
+            PacketHeader _header = new PacketHeader(5, checkCode);
+            UShortPacketBody _body = new UShortPacketBody(_userCommand);
             return new ProtocolPacket(_header, _body);
         }
 
@@ -154,8 +159,8 @@ namespace App.Packets
         /// </summary>
         public static ProtocolPacket CreateNetResultMessage(ushort _resultCod)
         {
-            w7oQSs0Mn5rOXLQFWhi.PacketHeader _header = new w7oQSs0Mn5rOXLQFWhi.PacketHeader(6, checkCode);
-            gxlQXH0fYyjeUQVUg8E.CodePacketBody _body = new gxlQXH0fYyjeUQVUg8E.CodePacketBody(_resultCod);
+            PacketHeader _header = new PacketHeader(6, checkCode);
+            CodePacketBody _body = new CodePacketBody(_resultCod);
             return new ProtocolPacket(_header, _body);
         }
 
@@ -171,7 +176,7 @@ namespace App.Packets
             byte[] stream = new byte[4 + body.BodyTotalLength];
 
             //放入包头.
-            header.I2A0Jl3NZ(stream);
+            header.ToStream(stream);
 
             //放入包体.
             body.ToStream(stream, 4);

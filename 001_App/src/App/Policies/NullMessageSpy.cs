@@ -1,5 +1,3 @@
-using v;
-
 namespace App.Policies
 {
      /// <summary>

@@ -2,10 +2,8 @@ using System.Threading;
 
 using App.Contracts;
 using Envelopes;
-using KVNv4VTSgN6KUyL8lN;
 using Protocol2;
 using Serialization.Bodies;
-using z;
 
 namespace Basic.Controllers
 {

@@ -2,11 +2,8 @@ using System;
 
 using ESBasic.Loggers;
 
-using ah;
-using d;
 using Messaging2;
 using Protocol2;
-using T8PsEoeflpmUwybFdN;
 
 namespace Messages.Dispatch
 {
@@ -55,7 +52,7 @@ namespace Messages.Dispatch
         {
             try
             {
-                Message incoming = this.messagePipe.ProcessIncoming(message);
+                Message incoming = this.messagePipe.FilterInbound(message);
                 if (incoming == null)
                 {
                     return null;
@@ -65,7 +62,7 @@ namespace Messages.Dispatch
                 {
                     return null;
                 }
-                return this.messagePipe.ProcessOutgoing(response);
+                return this.messagePipe.FilterOutbound(response);
             }
             catch (Exception ee)
             {

@@ -1,6 +1,5 @@
 using System;
 using Envelopes;
-using ai;
 using System.Net;
 
 namespace App.P2P.Messages
@@ -50,7 +49,7 @@ namespace App.P2P.Messages
 
           public byte[] ToStream()
         {
-            return header.StringEncoder.CGvuCe8MLM(this.text);
+            return header.StringEncoder.GetBytes(this.text);
         }
 
           public object Clone()

@@ -1,0 +1,12 @@
+namespace App.Policies
+{
+    /// <summary>
+    /// 监听消息，返回false则禁止该消息通过.
+    /// </summary>
+    internal interface IMessageSpy
+    {
+        bool AllowOutgoing(Protocol2.Message a);
+
+        bool AllowIncoming(Protocol2.Message a);
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the ESBasic library's callback delegates.
+namespace ESBasic
+{
+    public delegate void CbGeneric<T>(T obj);
+
+    public delegate void CbGeneric<T1, T2>(T1 obj1, T2 obj2);
+}
