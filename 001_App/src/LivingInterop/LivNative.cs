@@ -1,8 +1,7 @@
 namespace LivingInterop;
 
 using System.Runtime.InteropServices;
-using aa;
-using EbLkvItMVWCAEPrS5s2;
+using Interop;
 
 /// <summary>
 /// Thin P/Invoke bindings to living1.dll, each returning the native int result unchanged. Byte

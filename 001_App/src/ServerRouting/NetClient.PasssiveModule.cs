@@ -1,11 +1,11 @@
 using ESFramework;
-using A5bKJBtQYSLtQrqs7Ly;
-using EItoO1OoZ8k6KiUMEk;
-using c;
+using ESFramework.Server;
+using MessageDispatch;
+using Protocol2;
 
 namespace ServerRouting
 {
-    internal class ServerUserRouter : flXbjAbeYOKMMVXLDiT.PassiveProcessor, IMessageHandler
+    internal class ServerUserRouter : PassiveProcessor, IMessageHandler
     {
         private IP2PNetwork messageTransceiver = null;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using EbLkvItMVWCAEPrS5s2;
 using Interop;
 using LivingInterop;
 using Statuses;

@@ -9,9 +9,8 @@ using ESBasic.Loggers;
 using ESBasic.Threading.Engines;
 using ESBasic.Helpers;
 
-using NEoNh9PuYadj04JrhgU;
-using ZiWk6RtuHl7jj8cBDrG;
-using u46vv04W76CWRvbbBm;
+using Licensing;
+using App.Connections.Monitoring;
 
 namespace App.TcpListening
 {
@@ -43,15 +42,15 @@ namespace App.TcpListening
             authKey = TextCodec.DecodeBase64Unicode("RgBaAEMASgA=");
             serialNumber = TextCodec.DecodeBase64Unicode("VQAzAFQALQBFADMAMwA=");
             authCheckEnabled = true;
-            authMode = AuthMode.gsat7UXl7;
+            authMode = AuthMode.LicenceServer;
 
             idleSleepMs = 10;
 
             //建立用户许可权限验证器。
-            authenticator = new ServerAuthenticator(authKey, authMode == AuthMode.gqhbC4EQc);
+            authenticator = new ServerAuthenticator(authKey, authMode == AuthMode.SecurityDog);
             if (!passiveServer && authCheckEnabled)
             {
-                authenticator.sJCqF0Cgk += delegate(bool CurServerInstanceAuthorized, bool HasPrivitalEndpoint)
+                authenticator.AuthorizationChecked += delegate(bool CurServerInstanceAuthorized, bool HasPrivitalEndpoint)
                 {
                     string hint = HasPrivitalEndpoint ? "" : "No PrivitalEndpoint end, please check!";
                     if (!CurServerInstanceAuthorized || !HasPrivitalEndpoint)
@@ -65,7 +64,7 @@ namespace App.TcpListening
 
                     }
                 };
-                authenticator.TLU0CQVI4();
+                authenticator.Start();
             }
 
             ConnectionAccepted += new CbGeneric<NetworkStream, EndPoint>(delegate { });
@@ -124,11 +123,11 @@ namespace App.TcpListening
             return isListening;
         }
 
-        private ConnectionTracker connectionTracker = null; //现在只是为了验证权限，而进行的传递。
+        private ConnectionMonitor connectionTracker = null; //现在只是为了验证权限，而进行的传递。
         /// <summary>
         /// 目前通过该方法传入ConnectionTracker以供验证权限。
         /// </summary>
-        internal void SetConnectionTracker(ConnectionTracker tracker)
+        internal void SetConnectionTracker(ConnectionMonitor tracker)
         {
             connectionTracker = tracker;
         }
@@ -190,7 +189,7 @@ namespace App.TcpListening
 
         private bool authCheckEnabled;
 
-        private AuthMode authMode = AuthMode.gsat7UXl7;
+        private AuthMode authMode = AuthMode.LicenceServer;
 
         #endregion
         #endregion
@@ -202,9 +201,9 @@ namespace App.TcpListening
             if (!isPassiveServer)
             {
                 //Server开始之前先认证。
-                if (authMode == AuthMode.gsat7UXl7)
+                if (authMode == AuthMode.LicenceServer)
                 {
-                    bool passed = authenticator.C8u61e51X();
+                    bool passed = authenticator.VerifyInstance();
                     if (!passed)
                     {
                         logger.LogWithTime(TextCodec.DecodeBase64Unicode("QwB1AHIAcgBlAG4AdAAgAHMAZQByAHYAZQByACAAaQBuAHMAdABhAG4AYwBlACAAbQB1AHMAdAAgAHIAdQBuACAAbwBuACAAaQBuAHQAZQByAG4AZQB0ACAAIQAgAA=="));
@@ -212,17 +211,17 @@ namespace App.TcpListening
                     }
                 }
 
-                if (authMode == AuthMode.gqhbC4EQc)
+                if (authMode == AuthMode.SecurityDog)
                 {
                     string failureDetail = null;
-                    bool passed = u.SecurityDogVerifier.sRtP5LFdi(authKey, out failureDetail);
+                    bool passed = SharedMemory.SecurityDogVerifier.TryVerifyChannel(authKey, out failureDetail);
                     if (!passed)
                     {
                         logger.LogWithTime(TextCodec.DecodeBase64Unicode("RgBhAGkAbABlAGQAIAB0AG8AIAB2AGUAcgBpAGYAeQAgAFMAZQBjAHUAcgBpAHQAeQAgAEQAbwBnACAAZgBvAHIAIABDAHUAcgByAGUAbgB0ACAAcwBlAHIAdgBlAHIAIABpAG4AcwB0AGEAbgBjAGUALgAgAA==") + failureDetail);
                         return;
                     }
                 }
-                if (authMode == AuthMode.C8u61e51X)
+                if (authMode == AuthMode.MachineCode)
                 {
                     bool passed = MachineLicense.MachineCodeVerifier.VerifyMachineCode(serialNumber);
                     if (!passed)
@@ -266,7 +265,7 @@ namespace App.TcpListening
                 if (!isPassiveServer)
                 {
                     //生命周期结束或流量超标。
-                    canAccept = authenticator.GucEANeRL() && connectionTracker.GetConnectionCount() < maxConnectionCount;
+                    canAccept = authenticator.IsAuthorized() && connectionTracker.GetConnectionCount() < maxConnectionCount;
                 }
                 if (!canAccept) //生命周期结束或流量超标。.
                 {

@@ -9,13 +9,10 @@ using ESBasic.Threading.Application;
 using ESBasic.Helpers;
 using ESBasic.Loggers;
 using App.UserSessions;
-using EgHmrJPng87tmLEks2h;
-using pkaroTPDkKpZPr2sw0U;
-using E21Ei1QPMW5fRE6WOY;
 
 namespace App.UserManagement
 {
-    internal class UserSessionManager : IUserManager
+    internal class UserSessionManager : IUserManager, IPlatformUserManager
     {
         #region 构造函数
         /// <summary>

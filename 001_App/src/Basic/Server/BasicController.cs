@@ -9,12 +9,11 @@ using ESBasic.Loggers;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Server;
 
-using A5bKJBtQYSLtQrqs7Ly;
+using ESFramework.Server;
 using App.Contracts;
-using EItoO1OoZ8k6KiUMEk;
+using MessageDispatch;
 using Envelopes;
 using Protocol2;
-using sEUlS8tkgRVT0stBdMn;
 using Serialization.Bodies;
 
 namespace Basic.Server

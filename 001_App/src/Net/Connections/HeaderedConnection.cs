@@ -3,7 +3,6 @@ using System.Net.Sockets;
 
 using ESBasic;
 
-using GmYkcaPfObwaKnuueM4;
 using Protocol2;
 using Sessions;
 

@@ -7,6 +7,7 @@ using ESBasic.Threading.Engines;
 using ESBasic.ObjectManagement.Managers;
 
 using Reporting;
+using Sessions;
 
 namespace App.Connections.Monitoring
 {

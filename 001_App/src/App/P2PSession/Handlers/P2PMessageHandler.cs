@@ -1,8 +1,12 @@
 using System;
 using System.Net;
 using ESFramework;
+using ESFramework.Server;
 using ESFramework.Server.UserManagement;
 using ESPlus.Application.P2PSession;
+using Envelopes;
+using MessageDispatch;
+using Serialization.Bodies;
 
 namespace App.P2PSession.Handlers
 {
@@ -53,17 +57,17 @@ namespace App.P2PSession.Handlers
         {
             if (msg.Header.MessageType == _p2pMsgTypeRoom.P2PLogon)
             {
-                P2PLogonContract content = _serializer.Deserialize<P2PLogonContract>(msg);
+                P2PLogonContract content = _serializer.DeserializeBody<P2PLogonContract>(msg);
                 _userManager.SetP2PAddress(msg.Header.UserID, content.P2PAddress);
                 return null;
             }
             //如果是RequestUserData，从这里发出ResponseUserData
             else if (msg.Header.MessageType == _p2pMsgTypeRoom.ReqUserData)
             {
-                ReqUserDataContract req = _serializer.Deserialize<ReqUserDataContract>(msg);
+                ReqUserDataContract req = _serializer.DeserializeBody<ReqUserDataContract>(msg);
                 
                 UserData ud = _platformUserManager.GetUserData(req.FriendID);
-                ResponseContext header = _serializer.GetResponseHeader(msg.Header);
+                ResponseContext header = _serializer.CloneEnvelope(msg.Header);
 
                 return _serializer.Serialize<ResUserDataContract>(header, ud==null?null:new ResUserDataContract(req.FriendID,ud.P2PAddress));
             }
@@ -76,7 +80,7 @@ namespace App.P2PSession.Handlers
             }
             else if (msg.Header.MessageType == _p2pMsgTypeRoom.GetMyPublicIPE)
             {
-                ResponseContext header = _serializer.GetResponseHeader(msg.Header);
+                ResponseContext header = _serializer.CloneEnvelope(msg.Header);
                 IPEndPoint addr = _userManager.GetUserAddress(msg.Header.UserID);
                 return _serializer.Serialize<PublicIPEResponseContract>(header, new PublicIPEResponseContract(addr.Address.ToString(), addr.Port));
             }
@@ -87,7 +91,7 @@ namespace App.P2PSession.Handlers
             }
             else if (msg.Header.MessageType == _p2pMsgTypeRoom.GetMyPublicUdpPort)
             {
-                ResponseContext header = _serializer.GetResponseHeader(msg.Header);
+                ResponseContext header = _serializer.CloneEnvelope(msg.Header);
                 return _serializer.Serialize<ResPublicUdpPortContract>(header, new ResPublicUdpPortContract(msg.SourceAddress.Port));
             }
             return null;

@@ -1,0 +1,10 @@
+namespace ESFramework
+{
+    /// <summary>
+    /// 通道繁忙时对待发消息的处理方式.
+    /// </summary>
+    public enum ActionTypeOnChannelIsBusy
+    {
+        Continue
+    }
+}

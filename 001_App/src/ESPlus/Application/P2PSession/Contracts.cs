@@ -1,0 +1,80 @@
+using ESFramework;
+
+namespace ESPlus.Application.P2PSession
+{
+    internal class P2PLogonContract
+    {
+        public P2PLogonContract()
+        {
+        }
+
+        public P2PLogonContract(P2PAddress p2pAddress)
+        {
+            this.P2PAddress = p2pAddress;
+        }
+
+        public P2PAddress P2PAddress { get; set; }
+    }
+
+    internal class ReqUserDataContract
+    {
+        public ReqUserDataContract()
+        {
+        }
+
+        public ReqUserDataContract(string friendID)
+        {
+            this.FriendID = friendID;
+        }
+
+        public string FriendID { get; set; }
+    }
+
+    internal class ResUserDataContract
+    {
+        public ResUserDataContract()
+        {
+        }
+
+        public ResUserDataContract(string friendID, P2PAddress p2pAddress)
+        {
+            this.FriendID = friendID;
+            this.P2PAddress = p2pAddress;
+        }
+
+        public string FriendID { get; set; }
+
+        public P2PAddress P2PAddress { get; set; }
+    }
+
+    internal class PublicIPEResponseContract
+    {
+        public PublicIPEResponseContract()
+        {
+        }
+
+        public PublicIPEResponseContract(string ip, int publicTcpPort)
+        {
+            this.IP = ip;
+            this.PublicTcpPort = publicTcpPort;
+        }
+
+        public string IP { get; set; }
+
+        public int PublicTcpPort { get; set; }
+    }
+
+    internal class ResPublicUdpPortContract
+    {
+        public ResPublicUdpPortContract()
+        {
+        }
+
+        public ResPublicUdpPortContract(int publicUdpPort)
+        {
+            this.PublicUdpPort = publicUdpPort;
+        }
+
+        public int PublicUdpPort { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+namespace ESPlus.Application.P2PSession
+{
+    /// <summary>
+    /// P2P会话的消息类型.
+    /// </summary>
+    internal class P2PSessionMessageTypeRoom
+    {
+        private const int StartKey = 60100;
+
+        public int P2PLogon { get { return StartKey + 1; } }
+
+        public int ReqUserData { get { return StartKey + 2; } }
+
+        public int InviteTcpP2P { get { return StartKey + 3; } }
+
+        public int GetMyPublicIPE { get { return StartKey + 4; } }
+
+        public int ReceiveUdpP2PProbe { get { return StartKey + 5; } }
+
+        public int GetMyPublicUdpPort { get { return StartKey + 6; } }
+
+        public bool Contains(int messageType)
+        {
+            return messageType > StartKey && messageType <= StartKey + 6;
+        }
+    }
+}

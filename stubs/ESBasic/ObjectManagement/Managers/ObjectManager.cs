@@ -1,0 +1,82 @@
+// Stand-in for the ESBasic library's thread-safe object manager: objects kept by key.
+using System.Collections.Generic;
+
+namespace ESBasic.ObjectManagement.Managers
+{
+    public interface IObjectManager<TKey, TObject>
+    {
+        int Count { get; }
+
+        void Add(TKey key, TObject obj);
+
+        TObject Get(TKey key);
+
+        void Remove(TKey key);
+
+        void Clear();
+
+        IList<TObject> GetAll();
+
+        List<TKey> GetKeyList();
+    }
+
+    public class ObjectManager<TKey, TObject> : IObjectManager<TKey, TObject>
+    {
+        private readonly Dictionary<TKey, TObject> objects = new Dictionary<TKey, TObject>();
+
+        public int Count
+        {
+            get { lock (this.objects) { return this.objects.Count; } }
+        }
+
+        public void Add(TKey key, TObject obj)
+        {
+            lock (this.objects)
+            {
+                this.objects[key] = obj;
+            }
+        }
+
+        public TObject Get(TKey key)
+        {
+            lock (this.objects)
+            {
+                TObject obj;
+                this.objects.TryGetValue(key, out obj);
+                return obj;
+            }
+        }
+
+        public void Remove(TKey key)
+        {
+            lock (this.objects)
+            {
+                this.objects.Remove(key);
+            }
+        }
+
+        public void Clear()
+        {
+            lock (this.objects)
+            {
+                this.objects.Clear();
+            }
+        }
+
+        public IList<TObject> GetAll()
+        {
+            lock (this.objects)
+            {
+                return new List<TObject>(this.objects.Values);
+            }
+        }
+
+        public List<TKey> GetKeyList()
+        {
+            lock (this.objects)
+            {
+                return new List<TKey>(this.objects.Keys);
+            }
+        }
+    }
+}

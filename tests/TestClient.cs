@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Basic.Controllers;
+using ESFramework.Server;
+using ESPlus.Application.Basic;
+using MessageHeaders;
+using Net.Connections;
+using Protocol2;
+
+namespace Tests
+{
+    /// <summary>
+    /// A raw client of a server engine behind the licence gate: the test accepts a loopback socket
+    /// and hands it to the engine, then sends and reads framed messages on the other end.
+    /// </summary>
+    internal sealed class TestClient : IDisposable
+    {
+        public static readonly string ServerID = TextCodec.DecodeBase64Unicode("XwAwAA==");
+        public static readonly StreamContractFormatter Formatter = new StreamContractFormatter();
+        public static readonly BasicMessageTypeRoom Types = new BasicMessageTypeRoom();
+
+        private readonly TcpClient client = new TcpClient();
+        private readonly HeaderedConnection connection;
+        private readonly BlockingCollection<Message> received = new BlockingCollection<Message>();
+
+        public TestClient(ServerEngine engine, string userID)
+        {
+            this.UserID = userID;
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            this.client.Connect((IPEndPoint)listener.LocalEndpoint);
+            TcpClient accepted = listener.AcceptTcpClient();
+            listener.Stop();
+            engine.OnConnectionAccepted(accepted.GetStream(), accepted.Client.RemoteEndPoint);
+
+            this.connection = new HeaderedConnection(this.client.GetStream(), this.Address, MessageHeader.HeaderSize, (c, m) => this.received.Add(m));
+            Thread thread = new Thread(() => { this.connection.ReceiveMessages(this.connection.HeaderBuffer); this.received.CompleteAdding(); });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        public string UserID { get; private set; }
+
+        public IPEndPoint Address
+        {
+            get { return (IPEndPoint)this.client.Client.LocalEndPoint; }
+        }
+
+        public void Send(Message message)
+        {
+            this.connection.Send(message.ToStream());
+        }
+
+        public void Send<T>(int messageType, T body, string destUserID = null) where T : class
+        {
+            this.Send(Formatter.Serialize(this.UserID, messageType, body, destUserID ?? ServerID));
+        }
+
+        /// <summary>
+        /// The next message, or null when none comes within the wait or the connection is closed.
+        /// </summary>
+        public Message Receive(int waitMs = 5000)
+        {
+            Message message;
+            this.received.TryTake(out message, waitMs);
+            return message;
+        }
+
+        public TResponse Reply<TResponse>() where TResponse : class, new()
+        {
+            return Formatter.DeserializeBody<TResponse>(this.Receive());
+        }
+
+        public LogonResult Logon(string password = "pw", string authorizedUser = null)
+        {
+            this.Send(Types.Logon, new ReqLogonContract(password, this.UserID, authorizedUser ?? ClientContext.Instance.AuthorizedUserType));
+            return this.Reply<ResLogonContract>().LogonResult;
+        }
+
+        public bool IsClosed()
+        {
+            return this.Receive(3000) == null && this.received.IsAddingCompleted;
+        }
+
+        public void Dispose()
+        {
+            this.client.Close();
+        }
+    }
+}
