@@ -91,3 +91,64 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    /// <summary>
+    /// A server engine behind the licence gate, reached on a loopback port: the test's own listener
+    /// hands each accepted socket to the engine.
+    /// </summary>
+    internal sealed class GateServer : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public GateServer()
+        {
+            this.Engine.Initialize();
+            this.listener.Start();
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient accepted = this.listener.AcceptTcpClient();
+                        this.Engine.OnConnectionAccepted(accepted.GetStream(), accepted.Client.RemoteEndPoint);
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        public ServerEngine Engine { get; } = new ServerEngine(0);
+
+        public int Port
+        {
+            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
+        }
+
+        public ESFramework.Passive.TransportConnection Logon(string userID)
+        {
+            ESFramework.Passive.TransportConnection client = new ESFramework.Passive.TransportConnection();
+            if (client.Initialize(userID, "pw", "127.0.0.1", this.Port) != LogonResult.Succeed)
+            {
+                throw new InvalidOperationException(userID);
+            }
+            for (int i = 0; i < 100 && !this.Engine.UserManager.IsUserOnLine(userID); i++)
+            {
+                Thread.Sleep(20);
+            }
+            return client;
+        }
+
+        public void Dispose()
+        {
+            this.listener.Stop();
+            this.Engine.Dispose();
+        }
+    }
+}

@@ -5,11 +5,11 @@ namespace Callbacks
     internal class PendingCallback
     {
         private string key;
-        private t1Rr8dP4yxZB9EWnqYn.ResponseHandler handler;
+        private ResponseHandler handler;
         private object state;
         private DateTime requestTime = DateTime.Now;
 
-        public PendingCallback(string _key, t1Rr8dP4yxZB9EWnqYn.ResponseHandler handler, object _state)
+        public PendingCallback(string _key, ResponseHandler handler, object _state)
         {
             this.key = _key;
             this.handler = handler;
@@ -26,7 +26,7 @@ namespace Callbacks
             return requestTime;
         }
 
-        public t1Rr8dP4yxZB9EWnqYn.ResponseHandler GetHandler()
+        public ResponseHandler GetHandler()
         {
             return handler;
         }

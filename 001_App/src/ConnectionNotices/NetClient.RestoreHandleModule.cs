@@ -2,10 +2,9 @@ using System;
 using ESFramework;
 using ESPlus.Application.Basic;
 using App.Contracts;
-using c;
-using EItoO1OoZ8k6KiUMEk;
+using Protocol2;
+using MessageDispatch;
 using Envelopes;
-using OxmHn1tTwuM5SQbOg5t;
 using Room;
 using Serialization.Bodies;
 

@@ -3,6 +3,7 @@ using System.Threading;
 using ESPlus.Application.CustomizeInfo;
 using ESPlus.Application.CustomizeInfo.Passive;
 using ESFramework;
+using Serialization.Bodies;
 
 namespace CustomizeSending
 {
@@ -17,9 +18,9 @@ namespace CustomizeSending
 
         CustomizeMessageTypeRoom messageTypeRoom = null;
 
-        ygPhRi6kqNdB90N5yGl.FileMessageHelper messageHelper = null;
+        FileMessageHelper messageHelper = null;
 
-        OxmHn1tTwuM5SQbOg5t.IChannel channel = null;
+        IChannel channel = null;
 
         public CustomizeSender()
         {
@@ -46,12 +47,12 @@ namespace CustomizeSending
                       this.messageTypeRoom = room;
         }
 
-        public void SetTransport(ygPhRi6kqNdB90N5yGl.FileMessageHelper helper)
+        public void SetTransport(FileMessageHelper helper)
         {
                       this.messageHelper = helper;
         }
 
-        public void SetChannel(OxmHn1tTwuM5SQbOg5t.IChannel messageChannel)
+        public void SetChannel(IChannel messageChannel)
         {
                       this.channel = messageChannel;
         }
@@ -77,11 +78,11 @@ namespace CustomizeSending
                       // post selects the post-type message code instead of the send-type code; the
                       // same flag is passed to the channel.
                       int messageType = post?this.messageTypeRoom.InformationByPost:this.messageTypeRoom.InformationBySend;
-                Protocol2.Message message = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
                if (receiver == TextCodec.DecodeBase64Unicode("XwAwAA==") || mode == ChannelMode.TransferByServer)
             {
-                return this.channel.__ncea995ae7e6c7b2b3b8cb53b(message, post, action);
+                return this.channel.SendMessage(message, post, action);
             }
             else 
             {
@@ -106,7 +107,7 @@ namespace CustomizeSending
         public bool SendByP2PChannel(string receiver, int informationType, byte[] info, ESFramework.Passive.ActionTypeOnNoP2PChannel noChannelAction, bool post, ActionTypeOnChannelIsBusy action)
         {
             int messageType = post ? this.messageTypeRoom.InformationByPost : this.messageTypeRoom.InformationBySend;
-            Protocol2.Message message = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+            Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
 
             return this.channel.SendByP2PChannel(message, noChannelAction, post, receiver, action);
@@ -115,8 +116,8 @@ namespace CustomizeSending
 
         public void TransferByServer(string receiver, int informationType, byte[] info)
         {
-            Protocol2.Message message = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationBySend, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
-            this.channel.__n3023f1f1df322718c7ccced1(message, null);
+            Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationBySend, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+            this.channel.PostReq(message, null);
         }
 
         /// <summary>
@@ -128,8 +129,8 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message message = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationNeedAck, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
-               this.channel.rhGJCEUrGG(message, this.messageTypeRoom.Ack);        
+                      Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationNeedAck, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+               this.channel.QueryBlocking(message, this.messageTypeRoom.Ack);        
         }
 
         public void SendBlob(string receiver, int informationType, byte[] blob, int fragmentSize)
@@ -191,13 +192,13 @@ namespace CustomizeSending
                                // The final flag marks the last fragment so the receiver knows when
                                // the blob is complete.
                                ESPlus.Application.BlobFragmentContract contract = new ESPlus.Application.BlobFragmentContract(blobID, informationType, index, fragment, index == fragmentCount - 1);
-                Protocol2.Message message = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.BlobFragmentContract>(this.channelName, this.messageTypeRoom.BlobInformation, contract, receiver);
+                Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.BlobFragmentContract>(this.channelName, this.messageTypeRoom.BlobInformation, contract, receiver);
 
                 if (receiver == TextCodec.DecodeBase64Unicode("XwAwAA==") || mode == ChannelMode.TransferByServer)
                 {
                     // Fragments are always sent non-post and continue when the channel is busy,
                     // whatever the caller's route.
-                    this.channel.__ncea995ae7e6c7b2b3b8cb53b(message, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
+                    this.channel.SendMessage(message, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
                 }
                 else
                 {
@@ -224,10 +225,10 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message request = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                      Protocol2.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
-               Protocol2.Message response = this.channel.rhGJCEUrGG(request, this.messageTypeRoom.Response);
-            ESPlus.Application.CustomizeInfo.BinaryInformationContract contract = this.messageHelper.__n59ae07f55ed52f1383138e26<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(response);
+               Protocol2.Message response = this.channel.QueryBlocking(request, this.messageTypeRoom.Response);
+            ESPlus.Application.CustomizeInfo.BinaryInformationContract contract = this.messageHelper.DeserializeBody<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(response);
 
                 if (contract == null)
                 {
@@ -246,12 +247,12 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message request = this.messageHelper.__ne307a271807704643c00229a<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                      Protocol2.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
 
             // Non-blocking variant: handler and tag travel in a CallbackState and come back in
             // OnQueryCompleted.
-            this.channel.rhGJCEUrGG(request, this.messageTypeRoom.Response, this.OnQueryCompleted, new ESPlus.Application.CustomizeInfo.CallbackState(handler, tag));
+            this.channel.Query(request, this.messageTypeRoom.Response, this.OnQueryCompleted, new ESPlus.Application.CustomizeInfo.CallbackState(handler, tag));
         }
 
         /// <summary>
@@ -264,7 +265,7 @@ namespace CustomizeSending
                       byte[] content = null;
             if (error == null)
             {
-                ESPlus.Application.CustomizeInfo.BinaryInformationContract contract = this.messageHelper.__n59ae07f55ed52f1383138e26<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(response);
+                ESPlus.Application.CustomizeInfo.BinaryInformationContract contract = this.messageHelper.DeserializeBody<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(response);
                 if (contract == null)
                 {
                     error = new ESPlus.Application.CustomizeInfo.HandingException(TextCodec.DecodeBase64Unicode("VABoAGUAcgBlACAAaQBzACAAYQBuACAAZQB4AGMAZQBwAHQAaQBvAG4AIABvAGMAYwB1AHIAZQBkACAAdwBoAGUAbgAgAHMAZQByAHYAZQByACAAaABhAG4AZABpAG4AZwAgAHQAaABlACAAcQB1AGUAcgB5AC4A"));

@@ -5,9 +5,9 @@ using ESFramework;
 using ESBasic.Threading.Engines;
 using ESBasic.Loggers;
 using ESBasic.Collections;
-using c;
-using EItoO1OoZ8k6KiUMEk;
-using OxmHn1tTwuM5SQbOg5t;
+using Protocol2;
+using MessageDispatch;
+using Callbacks;
 
 namespace Dispatching2
 {
@@ -19,7 +19,7 @@ namespace Dispatching2
         private Queue<Message> messageQueue = new Queue<Message>();
         private object syn = new object();
         private IList<IMessageHandler> processers = new List<IMessageHandler>();
-        private x.ITimer taskDispatcher = null;
+        private ResponseManager taskDispatcher = null;
         private DispersiveKeyScope externalKeyScope = new DispersiveKeyScope();
         private IAgileLogger logger = new EmptyAgileLogger();
         private bool isSyn = true;
@@ -29,7 +29,7 @@ namespace Dispatching2
         {
         }
 
-        public PassiveMessageDispatcher(IEnumerable<IMessageHandler> processers, x.ITimer mgr)
+        public PassiveMessageDispatcher(IEnumerable<IMessageHandler> processers, ResponseManager mgr)
         {
             this.processers = new List<IMessageHandler>(processers);
             this.taskDispatcher = mgr;     
@@ -40,7 +40,7 @@ namespace Dispatching2
             this.processers = value;
         }
 
-        public void SetResponseManager(x.ITimer value)
+        public void SetResponseManager(ResponseManager value)
         {
             this.taskDispatcher = value;
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ESBasic.ObjectManagement.Managers;
-using TLJLKObkbM5sFSywTGt;
 using ESPlus.Application;
 
 namespace Fragments

@@ -2,13 +2,12 @@ using ESPlus.Application.P2PSession;
 using ESFramework;
 using ESFramework.Server.UserManagement;
 using App.Contracts;
-using c;
-using OxmHn1tTwuM5SQbOg5t;
+using Protocol2;
 using Serialization.Bodies;
 
 namespace P2PSessions
 {
-    internal class P2PSessionContext : aj.IP2PSessionContext
+    internal class P2PSessionContext : IP2PSessionContext
     {
         private bool isCreated = false;
         private string currentUserID = "";
@@ -67,7 +66,7 @@ namespace P2PSessions
         public UserAddressInfo GetUserData(string userID)
         {
             Message req_request = this.messageTypeHelper.Serialize<ReqUserDataContract>(this.currentUserID, this.messageTypes.ReqUserData, new ReqUserDataContract(userID));
-            Message rsp_request = this.messageTransceiver.SendReq(req_request, this.messageTypes.ReqUserData);
+            Message rsp_request = this.messageTransceiver.QueryBlocking(req_request, this.messageTypes.ReqUserData);
 
             ResUserDataContract rsp_content = this.messageTypeHelper.DeserializeBody<ResUserDataContract>(rsp_request);
             return (rsp_content);
@@ -87,7 +86,7 @@ namespace P2PSessions
 
         public System.Net.IPEndPoint GetPublicEndPoint()
         {
-            Message rsp_request = this.messageTransceiver.SendReq(this.messageTypeHelper.Serialize(this.currentUserID, this.messageTypes.GetMyPublicIPE), this.messageTypes.GetMyPublicIPE);
+            Message rsp_request = this.messageTransceiver.QueryBlocking(this.messageTypeHelper.Serialize(this.currentUserID, this.messageTypes.GetMyPublicIPE), this.messageTypes.GetMyPublicIPE);
             PublicIPEResponseContract rsp_content = this.messageTypeHelper.DeserializeBody<PublicIPEResponseContract>(rsp_request);
             return new System.Net.IPEndPoint(System.Net.IPAddress.Parse(rsp_content.IP), rsp_content.PublicTcpPort);
         }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using App.Contracts;
 using ESBasic;
+using ESFramework;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Passive;
 using Protocol2;
+using Serialization.Bodies;
 
 namespace Room
 {
@@ -103,7 +106,7 @@ namespace Room
 
             // The request goes out under the PingByServer type while the reply is awaited as
             // PingAck.
-            Message reqPack = m_Transport.CreateMessage<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.PingAck);
 
             TimeSpan ts = DateTime.Now - t;
@@ -118,8 +121,8 @@ namespace Room
         {
             DateTime t = DateTime.Now;
 
-            Message reqPack = m_Transport.CreateMessage<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null, user);
-            Message resPack = this.m_Channel.SendAndWait(reqPack, m_MessageTypes.PingAck);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null, user);
+            Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.PingAck);
 
             TimeSpan ts = DateTime.Now - t;
             return (Int32)ts.TotalMilliseconds;
@@ -138,7 +141,7 @@ namespace Room
 
             DateTime t = DateTime.Now;
 
-            Message reqPack = m_Transport.CreateMessage<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByP2PChannel, null, user);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByP2PChannel, null, user);
             // Discard means the message is dropped rather than rerouted if the direct channel
             // vanishes after the check above.
             this.m_Channel.SendByP2PChannel(reqPack, ESFramework.Passive.ActionTypeOnNoP2PChannel.Discard, false, user, ESFramework.ActionTypeOnChannelIsBusy.Continue);
@@ -155,18 +158,18 @@ namespace Room
         /// </summary>
         public IPEndPoint GetMyIPE()
         {
-            Message reqPack = m_Transport.CreateMessage(this.m_ServerUrl, m_MessageTypes.GetMyIPE);
+            Message reqPack = m_Transport.Serialize(this.m_ServerUrl, m_MessageTypes.GetMyIPE);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetMyIPE);
-            UserIpeResContract temp = m_Transport.ParseBody<UserIpeResContract>(resPack);
+            UserIpeResContract temp = m_Transport.DeserializeBody<UserIpeResContract>(resPack);
             return new IPEndPoint(IPAddress.Parse(temp.IP), temp.Port);
         }
 
         public IPEndPoint GetUserIPE(String userName)
         {
-            Message reqPack = m_Transport.CreateMessage<QueryIPEContract>(this.m_ServerUrl, m_MessageTypes.GetUserIPE, new QueryIPEContract(userName));
+            Message reqPack = m_Transport.Serialize<QueryIPEContract>(this.m_ServerUrl, m_MessageTypes.GetUserIPE, new QueryIPEContract(userName));
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetUserIPE);
 
-            UserIpeResContract temp = m_Transport.ParseBody<UserIpeResContract>(resPack);
+            UserIpeResContract temp = m_Transport.DeserializeBody<UserIpeResContract>(resPack);
             // A null IP in the reply is read as "endpoint unknown" and yields null instead of an
             // exception from IPAddress.Parse.
             if (null == temp.IP)
@@ -178,10 +181,10 @@ namespace Room
 
         public List<String> GetAllOnlineUsers()
         {
-            Message reqPack = m_Transport.CreateMessage(this.m_ServerUrl, m_MessageTypes.GetAllOnlineUsers);
+            Message reqPack = m_Transport.Serialize(this.m_ServerUrl, m_MessageTypes.GetAllOnlineUsers);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetAllOnlineUsers);
 
-            ResUsersContract temp = m_Transport.ParseBody<ResUsersContract>(resPack);
+            ResUsersContract temp = m_Transport.DeserializeBody<ResUsersContract>(resPack);
             // Returned as parsed from the reply; it may be null if the server sends no list.
             return temp.UserList;
         }
@@ -189,10 +192,10 @@ namespace Room
         public bool IsUserOnline(string userName)
         {
             QueryOnlineContract contract = new QueryOnlineContract(userName);
-            Message reqPack = m_Transport.CreateMessage<QueryOnlineContract>(this.m_ServerUrl, m_MessageTypes.QueryOnline, contract);
+            Message reqPack = m_Transport.Serialize<QueryOnlineContract>(this.m_ServerUrl, m_MessageTypes.QueryOnline, contract);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.QueryOnline);
 
-            ResOnlineContract resContract = m_Transport.ParseBody<ResOnlineContract>(resPack);
+            ResOnlineContract resContract = m_Transport.DeserializeBody<ResOnlineContract>(resPack);
             return resContract.Online;
         }
 
@@ -200,11 +203,11 @@ namespace Room
         {
             // The client-wide cryptogram string from ClientContext travels with the credentials in
             // every logon request.
-            ReqLogonContract contract = new ReqLogonContract(passWord, userName, ClientContext.GetInstance().CryptogramString);
-            Message reqPack = m_Transport.CreateMessage<ReqLogonContract>(this.m_ServerUrl, m_MessageTypes.Logon, contract);
+            ReqLogonContract contract = new ReqLogonContract(passWord, userName, ClientContext.Instance.AuthorizedUserType);
+            Message reqPack = m_Transport.Serialize<ReqLogonContract>(this.m_ServerUrl, m_MessageTypes.Logon, contract);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.Logon);
 
-            ResLogonContract  lContract = m_Transport.ParseBody<ResLogonContract>(resPack);
+            ResLogonContract  lContract = m_Transport.DeserializeBody<ResLogonContract>(resPack);
 
             // ResLogonContract is returned directly as the LogonFullResponse.
             return lContract;
@@ -214,7 +217,7 @@ namespace Room
         {
             // Fire-and-forget: Send is not waited on, and a busy channel does not stop the
             // heartbeat.
-            Message request = m_Transport.CreateMessage<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.HeartBeat, null, TextCodec.DecodeBase64Unicode("XwAwAA=="), 0);
+            Message request = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.HeartBeat, null, TextCodec.DecodeBase64Unicode("XwAwAA=="), 0);
             this.m_Channel.Send(request, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -222,7 +225,7 @@ namespace Room
         {
             // Sent without waiting for a reply; the caller gets no confirmation that the kick-out
             // was accepted.
-            Message request = m_Transport.CreateMessage<KickOutContract>(this.m_ServerUrl, m_MessageTypes.KickOut, new KickOutContract(reason), TextCodec.DecodeBase64Unicode("XwAwAA=="));
+            Message request = m_Transport.Serialize<KickOutContract>(this.m_ServerUrl, m_MessageTypes.KickOut, new KickOutContract(reason), TextCodec.DecodeBase64Unicode("XwAwAA=="));
             this.m_Channel.Send(request, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
         #endregion

@@ -14,12 +14,18 @@ namespace ESBasic.Loggers
     {
         void Log(Exception ex, string location, ErrorLevel level);
 
+        void Log(string errorType, string msg, string location, ErrorLevel level);
+
         void LogWithTime(string msg);
     }
 
     public class EmptyAgileLogger : IAgileLogger
     {
         public void Log(Exception ex, string location, ErrorLevel level)
+        {
+        }
+
+        public void Log(string errorType, string msg, string location, ErrorLevel level)
         {
         }
 
@@ -43,6 +49,11 @@ namespace ESBasic.Loggers
         public void Log(Exception ex, string location, ErrorLevel level)
         {
             this.LogWithTime(level + " " + location + ": " + ex);
+        }
+
+        public void Log(string errorType, string msg, string location, ErrorLevel level)
+        {
+            this.LogWithTime(level + " " + location + ": " + errorType + " " + msg);
         }
 
         public void LogWithTime(string msg)

@@ -27,7 +27,7 @@ namespace Basic.Controllers
         public override TBody DeserializeBody<TBody>(Message message)
         {
             DataBuffer body = ((ContractPacket)message).GetBody();
-            if (body == null)
+            if (body == null || body.Length == 0)
             {
                 return null;
             }

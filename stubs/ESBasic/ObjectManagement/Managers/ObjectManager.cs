@@ -1,4 +1,5 @@
 // Stand-in for the ESBasic library's thread-safe object manager: objects kept by key.
+using System;
 using System.Collections.Generic;
 
 namespace ESBasic.ObjectManagement.Managers
@@ -60,6 +61,20 @@ namespace ESBasic.ObjectManagement.Managers
             lock (this.objects)
             {
                 this.objects.Clear();
+            }
+        }
+
+        public void RemoveByPredication(Predicate<TObject> predicate)
+        {
+            lock (this.objects)
+            {
+                foreach (KeyValuePair<TKey, TObject> pair in new List<KeyValuePair<TKey, TObject>>(this.objects))
+                {
+                    if (predicate(pair.Value))
+                    {
+                        this.objects.Remove(pair.Key);
+                    }
+                }
             }
         }
 

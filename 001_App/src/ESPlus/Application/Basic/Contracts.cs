@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ESPlus.Application.Basic
 {
-    internal enum LogonResult
+    public enum LogonResult
     {
         Succeed,
         Failed,
@@ -33,7 +33,17 @@ namespace ESPlus.Application.Basic
         public string AuthorizedUser { get; set; }
     }
 
-    internal class ResLogonContract
+    /// <summary>
+    /// 登录的结果及服务器给出的用户数据.
+    /// </summary>
+    internal class LogonFullResponse
+    {
+        public LogonResult LogonResult { get; set; }
+
+        public string UserData { get; set; }
+    }
+
+    internal class ResLogonContract : LogonFullResponse
     {
         public ResLogonContract()
         {
@@ -47,10 +57,6 @@ namespace ESPlus.Application.Basic
             this.AllowRelogon = allowRelogon;
             this.AllowUserQuery = allowUserQuery;
         }
-
-        public LogonResult LogonResult { get; set; }
-
-        public string UserData { get; set; }
 
         public bool LogonNotifyEnabled { get; set; }
 

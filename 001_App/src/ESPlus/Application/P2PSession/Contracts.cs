@@ -30,7 +30,17 @@ namespace ESPlus.Application.P2PSession
         public string FriendID { get; set; }
     }
 
-    internal class ResUserDataContract
+    /// <summary>
+    /// 用户及其P2P地址.
+    /// </summary>
+    internal class UserAddressInfo
+    {
+        public string UserID { get; set; }
+
+        public P2PAddress P2PAddress { get; set; }
+    }
+
+    internal class ResUserDataContract : UserAddressInfo
     {
         public ResUserDataContract()
         {
@@ -38,13 +48,26 @@ namespace ESPlus.Application.P2PSession
 
         public ResUserDataContract(string friendID, P2PAddress p2pAddress)
         {
-            this.FriendID = friendID;
+            this.UserID = friendID;
             this.P2PAddress = p2pAddress;
         }
+    }
 
-        public string FriendID { get; set; }
+    internal class ReceiveP2PProbeNotifyContract
+    {
+        public ReceiveP2PProbeNotifyContract()
+        {
+        }
 
-        public P2PAddress P2PAddress { get; set; }
+        public ReceiveP2PProbeNotifyContract(AgileIPE stackIPE, AgileIPE availableIPE)
+        {
+            this.StackIPE = stackIPE;
+            this.AvailableIPE = availableIPE;
+        }
+
+        public AgileIPE StackIPE { get; set; }
+
+        public AgileIPE AvailableIPE { get; set; }
     }
 
     internal class PublicIPEResponseContract

@@ -19,6 +19,14 @@ namespace ESPlus.Application.P2PSession
 
         public int GetMyPublicUdpPort { get { return StartKey + 6; } }
 
+        /// <summary>
+        /// 发给另一用户，服务器按目的用户转发.
+        /// </summary>
+        public int InviteUdpP2P { get { return StartKey + 7; } }
+
+        /// <summary>
+        /// 服务器的P2PMessageHandler处理的消息类型.
+        /// </summary>
         public bool Contains(int messageType)
         {
             return messageType > StartKey && messageType <= StartKey + 6;

@@ -1,0 +1,250 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using App.MessageFiltering;
+using Basic.Controllers;
+using Callbacks;
+using ConnectionNotices;
+using CustomizeSending;
+using Dispatching2;
+using ESBasic;
+using ESPlus.Application;
+using ESPlus.Application.Basic;
+using ESPlus.Application.Basic.Passive;
+using ESPlus.Application.CustomizeInfo;
+using ESPlus.Application.CustomizeInfo.Passive;
+using ESPlus.Application.P2PSession;
+using MessageDispatch;
+using MessageHeaders;
+using Messages.Dispatch;
+using Net.Connections;
+using P2PSessions;
+using ProcessorCache;
+using Protocol2;
+using Room;
+using Sessions;
+
+namespace ESFramework.Passive
+{
+    /// <summary>
+    /// 客户端引擎：连接服务器并登录，定时发送心跳；收到的消息经消息管道交给PassiveMessageDispatcher，
+    /// 应答交给ResponseManager，其余交给BasicMessageRouter与CustomizeInfoReceiver.
+    /// 应用经BasicOutter与CustomizeOutter发出请求与信息，经事件收到信息及被挤掉、被踢出的通知.
+    /// </summary>
+    public class TransportConnection : IChannel, IDisposable
+    {
+        private readonly StreamContractFormatter formatter = new StreamContractFormatter();
+        private readonly BasicMessageTypeRoom basicTypes = new BasicMessageTypeRoom();
+        private readonly CustomizeMessageTypeRoom customizeTypes = new CustomizeMessageTypeRoom();
+        private readonly P2PSessionMessageTypeRoom p2pTypes = new P2PSessionMessageTypeRoom();
+        private readonly ResponseManager responseManager = new ResponseManager();
+        private readonly PassiveMessageDispatcher passiveDispatcher = new PassiveMessageDispatcher();
+        private readonly MessageDispatcher dispatcher;
+        private readonly RoomClient roomClient = new RoomClient();
+        private readonly CustomizeSender customizeSender = new CustomizeSender();
+        private readonly CustomizeInfoReceiver customizeReceiver;
+        private readonly P2PSessionContext p2pSession;
+        private TcpClient tcpClient;
+        private HeaderedConnection connection;
+        private Timer heartBeatTimer;
+        private bool? connected;
+
+        public TransportConnection()
+        {
+            this.roomClient.SetMessageTypes(this.basicTypes);
+            this.roomClient.SetTransport(this.formatter);
+            this.roomClient.SetChannel(this);
+            this.roomClient.Closing += this.Dispose;
+
+            BasicMessageRouter basicRouter = new BasicMessageRouter();
+            basicRouter.SetMessageTypes(this.basicTypes);
+            basicRouter.SetHelper(this.formatter);
+            basicRouter.SetTransceiver(this);
+            basicRouter.SetNotifier(this.roomClient);
+
+            this.customizeSender.SetMessageTypeRoom(this.customizeTypes);
+            this.customizeSender.SetTransport(this.formatter);
+            this.customizeSender.SetChannel(this);
+            this.customizeReceiver = new CustomizeInfoReceiver(this.customizeTypes, this.formatter);
+
+            this.p2pSession = new P2PSessionContext(this, this.formatter, this.p2pTypes);
+
+            int[] replyTypes = { this.basicTypes.Logon, this.basicTypes.PingAck, this.basicTypes.GetMyIPE, this.basicTypes.GetUserIPE, this.basicTypes.GetAllOnlineUsers,
+                this.basicTypes.QueryOnline, this.p2pTypes.ReqUserData, this.p2pTypes.GetMyPublicIPE, this.customizeTypes.Ack, this.customizeTypes.Response };
+            foreach (int replyType in replyTypes)
+            {
+                this.passiveDispatcher.AddDirectType(replyType);
+            }
+            this.passiveDispatcher.SetProcessors(new IMessageHandler[] { basicRouter, this.customizeReceiver });
+            this.passiveDispatcher.SetResponseManager(this.responseManager);
+            this.passiveDispatcher.SetTransceiver(this);
+            this.dispatcher = new MessageDispatcher(new MessageProcessor { MessageSink = new ProcessorResolver(this.passiveDispatcher) }, new MessageFilter());
+        }
+
+        /// <summary>
+        /// 收到自定义信息（含拼齐的大块数据）.
+        /// </summary>
+        public event CbGeneric<Information> InformationReceived
+        {
+            add { this.customizeReceiver.InformationReceived += value; }
+            remove { this.customizeReceiver.InformationReceived -= value; }
+        }
+
+        /// <summary>
+        /// 同一帐号在别处登录，本连接被挤掉.
+        /// </summary>
+        public event CbGeneric BeingPushedOut
+        {
+            add { this.roomClient.BeingPushedOut += value; }
+            remove { this.roomClient.BeingPushedOut -= value; }
+        }
+
+        public event CbGeneric BeingKickedOut
+        {
+            add { this.roomClient.BeingKickedOut += value; }
+            remove { this.roomClient.BeingKickedOut -= value; }
+        }
+
+        /// <summary>
+        /// 应答对方的查询；抛出异常时对方收到HandingException.
+        /// </summary>
+        public Func<Information, byte[]> QueryHandler
+        {
+            set { this.customizeReceiver.QueryHandler = value; }
+        }
+
+        public string CurrentUserID { get; private set; }
+
+        public IBasicOutter BasicOutter
+        {
+            get { return this.roomClient; }
+        }
+
+        public ICustomizeOutter CustomizeOutter
+        {
+            get { return this.customizeSender; }
+        }
+
+        /// <summary>
+        /// 心跳间隔，默认10秒.
+        /// </summary>
+        public int HeartBeatSpanInSecs { get; set; } = 10;
+
+        /// <summary>
+        /// 连接服务器并登录；登录成功后开始发送心跳.
+        /// </summary>
+        public LogonResult Initialize(string userID, string password, string serverIP, int port)
+        {
+            this.CurrentUserID = userID;
+            this.roomClient.SetSession(userID);
+            this.customizeSender.SetChannelName(userID);
+            this.p2pSession.SetSessionKey(userID);
+
+            this.tcpClient = new TcpClient();
+            this.tcpClient.Connect(serverIP, port);
+            this.connection = new HeaderedConnection(this.tcpClient.GetStream(), (IPEndPoint)this.tcpClient.Client.RemoteEndPoint, MessageHeader.HeaderSize, this.OnMessageReceived);
+            this.connected = true;
+            this.passiveDispatcher.Start2();
+            Thread thread = new Thread(delegate ()
+            {
+                this.connection.ReceiveMessages(this.connection.HeaderBuffer);
+                this.connected = false;
+            });
+            thread.IsBackground = true;
+            thread.Start();
+
+            LogonResult result = this.roomClient.Logon(userID, password).LogonResult;
+            if (result == LogonResult.Succeed)
+            {
+                int span = this.HeartBeatSpanInSecs * 1000;
+                this.heartBeatTimer = new Timer(state => this.roomClient.SendHeartBeatMessage(), null, span, span);
+            }
+            return result;
+        }
+
+        private void OnMessageReceived(ClientConnection source, Message msg)
+        {
+            Message response = this.dispatcher.Process(msg);
+            if (response != null)
+            {
+                source.Send(response.ToStream());
+            }
+        }
+
+        internal RoomClient RoomClient
+        {
+            get { return this.roomClient; }
+        }
+
+        internal P2PSessionContext P2PSession
+        {
+            get { return this.p2pSession; }
+        }
+
+        bool? IChannel.Connected
+        {
+            get { return this.connected; }
+        }
+
+        ResponseManager IChannel.ResponseManager
+        {
+            get { return this.responseManager; }
+        }
+
+        bool IChannel.Send(Message msg, bool post, ActionTypeOnChannelIsBusy action)
+        {
+            return ((IChannel)this).SendMessage(msg, post, action);
+        }
+
+        bool IChannel.SendMessage(Message msg, bool post, ActionTypeOnChannelIsBusy action)
+        {
+            Message piped = this.dispatcher.MessagePipe.FilterOutbound(msg);
+            if (piped == null || this.connected != true)
+            {
+                return false;
+            }
+            this.connection.Send(piped.ToStream());
+            return true;
+        }
+
+        bool IChannel.SendByP2PChannel(Message msg, ActionTypeOnNoP2PChannel noChannelAction, bool post, string destUserID, ActionTypeOnChannelIsBusy action)
+        {
+            return false;
+        }
+
+        bool IChannel.IsP2PChannelExist(string userID)
+        {
+            return false;
+        }
+
+        Message IChannel.QueryBlocking(Message request, int replyType)
+        {
+            ((IChannel)this).Send(request, false, ActionTypeOnChannelIsBusy.Continue);
+            return this.responseManager.PickupResponse(replyType, request.Header.MessageID);
+        }
+
+        void IChannel.Query(Message request, int replyType, ResponseHandler callback, object state)
+        {
+            this.responseManager.AddCallback(replyType, request.Header.MessageID, callback, state);
+            ((IChannel)this).Send(request, false, ActionTypeOnChannelIsBusy.Continue);
+        }
+
+        void IChannel.PostReq(Message request, ResponseHandler callback)
+        {
+            if (callback != null)
+            {
+                this.responseManager.AddCallback(request.Header.MessageType, request.Header.MessageID, callback, null);
+            }
+            ((IChannel)this).SendMessage(request, true, ActionTypeOnChannelIsBusy.Continue);
+        }
+
+        public void Dispose()
+        {
+            this.heartBeatTimer?.Dispose();
+            this.passiveDispatcher.Dispose();
+            this.responseManager.Dispose();
+            this.tcpClient?.Close();
+        }
+    }
+}
