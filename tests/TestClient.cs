@@ -106,6 +106,7 @@ namespace Tests
         {
             this.Engine.Initialize();
             this.listener.Start();
+            this.Engine.StartUdp(this.Port);
             Thread thread = new Thread(() =>
             {
                 try

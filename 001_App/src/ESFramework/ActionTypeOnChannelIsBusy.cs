@@ -5,6 +5,8 @@ namespace ESFramework
     /// </summary>
     public enum ActionTypeOnChannelIsBusy
     {
-        Continue
+        Continue,
+
+        Discard
     }
 }

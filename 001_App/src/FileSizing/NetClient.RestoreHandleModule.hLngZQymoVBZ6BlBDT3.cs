@@ -1,8 +1,6 @@
 using System;
 using ESPlus.Application.P2PSession.Passive;
-using SendingParas;
-using lWMSgvb1PV7F8Z6CM7R;
-using Tw520V0DCl7TN1fdePN;
+using ESPlus.FileTransceiver;
 
 namespace FileSizing
 {
@@ -29,7 +27,7 @@ namespace FileSizing
 
                 if (channelState.ProtocolType == ESFramework.Core.ProtocolType.UDP)
                 {
-                    UdpSessionState session = ((P2PControllerImpl)(object)p2pController).GetTransceiverForApi().GetTransceiverInfo().GetUdpSessionState(channelState.DestIPE.IPEndPoint);
+                    UdpSessionState session = ((P2PControllerImpl)(object)p2pController).GetTransceiverForApi().GetEnhancedUdpClient().GetUdpSessionState(channelState.DestIPE.IPEndPoint);
 
                     return new ESPlus.FileTransceiver.SendingFileParas(session.GetAvailableBufferSize()-120, 0);
                 }

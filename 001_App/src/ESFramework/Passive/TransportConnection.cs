@@ -15,14 +15,17 @@ using ESPlus.Application.Basic.Passive;
 using ESPlus.Application.CustomizeInfo;
 using ESPlus.Application.CustomizeInfo.Passive;
 using ESPlus.Application.P2PSession;
+using ESPlus.Application.P2PSession.Passive;
 using MessageDispatch;
 using MessageHeaders;
 using Messages.Dispatch;
+using Messaging2;
 using Net.Connections;
 using P2PSessions;
 using ProcessorCache;
 using Protocol2;
 using Room;
+using Serialization.Bodies;
 using Sessions;
 
 namespace ESFramework.Passive
@@ -45,6 +48,7 @@ namespace ESFramework.Passive
         private readonly CustomizeSender customizeSender = new CustomizeSender();
         private readonly CustomizeInfoReceiver customizeReceiver;
         private readonly P2PSessionContext p2pSession;
+        private readonly P2PControllerImpl p2pController;
         private TcpClient tcpClient;
         private HeaderedConnection connection;
         private Timer heartBeatTimer;
@@ -69,6 +73,7 @@ namespace ESFramework.Passive
             this.customizeReceiver = new CustomizeInfoReceiver(this.customizeTypes, this.formatter);
 
             this.p2pSession = new P2PSessionContext(this, this.formatter, this.p2pTypes);
+            this.p2pController = new P2PControllerImpl(this, this.p2pSession, this.p2pTypes, this.formatter);
 
             int[] replyTypes = { this.basicTypes.Logon, this.basicTypes.PingAck, this.basicTypes.GetMyIPE, this.basicTypes.GetUserIPE, this.basicTypes.GetAllOnlineUsers,
                 this.basicTypes.QueryOnline, this.p2pTypes.ReqUserData, this.p2pTypes.GetMyPublicIPE, this.customizeTypes.Ack, this.customizeTypes.Response };
@@ -76,7 +81,7 @@ namespace ESFramework.Passive
             {
                 this.passiveDispatcher.AddDirectType(replyType);
             }
-            this.passiveDispatcher.SetProcessors(new IMessageHandler[] { basicRouter, this.customizeReceiver });
+            this.passiveDispatcher.SetProcessors(new IMessageHandler[] { basicRouter, this.customizeReceiver, this.p2pController });
             this.passiveDispatcher.SetResponseManager(this.responseManager);
             this.passiveDispatcher.SetTransceiver(this);
             this.dispatcher = new MessageDispatcher(new MessageProcessor { MessageSink = new ProcessorResolver(this.passiveDispatcher) }, new MessageFilter());
@@ -132,7 +137,7 @@ namespace ESFramework.Passive
         public int HeartBeatSpanInSecs { get; set; } = 10;
 
         /// <summary>
-        /// 连接服务器并登录；登录成功后开始发送心跳.
+        /// 连接服务器并登录；登录成功后开始发送心跳，并开始UDP以便建立P2P通道（服务器的UDP端口与TCP端口同号）.
         /// </summary>
         public LogonResult Initialize(string userID, string password, string serverIP, int port)
         {
@@ -159,8 +164,17 @@ namespace ESFramework.Passive
             {
                 int span = this.HeartBeatSpanInSecs * 1000;
                 this.heartBeatTimer = new Timer(state => this.roomClient.SendHeartBeatMessage(), null, span, span);
+                this.p2pController.Start(new AgileIPE((IPEndPoint)this.tcpClient.Client.RemoteEndPoint), ((IPEndPoint)this.tcpClient.Client.LocalEndPoint).Address.ToString());
             }
             return result;
+        }
+
+        /// <summary>
+        /// 经服务器取得该用户的P2P地址并以UDP探测之；通道打通后，发给该用户的消息优先经P2P通道.
+        /// </summary>
+        public void P2PConnect(string userID)
+        {
+            this.p2pController.P2PConnect(userID);
         }
 
         private void OnMessageReceived(ClientConnection source, Message msg)
@@ -177,10 +191,31 @@ namespace ESFramework.Passive
             get { return this.roomClient; }
         }
 
-        internal P2PSessionContext P2PSession
+        internal P2PControllerImpl P2PController
         {
-            get { return this.p2pSession; }
+            get { return this.p2pController; }
         }
+
+        internal ContractFormatKind ContractFormatStyle
+        {
+            get { return this.formatter.ContractFormatStyle; }
+        }
+
+        internal IContractSerializer ContractHelper
+        {
+            get { return this.formatter; }
+        }
+
+        internal int MaxMessageSize { get; set; } = 1024 * 1024;
+
+        internal IMessageDispatcher MessageDispatcher
+        {
+            get { return this.dispatcher; }
+        }
+
+        internal int SocketReceiveBuffSize { get; set; } = 8 * 1024;
+
+        internal int SocketSendBuffSize { get; set; } = 8 * 1024;
 
         bool? IChannel.Connected
         {
@@ -194,7 +229,7 @@ namespace ESFramework.Passive
 
         bool IChannel.Send(Message msg, bool post, ActionTypeOnChannelIsBusy action)
         {
-            return ((IChannel)this).SendMessage(msg, post, action);
+            return this.p2pController.SendMessage(msg.Header.DestUserID, msg, post, action) || ((IChannel)this).SendMessage(msg, post, action);
         }
 
         bool IChannel.SendMessage(Message msg, bool post, ActionTypeOnChannelIsBusy action)
@@ -210,12 +245,12 @@ namespace ESFramework.Passive
 
         bool IChannel.SendByP2PChannel(Message msg, ActionTypeOnNoP2PChannel noChannelAction, bool post, string destUserID, ActionTypeOnChannelIsBusy action)
         {
-            return false;
+            return this.p2pController.SendMessage(destUserID, msg, post, action);
         }
 
         bool IChannel.IsP2PChannelExist(string userID)
         {
-            return false;
+            return this.p2pController.IsP2PChannelExist(userID);
         }
 
         Message IChannel.QueryBlocking(Message request, int replyType)
@@ -242,6 +277,7 @@ namespace ESFramework.Passive
         public void Dispose()
         {
             this.heartBeatTimer?.Dispose();
+            this.p2pController.Dispose();
             this.passiveDispatcher.Dispose();
             this.responseManager.Dispose();
             this.tcpClient?.Close();

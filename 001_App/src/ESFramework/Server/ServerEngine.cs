@@ -7,6 +7,7 @@ using App.Connections.Monitoring;
 using App.MessageFiltering;
 using App.P2PSession.Handlers;
 using App.TcpListening;
+using App.Transport.Sessions;
 using App.UserManagement;
 using Basic.Controllers;
 using Basic.Server;
@@ -33,6 +34,7 @@ namespace ESFramework.Server
     internal class ServerEngine : IP2PNetwork, EngineDisposedArgs, IDisposable
     {
         private readonly string serverID = Guid.NewGuid().ToString();
+        private readonly int port;
         private readonly StreamContractFormatter formatter = new StreamContractFormatter();
         private readonly ConnectionListener listener;
         private readonly ConnectionMonitor monitor = new ConnectionMonitor();
@@ -40,6 +42,7 @@ namespace ESFramework.Server
         private readonly BasicController basicController = new BasicController();
         private readonly MessageDispatcher dispatcher;
         private readonly HashSet<IPEndPoint> invalidConnections = new HashSet<IPEndPoint>();
+        private IUdpClientHost udpServer;
 
         public event CbGeneric<MessageKind, Message> MessageReceived2;
         public event CbGeneric<IPEndPoint, Message> MessageSent;
@@ -49,6 +52,7 @@ namespace ESFramework.Server
 
         public ServerEngine(int port)
         {
+            this.port = port;
             this.userManager.SetEngine(this);
 
             this.basicController.MessageTypeRoom = new BasicMessageTypeRoom();
@@ -105,6 +109,22 @@ namespace ESFramework.Server
         {
             this.monitor.ResetDetection();
             this.listener.Start();
+            if (this.listener.GetIsListening())
+            {
+                this.StartUdp(this.port);
+            }
+        }
+
+        /// <summary>
+        /// 在同号的UDP端口上接收消息（如客户端询问其公网UDP端口），应答经UDP发回.
+        /// </summary>
+        internal void StartUdp(int udpPort)
+        {
+            this.udpServer = ConnectionFactory.CreateUdpClient();
+            this.udpServer.Port = udpPort;
+            this.udpServer.ContractHelper = this.formatter;
+            this.udpServer.MessageDispatcher = this.dispatcher;
+            this.udpServer.Initialize();
         }
 
         /// <summary>
@@ -228,6 +248,7 @@ namespace ESFramework.Server
         {
             this.listener.Stop();
             this.listener.Dispose();
+            this.udpServer?.Dispose();
             this.monitor.CloseAll();
             this.EngineDisposed?.Invoke(this);
         }

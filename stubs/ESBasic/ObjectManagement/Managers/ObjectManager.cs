@@ -48,6 +48,22 @@ namespace ESBasic.ObjectManagement.Managers
             }
         }
 
+        public bool Contains(TKey key)
+        {
+            lock (this.objects)
+            {
+                return this.objects.ContainsKey(key);
+            }
+        }
+
+        public Dictionary<TKey, TObject> ToDictionary()
+        {
+            lock (this.objects)
+            {
+                return new Dictionary<TKey, TObject>(this.objects);
+            }
+        }
+
         public void Remove(TKey key)
         {
             lock (this.objects)

@@ -2,15 +2,14 @@ using System;
 using ESBasic.ObjectManagement.Managers;
 using System.Collections.Generic;
 using System.Net;
-using MiLe3ot4o5WyLoW3itW;
-using m9qskq0XucPYRyDdwJ0;
+using App.Transport.Sessions;
+using ESFramework.Passive;
 using ESFramework;
 using ESFramework.Core;
 using ESFramework.Engine.Udp.EnhancedP2P;
 using ESBasic;
 using ESPlus.Application.P2PSession;
 using ESPlus.Application.P2PSession.Passive;
-using CJABoGtdm2Qmrm4U7AE;
 using P2P;
 using Serialization.Bodies;
 using App.Contracts;
@@ -31,13 +30,13 @@ namespace App.P2P.Channels
           public string myPublicIP;
           ObjectManager<string, P2PChannelState> channelManager;
           CbGeneric publicUdpPortReceived;
-          g.TransportConnection masterEngine;
+          TransportConnection masterEngine;
           bool enableChannelWhenEstablished = true;
           P2PSessionMessageTypeRoom messageTypeRoom=null;
           ESBasic.Loggers.IAgileLogger logger = new ESBasic.Loggers.EmptyAgileLogger();
           int publicUdpPort=0;
          
-          public P2PChannelManager(AgileIPE _p2PServerAddress, g.TransportConnection masterEngine, P2PSessionMessageTypeRoom room, bool _securityLogEnabled, ESBasic.Loggers.IAgileLogger logger)
+          public P2PChannelManager(AgileIPE _p2PServerAddress, TransportConnection masterEngine, P2PSessionMessageTypeRoom room, bool _securityLogEnabled, ESBasic.Loggers.IAgileLogger logger)
         {
             this.channelManager = new ObjectManager<string, P2PChannelState>();
             // Both events start with a no-op handler, so lines that invoke them directly never
@@ -60,7 +59,7 @@ namespace App.P2P.Channels
               remove { this.publicUdpPortReceived -= value; }
           }
 
-          public void SetMasterEngine(g.TransportConnection engine)
+          public void SetMasterEngine(TransportConnection engine)
           {
               this.masterEngine = engine;
           }
@@ -96,7 +95,7 @@ namespace App.P2P.Channels
               return this.publicUdpPort;
           }
 
-          public jJdh6C0G1PragKbfKN8 GetEnhancedUdpClient()
+          public ReliableUdpClient GetEnhancedUdpClient()
           {
               return udpClient.EnhancedUdpClient;
           }
@@ -113,7 +112,7 @@ namespace App.P2P.Channels
             //如果为空，说明是第一次开始
             if (udpClient == null)
             {
-                udpClient = TNkiG7PXD7rQgXPQNDT.ConnectionFactory.gsat7UXl7();
+                udpClient = ConnectionFactory.CreateUdpClient();
 
                 udpClient.ContractFormatStyle = masterEngine.ContractFormatStyle;
                 udpClient.ContractHelper = masterEngine.ContractHelper;
@@ -291,7 +290,7 @@ namespace App.P2P.Channels
             FileMessageHelper helper = (FileMessageHelper)udpClient.ContractHelper;
             P2PUdpProbeContract contract = new P2PUdpProbeContract(recAddress);
             Protocol2.Message probeMessage = helper.Serialize<P2PUdpProbeContract>(this.currentUserID, messageTypeRoom.P2PUdpProbe, contract, destUserid);
-            Protocol2.Message pipedMessage = this.masterEngine.MessageDispatcher.MessagePipe.ya7u4m6trM(probeMessage);
+            Protocol2.Message pipedMessage = this.masterEngine.MessageDispatcher.MessagePipe.FilterOutbound(probeMessage);
             udpClient.SendMessageToClient(recAddress, pipedMessage, ActionTypeOnChannelIsBusy.Continue);
         }
         

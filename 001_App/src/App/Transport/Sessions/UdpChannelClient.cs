@@ -2,17 +2,15 @@ using System;
 using System.Net;
 using ESFramework;
 using Gateways;
-using E21Ei1QPMW5fRE6WOY;
 using Transport;
-using MiLe3ot4o5WyLoW3itW;
 
 namespace App.Transport.Sessions
 {
-     class UdpChannelClient : i.UdpChannelBase, ChannelSender, EngineDisposedArgs, IDisposable, IEnhancedUdpTransport, IUdpClientHost
+     class UdpChannelClient : UdpChannelBase, ChannelSender, EngineDisposedArgs, IDisposable, IEnhancedUdpTransport, IUdpClientHost
     {
           public UdpChannelClient()
         {
-            this.cwi7fvsVS = true;
+            this.UseEnhancedUdp = true;
         }
 
           public bool ChannelIsBusy(IPEndPoint remote)
@@ -30,9 +28,9 @@ namespace App.Transport.Sessions
             // The socket is bound to a specific address only when IPAddress is set.
             if (this.IPAddress == null)
             {
-                return new UdpTransport.UdpSocketChannel(this.mpyq0JyoQ);
+                return new UdpTransport.UdpSocketChannel(this.Port);
             }
-            return new UdpTransport.UdpSocketChannel(this.IPAddress, this.mpyq0JyoQ);
+            return new UdpTransport.UdpSocketChannel(this.IPAddress, this.Port);
         }
 
           /// <summary>

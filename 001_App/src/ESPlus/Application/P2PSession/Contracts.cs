@@ -101,3 +101,23 @@ namespace ESPlus.Application.P2PSession
         public int PublicUdpPort { get; set; }
     }
 }
+
+namespace ESPlus.Application.P2PSession
+{
+    internal class P2PUdpProbeContract
+    {
+        public P2PUdpProbeContract()
+        {
+        }
+
+        public P2PUdpProbeContract(System.Net.IPEndPoint receiverIPE)
+        {
+            this.ReceiverIPE = new AgileIPE(receiverIPE);
+        }
+
+        /// <summary>
+        /// 探测所发往的地址.
+        /// </summary>
+        public AgileIPE ReceiverIPE { get; set; }
+    }
+}

@@ -25,6 +25,11 @@ namespace ESPlus.Application.P2PSession
         public int InviteUdpP2P { get { return StartKey + 7; } }
 
         /// <summary>
+        /// 经UDP直接发给另一用户的探测.
+        /// </summary>
+        public int P2PUdpProbe { get { return StartKey + 8; } }
+
+        /// <summary>
         /// 服务器的P2PMessageHandler处理的消息类型.
         /// </summary>
         public bool Contains(int messageType)
