@@ -32,9 +32,9 @@ namespace Tests
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             this.client.Connect((IPEndPoint)listener.LocalEndpoint);
-            TcpClient accepted = listener.AcceptTcpClient();
+            Socket accepted = listener.AcceptSocket();
             listener.Stop();
-            engine.OnConnectionAccepted(accepted.GetStream(), accepted.Client.RemoteEndPoint);
+            engine.OnConnectionAccepted(new NetworkStream(accepted, true), accepted.RemoteEndPoint);
 
             this.connection = new HeaderedConnection(this.client.GetStream(), this.Address, MessageHeader.HeaderSize, (c, m) => this.received.Add(m));
             Thread thread = new Thread(() => { this.connection.ReceiveMessages(this.connection.HeaderBuffer); this.received.CompleteAdding(); });
@@ -113,8 +113,8 @@ namespace Tests
                 {
                     while (true)
                     {
-                        TcpClient accepted = this.listener.AcceptTcpClient();
-                        this.Engine.OnConnectionAccepted(accepted.GetStream(), accepted.Client.RemoteEndPoint);
+                        Socket accepted = this.listener.AcceptSocket();
+                        this.Engine.OnConnectionAccepted(new NetworkStream(accepted, true), accepted.RemoteEndPoint);
                     }
                 }
                 catch (SocketException)

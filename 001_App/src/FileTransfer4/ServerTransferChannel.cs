@@ -3,8 +3,7 @@ namespace FileTransfer4;
 using ESFramework;
 using ESPlus.FileTransceiver;
 using Serialization.Bodies;
-using PackageSending;
-using OxmHn1tTwuM5SQbOg5t;
+using Transport2;
 
 /// <summary>
 /// Sends file packages as messages from curUserID. The helper serializes each package under the

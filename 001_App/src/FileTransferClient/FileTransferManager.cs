@@ -2,6 +2,10 @@ using System.Collections.Generic;
 using ESPlus.FileTransceiver;
 using ESBasic;
 using ESBasic.Loggers;
+using ESFramework;
+using ESFramework.Server;
+using FileTransfer4;
+using Serialization.Bodies;
 
 namespace FileTransferClient
 {
@@ -54,19 +58,19 @@ namespace FileTransferClient
         /// <summary>
         /// 开始初始化发送功能。【必须】
         /// 参数address：本地节点的Address。在多本地地址情况下，指定用哪个地址传送文件。
-        /// 参数sendThreadCount：发送线程数量。
+        /// 参数filePackageMessageType：传输包的消息类型。
         /// </summary>
-        public void Initialize(string address, int sendThreadCount)
+        public void Initialize(string address, int filePackageMessageType)
         {
             this.address = address;
 
             if (UsesServerChannel())
             {
-                packageSender = new ServerTransferChannel(this.address, sendThreadCount, connectionSource, fileMessageHelper);
+                packageSender = new ServerTransferChannel(this.address, filePackageMessageType, connectionSource, fileMessageHelper);
             }
             else
             {
-                packageSender = new App.FileTransfer.FilePackageSender(TextCodec.DecodeBase64Unicode("XwAwAA=="), sendThreadCount, p2pNetwork, fileMessageHelper);
+                packageSender = new App.FileTransfer.FilePackageSender(TextCodec.DecodeBase64Unicode("XwAwAA=="), filePackageMessageType, p2pNetwork, fileMessageHelper);
             }
         }
 
@@ -147,6 +151,14 @@ namespace FileTransferClient
         { }
 
         #region "传输文件"
+        /// <summary>
+        /// 登记一个待传输的项目，对方接受后以StartTransfer开始传输。
+        /// </summary>
+        public void RegisterProject(TransferingProject project)
+        {
+            this.projectManager.Add(project.ProjectID, project);
+        }
+
         public void StartTransfer(string projectID, ulong resumedPosition, string md5, ulong dataSize)
         {
             TransferingProject project = this.GetProject(projectID);

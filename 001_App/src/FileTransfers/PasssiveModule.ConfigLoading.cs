@@ -1,12 +1,12 @@
 using ESPlus.Application.FileTransfering;
 using ESFramework;
-using A5bKJBtQYSLtQrqs7Ly;
-using c;
+using ESFramework.Server;
+using Protocol2;
 
 
 namespace FileTransfers
 {
-    internal class ServerFileController : Y1Aj9rbLPH3aTGSZsyw.FileControllerBase, IBaseFileController, ESPlus.Application.FileTransfering.Server.IFileController
+    internal class ServerFileController : FileControllerBase, IBaseFileController, ESPlus.Application.FileTransfering.Server.IFileController
     {
         private IP2PNetwork messageTransceiver = null;
 

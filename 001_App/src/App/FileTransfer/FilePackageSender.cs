@@ -1,5 +1,5 @@
-using A5bKJBtQYSLtQrqs7Ly;
-using ygPhRi6kqNdB90N5yGl;
+using ESFramework.Server;
+using Serialization.Bodies;
 
 namespace App.FileTransfer
 {
@@ -17,9 +17,9 @@ namespace App.FileTransfer
             messageHelper = helper;
         }
 
-        public void SendFilePackage(string destUserID, ESPlus.FileTransceiver.FilePackage _package)
+        public void SendPackage(string destUserID, ESPlus.FileTransceiver.FilePackage _package)
         {
-            Protocol2.Message __msg = messageHelper.__ne307a271807704643c00229a<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
+            Protocol2.Message __msg = messageHelper.Serialize<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
                 _package, destUserID);
 
             regularSender.SendMessage(__msg, destUserID, ESFramework.ActionTypeOnChannelIsBusy.Continue);

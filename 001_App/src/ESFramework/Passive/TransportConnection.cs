@@ -8,12 +8,14 @@ using Callbacks;
 using ConnectionNotices;
 using CustomizeSending;
 using Dispatching2;
+using FileSizing;
 using ESBasic;
 using ESPlus.Application;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Passive;
 using ESPlus.Application.CustomizeInfo;
 using ESPlus.Application.CustomizeInfo.Passive;
+using ESPlus.Application.FileTransfering.Passive;
 using ESPlus.Application.P2PSession;
 using ESPlus.Application.P2PSession.Passive;
 using MessageDispatch;
@@ -49,6 +51,7 @@ namespace ESFramework.Passive
         private readonly CustomizeInfoReceiver customizeReceiver;
         private readonly P2PSessionContext p2pSession;
         private readonly P2PControllerImpl p2pController;
+        private readonly ClientFileController fileController;
         private TcpClient tcpClient;
         private HeaderedConnection connection;
         private Timer heartBeatTimer;
@@ -74,6 +77,8 @@ namespace ESFramework.Passive
 
             this.p2pSession = new P2PSessionContext(this, this.formatter, this.p2pTypes);
             this.p2pController = new P2PControllerImpl(this, this.p2pSession, this.p2pTypes, this.formatter);
+            this.fileController = new ClientFileController(this) { MessageHelper = this.formatter };
+            this.fileController.TransferManager.SetSendingParasProvider(new P2PChannelAdapter(this.p2pController));
 
             int[] replyTypes = { this.basicTypes.Logon, this.basicTypes.PingAck, this.basicTypes.GetMyIPE, this.basicTypes.GetUserIPE, this.basicTypes.GetAllOnlineUsers,
                 this.basicTypes.QueryOnline, this.p2pTypes.ReqUserData, this.p2pTypes.GetMyPublicIPE, this.customizeTypes.Ack, this.customizeTypes.Response };
@@ -81,7 +86,7 @@ namespace ESFramework.Passive
             {
                 this.passiveDispatcher.AddDirectType(replyType);
             }
-            this.passiveDispatcher.SetProcessors(new IMessageHandler[] { basicRouter, this.customizeReceiver, this.p2pController });
+            this.passiveDispatcher.SetProcessors(new IMessageHandler[] { basicRouter, this.customizeReceiver, this.p2pController, this.fileController });
             this.passiveDispatcher.SetResponseManager(this.responseManager);
             this.passiveDispatcher.SetTransceiver(this);
             this.dispatcher = new MessageDispatcher(new MessageProcessor { MessageSink = new ProcessorResolver(this.passiveDispatcher) }, new MessageFilter());
@@ -131,6 +136,11 @@ namespace ESFramework.Passive
             get { return this.customizeSender; }
         }
 
+        public IFileOutter FileOutter
+        {
+            get { return this.fileController; }
+        }
+
         /// <summary>
         /// 心跳间隔，默认10秒.
         /// </summary>
@@ -145,6 +155,7 @@ namespace ESFramework.Passive
             this.roomClient.SetSession(userID);
             this.customizeSender.SetChannelName(userID);
             this.p2pSession.SetSessionKey(userID);
+            this.fileController.Initialize(userID);
 
             this.tcpClient = new TcpClient();
             this.tcpClient.Connect(serverIP, port);
@@ -277,6 +288,7 @@ namespace ESFramework.Passive
         public void Dispose()
         {
             this.heartBeatTimer?.Dispose();
+            this.fileController.ClearAll();
             this.p2pController.Dispose();
             this.passiveDispatcher.Dispose();
             this.responseManager.Dispose();

@@ -15,5 +15,7 @@ namespace ESFramework.Server
         void PostMessage(Message msg, string destUserID, ActionTypeOnChannelIsBusy action);
 
         void SendMessage(Message msg, string destUserID, ActionTypeOnChannelIsBusy action);
+
+        void SendMessage(Message msg, ActionTypeOnChannelIsBusy action);
     }
 }

@@ -9,6 +9,7 @@ using App.P2PSession.Handlers;
 using App.TcpListening;
 using App.Transport.Sessions;
 using App.UserManagement;
+using FileTransfers;
 using Basic.Controllers;
 using Basic.Server;
 using ESBasic;
@@ -27,7 +28,7 @@ namespace ESFramework.Server
 {
     /// <summary>
     /// 服务器引擎：构造时建好监听器、连接监视器、消息分派管道（BasicController、P2PMessageHandler、
-    /// ServerUserRouter）与用户管理器；Initialize后处理交来的连接，Start后开始监听。
+    /// ServerFileController、ServerUserRouter）与用户管理器；Initialize后处理交来的连接，Start后开始监听。
     /// 每个连接按MessageHeader分帧接收；消息经分派后应答发回原连接，再把发送者绑定到该连接.
     /// 发给其他用户的消息按用户ID转发.
     /// </summary>
@@ -69,10 +70,14 @@ namespace ESFramework.Server
             p2pHandler.SetUserManager(this.userManager);
             p2pHandler.SetPlatformUserManager(this.userManager);
 
+            ServerFileController fileController = new ServerFileController { MessageHelper = this.formatter };
+            fileController.SetSender(this);
+            this.userManager.SomeOneDisconnected += (user, type) => fileController.OnUserOffline(user.UserID);
+
             ServerUserRouter router = new ServerUserRouter();
             router.SetSender(this);
 
-            IMessageHandler[] handlers = { this.basicController, p2pHandler, router };
+            IMessageHandler[] handlers = { this.basicController, p2pHandler, fileController, router };
             this.dispatcher = new MessageDispatcher(new MessageProcessor { MessageSink = new ProcessorResolver(handlers) }, new MessageFilter());
 
             this.listener = new ConnectionListener(port, false, null);
@@ -204,6 +209,11 @@ namespace ESFramework.Server
         public void SendMessage(Message msg, string destUserID, ActionTypeOnChannelIsBusy action)
         {
             this.SendToUser(destUserID, msg);
+        }
+
+        public void SendMessage(Message msg, ActionTypeOnChannelIsBusy action)
+        {
+            this.SendToUser(msg.Header.DestUserID, msg);
         }
 
         public void CloseOneConnection(IPEndPoint address, DisconnectedType reason)

@@ -228,7 +228,7 @@ namespace FileTransfer.Receiving
                 }
                 else if (a.PackageType == PackageType.FileTransferingPackage)
                 {
-                    this.currentFileReceiver.ReceivePackage(a);
+                    this.currentFileReceiver.HandlePackage(a);
                 }
                 else
                 {
@@ -299,7 +299,7 @@ namespace FileTransfer.Receiving
         /// <param name="type">中断类型</param>
         public void HandleDisruption(FileTransDisrupttedType type, bool sendAgent, string reFileTransID)
         {
-            this.currentFileReceiver.AbortTransfer(type, sendAgent, reFileTransID);
+            this.currentFileReceiver.HandleDisruption(type, sendAgent, reFileTransID);
         }
         #endregion
 
