@@ -102,8 +102,9 @@ namespace Tests
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 
-        public GateServer()
+        public GateServer(Serialization.Bodies.ContractFormatKind contractFormat = Serialization.Bodies.ContractFormatKind.Stream)
         {
+            this.Engine = new ServerEngine(0, contractFormat);
             this.Engine.Initialize();
             this.listener.Start();
             this.Engine.StartUdp(this.Port);
@@ -125,7 +126,7 @@ namespace Tests
             thread.Start();
         }
 
-        public ServerEngine Engine { get; } = new ServerEngine(0);
+        public ServerEngine Engine { get; private set; }
 
         public int Port
         {

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Threading;
 using ESFramework.Server;
+using Serialization.Bodies;
 
 namespace Server
 {
@@ -13,7 +14,8 @@ namespace Server
         private static void Main()
         {
             int port = int.Parse(ConfigurationManager.AppSettings["Port"]);
-            ServerEngine engine = new ServerEngine(port);
+            ContractFormatKind contractFormat = (ContractFormatKind)Enum.Parse(typeof(ContractFormatKind), ConfigurationManager.AppSettings["ContractFormat"]);
+            ServerEngine engine = new ServerEngine(port, contractFormat);
             engine.Initialize();
             engine.Start();
             Console.WriteLine("Server on port {0}: {1}", port, engine.IsListening ? "listening" : "not listening (licence refused, see the log beside Server.exe)");

@@ -1,6 +1,8 @@
 using System.Net;
+using App.Networking;
+using App.P2P.Messages;
+using Envelopes;
 using Messaging;
-using h8ZgvTPeL9xgQ5swqkH;
 
 namespace ChannelValidation
 {
@@ -8,13 +10,13 @@ namespace ChannelValidation
     /// First check on incoming datagrams: null, size limit, text format, then resolving the message
     /// format.
     /// </summary>
-    class DatagramValidator : w99T7KttMSTID9P2uaF.MessageHandler
+    class DatagramValidator : MessageHandler
     {
-        uiWLbfPJkAthG0ARuar.ContractDescriptor descriptor;
+        ContractDescriptor descriptor;
         int maxMessageSize = 1024;
         string appServerID = "";
 
-        public DatagramValidator(uiWLbfPJkAthG0ARuar.ContractDescriptor helper, int _maxMessageSize, string appServerID)
+        public DatagramValidator(ContractDescriptor helper, int _maxMessageSize, string appServerID)
         {
             this.descriptor = helper;
             this.maxMessageSize = _maxMessageSize;
@@ -35,20 +37,20 @@ namespace ChannelValidation
             // Oversize data is rejected before decoding, so the limit also bounds decoding work.
             if (data.Length > this.maxMessageSize)
             {
-                return new AddressedMessage(endPoint, MessageModel.ParseStatus.TLU0CQVI4);
+                return new AddressedMessage(endPoint, MessageModel.ParseStatus.MessageTooLong);
             }
-            string text = this.descriptor.wuOupFQUJ9(data, 0, data.Length);
-                      if (!this.descriptor.tNEuvhMBsx(text))
+            string text = this.descriptor.GetString(data, 0, data.Length);
+                      if (!this.descriptor.Check(text))
             {
-                return new AddressedMessage(endPoint, MessageModel.ParseStatus.gqhbC4EQc);
+                return new AddressedMessage(endPoint, MessageModel.ParseStatus.WrongContractFormat);
             }
-            ai.MessageFormat format = this.descriptor.lWFu905Rc6(text);
+            MessageFormat format = this.descriptor.DeserializeMessage(text);
 
             // A null format still returns an AddressedMessage carrying a failure status instead of
             // throwing.
             if (format == null)
             {
-                return new AddressedMessage(endPoint, MessageModel.ParseStatus.gsat7UXl7);
+                return new AddressedMessage(endPoint, MessageModel.ParseStatus.WrongMessage);
             }
             else
             {

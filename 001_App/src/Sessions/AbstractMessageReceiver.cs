@@ -1,7 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using App.Networking;
+using App.P2P.Messages;
 using ESBasic;
+using Envelopes;
 using MessageHeaders;
 using Messages;
 using Protocol2;
@@ -42,6 +45,35 @@ namespace Sessions
                     }
                     this.messageReceived(this, new ContractPacket(header, body, 0, this.UserAddress));
                     this.FirstMessageReceived = true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 按descriptor读出文本契约，读到连接断开或契约无法解析为止.
+        /// </summary>
+        public void ReceiveContracts(ContractDescriptor descriptor, int maxMessageSize)
+        {
+            MessageReader reader = new MessageReader(new DelimitedStreamReader(this.NetStream, maxMessageSize, descriptor.EndToken, descriptor), this.UserAddress, null);
+            try
+            {
+                int count;
+                while ((count = this.NetStream.Read(reader.Buffer, reader.BasePosition, reader.Capacity)) > 0)
+                {
+                    reader.Update(count);
+                    for (string contract = reader.NextContract(); contract != null; contract = reader.NextContract())
+                    {
+                        MessageFormat format = descriptor.Check(contract) ? descriptor.DeserializeMessage(contract) : null;
+                        if (format == null)
+                        {
+                            return;
+                        }
+                        this.messageReceived(this, new ParsedMessage(format, contract, this.UserAddress));
+                        this.FirstMessageReceived = true;
+                    }
                 }
             }
             catch (Exception)

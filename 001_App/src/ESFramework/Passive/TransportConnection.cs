@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using App.MessageFiltering;
+using App.Networking;
 using Basic.Controllers;
 using Callbacks;
 using ConnectionNotices;
@@ -10,6 +11,7 @@ using CustomizeSending;
 using Dispatching2;
 using FileSizing;
 using ESBasic;
+using ESBasic.Loggers;
 using ESPlus.Application;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Passive;
@@ -39,7 +41,7 @@ namespace ESFramework.Passive
     /// </summary>
     public class TransportConnection : IChannel, IDisposable
     {
-        private readonly StreamContractFormatter formatter = new StreamContractFormatter();
+        private readonly ContractFormatterBase formatter;
         private readonly BasicMessageTypeRoom basicTypes = new BasicMessageTypeRoom();
         private readonly CustomizeMessageTypeRoom customizeTypes = new CustomizeMessageTypeRoom();
         private readonly P2PSessionMessageTypeRoom p2pTypes = new P2PSessionMessageTypeRoom();
@@ -53,12 +55,27 @@ namespace ESFramework.Passive
         private readonly P2PControllerImpl p2pController;
         private readonly ClientFileController fileController;
         private TcpClient tcpClient;
-        private HeaderedConnection connection;
         private Timer heartBeatTimer;
         private bool? connected;
 
+        /// <summary>
+        /// 与服务器之间的网络流.
+        /// </summary>
+        protected NetworkStream socket;
+
+        /// <summary>
+        /// 服务器的地址，即收到的消息的来源.
+        /// </summary>
+        protected IPEndPoint _receiveBuffer;
+
+        protected IAgileLogger log = new EmptyAgileLogger();
+
+        /// <summary>
+        /// 按ContractFormatStyle建立契约格式：二进制为StreamContractFormatter，文本为ContractDescriptor.
+        /// </summary>
         public TransportConnection()
         {
+            this.formatter = this.ContractFormatStyle == ContractFormatKind.NonFormat ? (ContractFormatterBase)new ContractDescriptor() : new StreamContractFormatter();
             this.roomClient.SetMessageTypes(this.basicTypes);
             this.roomClient.SetTransport(this.formatter);
             this.roomClient.SetChannel(this);
@@ -159,16 +176,11 @@ namespace ESFramework.Passive
 
             this.tcpClient = new TcpClient();
             this.tcpClient.Connect(serverIP, port);
-            this.connection = new HeaderedConnection(this.tcpClient.GetStream(), (IPEndPoint)this.tcpClient.Client.RemoteEndPoint, MessageHeader.HeaderSize, this.OnMessageReceived);
+            this.socket = this.tcpClient.GetStream();
+            this._receiveBuffer = (IPEndPoint)this.tcpClient.Client.RemoteEndPoint;
             this.connected = true;
             this.passiveDispatcher.Start2();
-            Thread thread = new Thread(delegate ()
-            {
-                this.connection.ReceiveMessages(this.connection.HeaderBuffer);
-                this.connected = false;
-            });
-            thread.IsBackground = true;
-            thread.Start();
+            this.StartReceive();
 
             LogonResult result = this.roomClient.Logon(userID, password).LogonResult;
             if (result == LogonResult.Succeed)
@@ -188,14 +200,73 @@ namespace ESFramework.Passive
             this.p2pController.P2PConnect(userID);
         }
 
-        private void OnMessageReceived(ClientConnection source, Message msg)
+        /// <summary>
+        /// 契约的格式；文本契约的引擎（MessageReceiver）覆盖之.
+        /// </summary>
+        public virtual ContractFormatKind ContractFormatStyle
+        {
+            get { return ContractFormatKind.Stream; }
+        }
+
+        /// <summary>
+        /// 在自己的线程上按MessageHeader分帧接收，直到连接断开.
+        /// </summary>
+        protected virtual void StartReceive()
+        {
+            HeaderedConnection connection = new HeaderedConnection(this.socket, this._receiveBuffer, MessageHeader.HeaderSize, (source, msg) => this.HandleMessage(msg));
+            Thread thread = new Thread(delegate ()
+            {
+                connection.ReceiveMessages(connection.HeaderBuffer);
+                this.OnSessionCloseInCatch(this.socket, true);
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// 收到的消息经消息管道交给处理器，应答发回服务器.
+        /// </summary>
+        internal void HandleMessage(Message msg)
         {
             Message response = this.dispatcher.Process(msg);
             if (response != null)
             {
-                source.Send(response.ToStream());
+                this.Write(response.ToStream());
             }
         }
+
+        private void Write(byte[] data)
+        {
+            try
+            {
+                lock (this.socket)
+                {
+                    this.socket.Write(data, 0, data.Length);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 会话结束：关闭网络流；peerClosed表示由对方或网络结束.
+        /// </summary>
+        protected void OnSessionCloseInCatch(NetworkStream stream, bool peerClosed)
+        {
+            this.connected = false;
+            stream.Close();
+        }
+
+        /// <summary>
+        /// 因收到无法解析的契约而结束会话.
+        /// </summary>
+        private protected void OnSessionClose(IPEndPoint serverAddress, MessageModel.ParseStatus status)
+        {
+            this.log.Log("", status.ToString(), serverAddress.ToString(), ErrorLevel.Standard);
+        }
+
+        internal bool Disposed { get; private set; }
 
         internal RoomClient RoomClient
         {
@@ -205,11 +276,6 @@ namespace ESFramework.Passive
         internal P2PControllerImpl P2PController
         {
             get { return this.p2pController; }
-        }
-
-        internal ContractFormatKind ContractFormatStyle
-        {
-            get { return this.formatter.ContractFormatStyle; }
         }
 
         internal IContractSerializer ContractHelper
@@ -250,7 +316,7 @@ namespace ESFramework.Passive
             {
                 return false;
             }
-            this.connection.Send(piped.ToStream());
+            this.Write(piped.ToStream());
             return true;
         }
 
@@ -293,6 +359,7 @@ namespace ESFramework.Passive
             this.passiveDispatcher.Dispose();
             this.responseManager.Dispose();
             this.tcpClient?.Close();
+            this.Disposed = true;
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using App.Connections.Monitoring;
 using App.MessageFiltering;
+using App.Networking;
 using App.P2PSession.Handlers;
 using App.TcpListening;
 using App.Transport.Sessions;
@@ -21,6 +22,7 @@ using Messages.Dispatch;
 using Net.Connections;
 using ProcessorCache;
 using Protocol2;
+using Serialization.Bodies;
 using ServerRouting;
 using Sessions;
 
@@ -36,7 +38,8 @@ namespace ESFramework.Server
     {
         private readonly string serverID = Guid.NewGuid().ToString();
         private readonly int port;
-        private readonly StreamContractFormatter formatter = new StreamContractFormatter();
+        private const int MaxMessageSize = 1024 * 1024;
+        private readonly ContractFormatterBase formatter;
         private readonly ConnectionListener listener;
         private readonly ConnectionMonitor monitor = new ConnectionMonitor();
         private readonly UserSessionManager userManager = new UserSessionManager();
@@ -51,9 +54,13 @@ namespace ESFramework.Server
         public event CbGeneric<IPEndPoint, DisconnectedType> SomeOneDisconnected;
         public event CbGeneric<IPEndPoint, string, ClientType> ConnectionBound;
 
-        public ServerEngine(int port)
+        /// <summary>
+        /// contractFormat为NonFormat时以文本契约（ContractDescriptor）收发，否则以二进制契约.
+        /// </summary>
+        public ServerEngine(int port, ContractFormatKind contractFormat = ContractFormatKind.Stream)
         {
             this.port = port;
+            this.formatter = contractFormat == ContractFormatKind.NonFormat ? (ContractFormatterBase)new ContractDescriptor() : new StreamContractFormatter();
             this.userManager.SetEngine(this);
 
             this.basicController.MessageTypeRoom = new BasicMessageTypeRoom();
@@ -128,6 +135,8 @@ namespace ESFramework.Server
             this.udpServer = ConnectionFactory.CreateUdpClient();
             this.udpServer.Port = udpPort;
             this.udpServer.ContractHelper = this.formatter;
+            this.udpServer.ContractFormatStyle = this.formatter.ContractFormatStyle;
+            this.udpServer.MaxMessageSize = MaxMessageSize;
             this.udpServer.MessageDispatcher = this.dispatcher;
             this.udpServer.Initialize();
         }
@@ -141,7 +150,14 @@ namespace ESFramework.Server
             this.monitor.AddConnection(connection);
             Thread thread = new Thread(delegate ()
             {
-                connection.ReceiveMessages(connection.HeaderBuffer);
+                if (this.formatter is ContractDescriptor)
+                {
+                    connection.ReceiveContracts((ContractDescriptor)this.formatter, MaxMessageSize);
+                }
+                else
+                {
+                    connection.ReceiveMessages(connection.HeaderBuffer);
+                }
                 this.Disconnect(connection, DisconnectedType.NetworkInterrupted);
             });
             thread.IsBackground = true;

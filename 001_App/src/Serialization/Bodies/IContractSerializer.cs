@@ -3,7 +3,7 @@ namespace Serialization.Bodies
     /// <summary>
     /// 消息契约的格式.
     /// </summary>
-    internal enum ContractFormatKind
+    public enum ContractFormatKind
     {
         /// <summary>
         /// 二进制：定长消息头加消息体.

@@ -4,11 +4,16 @@ using System.Net.Sockets;
 
 using ESBasic.Loggers;
 
+using App.Encoding;
 using App.Networking;
+using App.P2P.Messages;
+using Envelopes;
+using ESFramework.Passive;
+using Serialization.Bodies;
 
 namespace App.Transport.Receiving
 {
-    class MessageReceiver : Runtime2.Config
+    class MessageReceiver : TransportConnection
     {
         ContractDescriptor formater;
         MessageReader _receiveHelper;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Threading;
+using App.Networking;
+using ChannelValidation;
 using ESBasic;
 using ESBasic.Loggers;
 using ESFramework;
@@ -16,7 +18,8 @@ using UdpTransport;
 namespace App.Transport.Sessions
 {
     /// <summary>
-    /// UDP上收发消息：Initialize绑定套接字（UseEnhancedUdp时其上建可靠UDP）。收到的消息在自己的线程上
+    /// UDP上收发消息：Initialize绑定套接字（UseEnhancedUdp时其上建可靠UDP）。收到的数据报按契约格式解析
+    /// （文本契约经DatagramValidator），消息在自己的线程上
     /// 依次引发MessageReceived，并在接收线程上经MessageDispatcher处理，应答发回来源.
     /// </summary>
     internal abstract class UdpChannelBase : IDisposable
@@ -77,12 +80,20 @@ namespace App.Transport.Sessions
 
         private void OnDataReceived(byte[] data, IPEndPoint remote)
         {
-            MessageHeader header = MessageHeader.FromStream(data, 0);
-            if (header == null)
+            Message msg;
+            if (this.ContractFormatStyle == ContractFormatKind.NonFormat)
+            {
+                msg = new DatagramValidator((ContractDescriptor)this.ContractHelper, this.MaxMessageSize, "").ValidateDatagram(remote, data)?.Message;
+            }
+            else
+            {
+                MessageHeader header = MessageHeader.FromStream(data, 0);
+                msg = header == null ? null : new ContractPacket(header, data, header.HeaderLength, remote);
+            }
+            if (msg == null)
             {
                 return;
             }
-            Message msg = new ContractPacket(header, data, header.HeaderLength, remote);
             this.receivedMessages.Add(msg);
             Message response = this.MessageDispatcher?.Process(msg);
             if (response != null)
