@@ -15,13 +15,9 @@ using ESFramework.Demos.Client;
 using ESFramework.Demos.Core;
 using ESFramework;
 using ESBasic.Helpers;
-using ESFramework.Server.Demos;
-using UsAlFu;
-using SelEvent;
 using System.Runtime.InteropServices;
 using USqlist;
 using System.Threading;
-using ESFramework.Server.Demos.Controllers;
 using SelfTol;
 using _Image;
 using System.Drawing.Drawing2D;
@@ -80,6 +76,19 @@ namespace SelSayChat
         private sayimage sayImage;
         private ICustomizeOutter pluginhost;
 
+
+        /// <summary>
+        /// 与一个用户的聊天窗口：消息经pluginhost发送，聊天记录存于sqliteHelper；Tools.IFENTER决定按Enter是否发送.
+        /// </summary>
+        public CMain(ICustomizeOutter pluginhost, SQLiteDBHelper sqliteHelper)
+        {
+            this.InitializeComponent();
+            this.pluginhost = pluginhost;
+            this.sqliteHelper = sqliteHelper;
+            this.sayImage = new sayimage();
+            this.textChatControl.ButtonClick += this.ChatTool_ButtonClick;
+            this.AcceptButton = Tools.IFENTER ? this.sendButton : null;
+        }
 
 #region 委托
         public delegate void MyControlEventHandler(object sender, Tool.Event.MyControlEventArgs args);

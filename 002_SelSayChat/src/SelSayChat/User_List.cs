@@ -10,6 +10,12 @@ namespace SelSayChat
 {
 	public class User_List : UserControl
 	{
+		public User_List()
+		{
+			this.InitializeComponent();
+			this.RS = new global::_Image.sayimage();
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && this.components != null)
