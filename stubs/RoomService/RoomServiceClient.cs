@@ -30,7 +30,7 @@ namespace RoomService
                     this.Write("users.txt", names.Select((n, i) => $"{i + 1}|{n}|headimg/{i + 1}.jpg|xiaoerImg/{i + 1}.jpg"));
                     this.Write("rooms.txt", new[] { "1|alice|公开" });
                     this.Write("members.txt", names.Select(n => "1|" + n));
-                    this.Write("admins.txt", new[] { "1|bob" });
+                    this.Write("admins.txt", new[] { "1|alice", "1|bob" });
                 }
                 return 0;
             });

@@ -87,6 +87,7 @@ namespace SelSayChat
             this.sqliteHelper = sqliteHelper;
             this.sayImage = new sayimage();
             this.textChatControl.ButtonClick += this.ChatTool_ButtonClick;
+            this.textChatControl.SendButton = this.sendButton;
             this.AcceptButton = Tools.IFENTER ? this.sendButton : null;
         }
 
@@ -452,7 +453,7 @@ namespace SelSayChat
                 string ssss = "";
                 if (shit.ContainsForeignObject)
                 {
-                    ssss = shit.Text;
+                    ssss = shit.Rtf;
                 }
                 else
                 {
@@ -529,7 +530,7 @@ namespace SelSayChat
                 string ssss = "";
                 if (shit.ContainsForeignObject)
                 {
-                    ssss = shit.Text;
+                    ssss = shit.Rtf;
                 }
                 else
                 {
@@ -547,7 +548,7 @@ namespace SelSayChat
                     new SQLiteParameter("@sTime", DateTime.Now.ToString()),
                     new SQLiteParameter("@Message", ssss.Replace("\r\n", "dddddddd")),
                     new SQLiteParameter("@IsRich", shit.ContainsForeignObject.ToString().ToLower()),
-                    new SQLiteParameter("@sUsErId", USERNAME),
+                    new SQLiteParameter("@sUsErId", SelfTol.Tools.USER_NAME),
                     new SQLiteParameter("@LocalId", SelfTol.Tools.User_ID),
                     new SQLiteParameter("@iTime", DateTime.Now.ToString()),
                     new SQLiteParameter("@iTiCk", DateTime.Now.Ticks.ToString())

@@ -50,16 +50,16 @@ namespace SelSayChat
 			this.person_Info1.Name = "person_Info1";
 			this.person_Info1.Size = new global::System.Drawing.Size(124, 22);
 			this.person_Info1.Text = "传送消息";
-			this.person_Info1.Visible = false;
+			this.person_Info1.Visible = true;
 			this.person_Info1.Click += new global::System.EventHandler(this.ctms_ExitHome_Click);
 			this.mng_Admin.Name = "mng_Admin";
 			this.mng_Admin.Size = new global::System.Drawing.Size(124, 22);
-			this.mng_Admin.Text = "设为管理员";
+			this.mng_Admin.Text = "踢出房间";
 			this.mng_Admin.Visible = false;
 			this.mng_Admin.Click += new global::System.EventHandler(this.call_privateChat_event);
 			this.ctms_AddHome.Name = "ctms_AddHome";
 			this.ctms_AddHome.Size = new global::System.Drawing.Size(124, 22);
-			this.ctms_AddHome.Text = "踢出房间";
+			this.ctms_AddHome.Text = "设为管理员";
 			this.ctms_AddHome.Visible = false;
 			this.ctms_AddHome.Click += new global::System.EventHandler(this.ctms_M_Admin_Click);
 			this.cmts_DelAdmin.Name = "cmts_DelAdmin";
@@ -448,9 +448,9 @@ namespace SelSayChat
 		{
 			try
 			{
-				// The action proceeds only when PersonalMsg is non-empty. The label is set before
-				// the service call and is not restored if the call fails.
-				if (!this.chatListBoxMain.SelectSubItem.PersonalMsg.Equals(""))
+				// The action proceeds only for a user who is not yet an admin. The label is set
+				// before the service call and is not restored if the call fails.
+				if (this.chatListBoxMain.SelectSubItem.PersonalMsg.Equals(""))
 				{
 					this.chatListBoxMain.SelectSubItem.PersonalMsg = "管理员";
 					string displayName = this.chatListBoxMain.SelectSubItem.DisplayName;

@@ -13,13 +13,15 @@ namespace ESBasic.Widget
         /// </summary>
         public void AppendRichText(string text, Font font, SortedArray<int, uint> emotions, Color color)
         {
-            this.Select(this.TextLength, 0);
+            int start = this.TextLength;
+            this.AppendText(text);
+            this.Select(start, text.Length);
             this.SelectionColor = color;
             if (font != null)
             {
                 this.SelectionFont = font;
             }
-            this.SelectedText = text;
+            this.Select(this.TextLength, 0);
         }
 
         public void AppendRtf(string rtf)

@@ -54,7 +54,7 @@ namespace ESFramework.Demos.Client
             try
             {
                 List<Image> list = new List<Image>();
-                string str = AppDomain.CurrentDomain.BaseDirectory + "Emotion\\";
+                string str = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Emotion") + System.IO.Path.DirectorySeparatorChar;
                 // Files 1.gif to 135.gif must all exist. One missing or unreadable file throws,
                 // the empty catch swallows it, and the board is never initialized.
                 for (int i = 1; i <= 135; i++)

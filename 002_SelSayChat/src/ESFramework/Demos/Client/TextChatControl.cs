@@ -26,6 +26,7 @@ namespace ESFramework.Demos.Client
             this.chatBox.BackColor = Color.White;
             this.inputBox.Dock = DockStyle.Bottom;
             this.inputBox.Height = 90;
+            this.inputBox.KeyDown += this.InputBox_KeyDown;
             this.toolStrip.Dock = DockStyle.Bottom;
             this.toolStrip.GripStyle = ToolStripGripStyle.Hidden;
             this.toolStrip.Items.Add("表情", null, this.FaceButton_Click);
@@ -40,6 +41,20 @@ namespace ESFramework.Demos.Client
         /// 工具栏的抖动（Result为"抖动"）与记录（"记录"）.
         /// </summary>
         public event EventHandler<Tool.Event.MyControlEventArgs> ButtonClick;
+
+        /// <summary>
+        /// 发送按钮：SelfTol.Tools.IFENTER为true时按Enter发送，为false时按Ctrl+Enter发送.
+        /// </summary>
+        public IButtonControl SendButton { get; set; }
+
+        private void InputBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter && e.Control != SelfTol.Tools.IFENTER && this.SendButton != null)
+            {
+                e.SuppressKeyPress = true;
+                this.SendButton.PerformClick();
+            }
+        }
 
         public void Initialize(string currentUserID, string friendName, string extra)
         {
@@ -65,7 +80,7 @@ namespace ESFramework.Demos.Client
             {
                 this.emotionForm.JiaZaiMouse();
             }
-            catch (DllNotFoundException)
+            catch (TypeLoadException)
             {
                 // The global mouse hook exists only on Windows; elsewhere the picker hides when it loses focus.
             }
