@@ -268,11 +268,6 @@ namespace ESFramework.Passive
 
         internal bool Disposed { get; private set; }
 
-        internal RoomClient RoomClient
-        {
-            get { return this.roomClient; }
-        }
-
         internal P2PControllerImpl P2PController
         {
             get { return this.p2pController; }
