@@ -112,7 +112,6 @@ namespace SelSayChat
 
         private void OnInformation(Information info)
         {
-            string name = Encoding.UTF8.GetString(info.Content);
             switch (info.InformationType)
             {
                 case TextChatType:
@@ -122,10 +121,10 @@ namespace SelSayChat
                     this.GetChat(info.FromUserID, null).ZhenDong();
                     break;
                 case AdminAddedType:
-                    this.userList.OnAdminUser(new ArrayList { name });
+                    this.userList.OnAdminUser(new ArrayList { Encoding.UTF8.GetString(info.Content) });
                     break;
                 case AdminRemovedType:
-                    this.userList.OnDeleteAdminUser(new ArrayList { name });
+                    this.userList.OnDeleteAdminUser(new ArrayList { Encoding.UTF8.GetString(info.Content) });
                     break;
             }
         }

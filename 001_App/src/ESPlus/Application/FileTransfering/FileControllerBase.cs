@@ -43,9 +43,13 @@ namespace ESPlus.Application.FileTransfering
                     string projectID = this.MessageHelper.DeserializeBody<FileTransRequestContract>(msg).ProjectID;
                     this.projectParties[projectID] = new[] { msg.Header.UserID, msg.Header.DestUserID };
                 }
-                else if (messageType == this.MessageTypeRoom.FileTransRespond && !this.MessageHelper.DeserializeBody<FileTransRespondContract>(msg).Accepted)
+                else if (messageType == this.MessageTypeRoom.FileTransRespond)
                 {
-                    this.projectParties.Remove(this.MessageHelper.DeserializeBody<FileTransRespondContract>(msg).ProjectID);
+                    FileTransRespondContract respond = this.MessageHelper.DeserializeBody<FileTransRespondContract>(msg);
+                    if (!respond.Accepted)
+                    {
+                        this.projectParties.Remove(respond.ProjectID);
+                    }
                 }
                 else if (messageType == this.MessageTypeRoom.FileTransDisruptted)
                 {

@@ -101,19 +101,20 @@ namespace ESFramework.Demos.Client
             {
                 return null;
             }
+            string text = this.inputBox.Text;
             SortedArray<int, uint> emotions = new SortedArray<int, uint>();
             bool hasEmotion = false;
-            for (int start = this.inputBox.Text.IndexOf("[/"); start >= 0; start = this.inputBox.Text.IndexOf("[/", start + 2))
+            for (int start = text.IndexOf("[/"); start >= 0; start = text.IndexOf("[/", start + 2))
             {
-                int end = this.inputBox.Text.IndexOf(']', start);
+                int end = text.IndexOf(']', start);
                 uint index;
-                if (end > start && uint.TryParse(this.inputBox.Text.Substring(start + 2, end - start - 2), out index))
+                if (end > start && uint.TryParse(text.Substring(start + 2, end - start - 2), out index))
                 {
                     emotions.Add(start, index);
                     hasEmotion = true;
                 }
             }
-            TextChatContract contract = new TextChatContract(this.inputBox.Text, hasEmotion, emotions, this.inputBox.Font, this.inputBox.ForeColor);
+            TextChatContract contract = new TextChatContract(text, hasEmotion, emotions, this.inputBox.Font, this.inputBox.ForeColor);
             contract.Rtf = this.inputBox.Rtf;
             this.AppendMessage(this.currentUserID, contract, Color.SeaGreen);
             this.inputBox.Clear();

@@ -174,13 +174,14 @@ namespace ESPlus.Application.FileTransfering.Passive
             else if (messageType == this.MessageTypeRoom.FileTransRespond)
             {
                 FileTransRespondContract respond = this.MessageHelper.DeserializeBody<FileTransRespondContract>(msg);
+                TransferingProject project = this.transferManager.GetProject(respond.ProjectID);
                 if (!respond.Accepted)
                 {
                     this.transferManager.DisruptTransfer(respond.ProjectID, FileTransDisrupttedType.DestRejected, null);
                 }
-                else if (this.transferManager.GetProject(respond.ProjectID) != null)
+                else if (project != null)
                 {
-                    this.transferManager.StartTransfer(respond.ProjectID, respond.ResumedPosition, null, this.transferManager.GetProject(respond.ProjectID).TotalSize);
+                    this.transferManager.StartTransfer(respond.ProjectID, respond.ResumedPosition, null, project.TotalSize);
                 }
             }
             else if (messageType == this.MessageTypeRoom.FilePackage)
