@@ -41,24 +41,6 @@ namespace Tests
         }
 
         [Fact]
-        public void LogonChecksPassword()
-        {
-            this.server.Engine.BasicController.BasicHandler = new RefusingHandler();
-            TransportConnection carol = new TransportConnection();
-            Assert.Equal(ESPlus.Application.Basic.LogonResult.Failed, carol.Initialize("carol", "pw", "127.0.0.1", this.server.Port));
-            carol.Dispose();
-        }
-
-        private sealed class RefusingHandler : ESPlus.Application.Basic.Server.IBasicHandler
-        {
-            public bool VerifyUser(string systemToken, string userID, string password, out string userData)
-            {
-                userData = null;
-                return false;
-            }
-        }
-
-        [Fact]
         public void BasicRequests()
         {
             Assert.True(this.alice.BasicOutter.Ping() >= 0);

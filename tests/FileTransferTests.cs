@@ -121,11 +121,14 @@ namespace Tests
         }
 
         [Fact]
-        public void RefusingEndsSendersProject()
+        public void RefusedOrOfflineReceiverEndsSendersProject()
         {
             string projectID = this.alice.FileOutter.BeginSendFile("bob", this.MakeFile(Path.Combine(this.root, "no.bin"), 10));
             Assert.Equal("alice " + FileTransDisrupttedType.DestRejected, this.Next());
             Assert.Null(((ESPlus.Application.FileTransfering.Passive.ClientFileController)this.alice.FileOutter).TransferManager.GetProject(projectID));
+
+            this.alice.FileOutter.BeginSendFile("nobody", this.MakeFile(Path.Combine(this.root, "none.bin"), 10));
+            Assert.Equal("alice " + FileTransDisrupttedType.DestOffline, this.Next());
         }
 
         [Fact]

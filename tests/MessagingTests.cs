@@ -107,15 +107,15 @@ namespace Tests
         public void RequestReachesPickedHandlerAndReplyComesBack()
         {
             MessageDispatcher dispatcher = this.CreateDispatcher(new MessageFilter());
-            Message request = this.formatter.Serialize("alice", 2, new RequestContract { Text = "hi" }, "_0", 17);
+            Message request = this.formatter.Serialize("alice", 2, new RequestContract { Text = "hi" }, TestClient.ServerID, 17);
 
             Message reply = dispatcher.Process(request);
 
             Assert.Equal("two:hi", this.formatter.DeserializeBody<RequestContract>(reply).Text);
-            Assert.Equal("_0", reply.Header.UserID);
+            Assert.Equal(TestClient.ServerID, reply.Header.UserID);
             Assert.Equal("alice", reply.Header.DestUserID);
             Assert.Equal(17, reply.Header.MessageID);
-            Assert.Null(dispatcher.Process(this.formatter.Serialize("alice", 3, new RequestContract(), "_0")));
+            Assert.Null(dispatcher.Process(this.formatter.Serialize("alice", 3, new RequestContract(), TestClient.ServerID)));
         }
 
         [Fact]
@@ -125,7 +125,7 @@ namespace Tests
             MessageFilter filter = new MessageFilter { InnerMessageSpy = new RefusingSpy(true, false) };
             filter.MessageForbidden += forbidden.Add;
             MessageDispatcher dispatcher = this.CreateDispatcher(filter);
-            Message request = this.formatter.Serialize("alice", 1, new RequestContract { Text = "x" }, "_0");
+            Message request = this.formatter.Serialize("alice", 1, new RequestContract { Text = "x" }, TestClient.ServerID);
 
             Assert.Null(dispatcher.Process(request));
             Assert.Equal(new[] { request }, forbidden);

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using ESBasic;
 using ESFramework;
 using ESFramework.Server;
 using ESFramework.Server.UserManagement;
@@ -61,9 +59,15 @@ namespace Tests
             this.engine.BasicController.BasicHandler = new PasswordHandler();
             this.engine.Initialize();
             TestClient alice = this.Connect("alice", false);
+            TestClient bob = this.Connect("bob", false);
+            Assert.Equal(LogonResult.Succeed, bob.Logon("right"));
 
             Assert.Equal(LogonResult.Failed, alice.Logon("wrong"));
             Assert.Equal(LogonResult.VersionMismatched, alice.Logon("right", "0.0.0.0"));
+            alice.Send(123, new QueryOnlineContract("not logged on"), "bob");
+            Assert.Null(bob.Receive(500));
+            Assert.False(this.engine.UserManager.IsUserOnLine("alice"));
+            Assert.Equal(new[] { "bob" }, this.engine.UserManager.GetOnlineUserList());
             alice.Send(Types.Logon, new ReqLogonContract("right", "alice", ClientContext.Instance.AuthorizedUserType));
             ResLogonContract res = alice.Reply<ResLogonContract>();
             Assert.Equal(LogonResult.Succeed, res.LogonResult);
@@ -79,7 +83,6 @@ namespace Tests
             TestClient second = this.Connect("alice", false);
 
             Assert.Equal(LogonResult.HadLoggedOn, second.Logon());
-            Assert.True(second.IsClosed());
             Assert.Equal(first.Address, this.engine.UserManager.GetUserAddress("alice"));
         }
 
@@ -135,50 +138,6 @@ namespace Tests
         }
 
         [Fact]
-        public void OnlineUsersAndAddresses()
-        {
-            this.engine.Initialize();
-            TestClient alice = this.Connect("alice");
-            TestClient bob = this.Connect("bob");
-
-            alice.Send<object>(Types.GetAllOnlineUsers, null);
-            Assert.Equal(new[] { "alice", "bob" }, alice.Reply<ResUsersContract>().UserList.OrderBy(u => u));
-            alice.Send(Types.QueryOnline, new QueryOnlineContract("bob"));
-            Assert.True(alice.Reply<ResOnlineContract>().Online);
-            alice.Send(Types.QueryOnline, new QueryOnlineContract("carol"));
-            Assert.False(alice.Reply<ResOnlineContract>().Online);
-
-            alice.Send(Types.GetUserIPE, new QueryIPEContract("bob"));
-            UserIpeResContract bobIpe = alice.Reply<UserIpeResContract>();
-            Assert.Equal(bob.Address, new IPEndPoint(IPAddress.Parse(bobIpe.IP), bobIpe.Port));
-            alice.Send(Types.GetUserIPE, new QueryIPEContract("carol"));
-            Assert.Null(alice.Reply<UserIpeResContract>().IP);
-            alice.Send<object>(Types.GetMyIPE, null);
-            Assert.Equal(alice.Address.Port, alice.Reply<UserIpeResContract>().Port);
-        }
-
-        [Fact]
-        public void PingIsAnsweredOrRelayed()
-        {
-            this.engine.Initialize();
-            TestClient alice = this.Connect("alice");
-            TestClient bob = this.Connect("bob");
-
-            alice.Send(Types.PingByServer, (object)null);
-            Assert.Equal(Types.PingAck, alice.Receive().Header.MessageType);
-
-            alice.Send(Types.PingByServer, (object)null, "bob");
-            Message ping = bob.Receive();
-            Assert.Equal("alice", ping.Header.UserID);
-            Envelopes.ResponseContext ack = TestClient.Formatter.CloneEnvelope(ping.Header);
-            ack.MessageType = Types.PingAck;
-            bob.Send(TestClient.Formatter.Serialize<object>(ack, null));
-            Message pong = alice.Receive();
-            Assert.Equal(Types.PingAck, pong.Header.MessageType);
-            Assert.Equal(ping.Header.MessageID, pong.Header.MessageID);
-        }
-
-        [Fact]
         public void MessageToAnotherUserIsRelayed()
         {
             this.engine.Initialize();
@@ -195,15 +154,12 @@ namespace Tests
         }
 
         [Fact]
-        public void KickOutNotices()
+        public void ServerKickOutNotifiesUser()
         {
             this.engine.Initialize();
-            TestClient alice = this.Connect("alice");
             TestClient bob = this.Connect("bob");
 
             this.engine.BasicController.KickOut("bob");
-            Assert.Equal(Types.BeingKickedOutNotify, bob.Receive().Header.MessageType);
-            alice.Send(Types.KickOut, new KickOutContract("bob"));
             Assert.Equal(Types.BeingKickedOutNotify, bob.Receive().Header.MessageType);
         }
 

@@ -201,7 +201,7 @@ namespace Room
 
         public LogonFullResponse Logon(String userName, String passWord)
         {
-            // The client-wide cryptogram string from ClientContext travels with the credentials in
+            // The client-wide AuthorizedUserType from ClientContext travels with the credentials in
             // every logon request.
             ReqLogonContract contract = new ReqLogonContract(passWord, userName, ClientContext.Instance.AuthorizedUserType);
             Message reqPack = m_Transport.Serialize<ReqLogonContract>(this.m_ServerUrl, m_MessageTypes.Logon, contract);

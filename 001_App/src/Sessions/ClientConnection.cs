@@ -42,6 +42,11 @@ namespace Sessions
         public bool FirstMessageReceived { get; protected set; }
 
         /// <summary>
+        /// 是否已在该连接上登录成功.
+        /// </summary>
+        public bool LoggedOn { get; set; }
+
+        /// <summary>
         /// 置为true即关闭网络流.
         /// </summary>
         public bool NetStreamDisposed

@@ -31,7 +31,7 @@ namespace ESFramework.Server
     /// <summary>
     /// 服务器引擎：构造时建好监听器、连接监视器、消息分派管道（BasicController、P2PMessageHandler、
     /// ServerFileController、ServerUserRouter）与用户管理器；Initialize后处理交来的连接，Start后开始监听。
-    /// 每个连接按MessageHeader分帧接收；消息经分派后应答发回原连接，再把发送者绑定到该连接.
+    /// 每个连接按MessageHeader分帧接收；登录成功前只处理登录消息。消息经分派后应答发回原连接，登录成功后再把发送者绑定到该连接.
     /// 发给其他用户的消息按用户ID转发.
     /// </summary>
     internal class ServerEngine : IP2PNetwork, EngineDisposedArgs, IDisposable
@@ -69,6 +69,7 @@ namespace ESFramework.Server
             this.basicController.MessageFactory = this.formatter;
             this.basicController.MessageSender = this;
             this.basicController.SubscribePushedOut();
+            this.basicController.UserLoggedOn += (userID, address) => this.monitor.GetConnection(address).LoggedOn = true;
 
             P2PMessageHandler p2pHandler = new P2PMessageHandler();
             p2pHandler.SetCodec(this.formatter);
@@ -79,6 +80,7 @@ namespace ESFramework.Server
 
             ServerFileController fileController = new ServerFileController { MessageHelper = this.formatter };
             fileController.SetSender(this);
+            fileController.SetUserManager(this.userManager);
             this.userManager.SomeOneDisconnected += (user, type) => fileController.OnUserOffline(user.UserID);
 
             ServerUserRouter router = new ServerUserRouter();
@@ -173,18 +175,23 @@ namespace ESFramework.Server
                     return;
                 }
             }
+            bool loggedOn = connection.LoggedOn;
+            if (!loggedOn && msg.Header.MessageType != this.basicController.MessageTypeRoom.Logon)
+            {
+                return;
+            }
             Message response = this.dispatcher.Process(msg);
             if (response != null)
             {
                 this.Send(connection, response);
             }
-            if (!connection.FirstMessageReceived)
-            {
-                this.ConnectionBound?.Invoke(connection.UserAddress, msg.Header.UserID, msg.Header.ClientType);
-            }
-            else
+            if (loggedOn)
             {
                 this.MessageReceived2?.Invoke(MessageKind.RequestToBind, msg);
+            }
+            else if (connection.LoggedOn)
+            {
+                this.ConnectionBound?.Invoke(connection.UserAddress, msg.Header.UserID, msg.Header.ClientType);
             }
         }
 
