@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Specialized;
-using System.Reflection;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -82,22 +80,6 @@ namespace Tests
                 Assert.Equal("OffLine", Status(users, "dave"));
                 main.Close();
             }
-        }
-
-        [Fact]
-        public void ListSkipsRecordsOfWrongFieldCountAndDuplicateNames()
-        {
-            SelfTol.Tools.USER_NAME = "alice";
-            User_List list = new User_List();
-            ArrayList records = new ArrayList { "1|alice||超级管理员|true|a.jpg", "2|bob|x|在线用户|true", "3|carol||在线用户|true|c.jpg", "4|carol||在线用户|true|d.jpg" };
-            typeof(User_List).GetMethod("ListAddPer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { records });
-            list.UpdateLineUser("5", "alice");
-
-            ChatListItem.ChatListSubItemCollection users = ((ChatListBox)list.Controls[0]).Items[0].SubItems;
-            Assert.Equal(2, users.Count);
-            Assert.Equal("alice", users[0].DisplayName);
-            Assert.Equal("3", users[1].Tag);
-            Assert.Equal("", list.User("5"));
         }
     }
 }

@@ -164,9 +164,23 @@ namespace Tests
         }
 
         [Fact]
+        public void StartWithNoServerOnThePortTellsWhyAndEnds()
+        {
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port.ToString();
+            probe.Stop();
+            Assert.Null(Program.Start(new NameValueCollection { { "ServerIP", "127.0.0.1" }, { "ServerPort", port }, { "UserName", "alice" }, { "Role", "1" }, { "RoomServiceStore", this.store } }));
+            Assert.Contains(this.messageBoxes, text => text != null && text.StartsWith("登录失败："));
+        }
+
+        [Fact]
         public void ChatBothWaysIsShownAndKeptInHistory()
         {
             this.Start("2");
+            new USqlist.SQLiteDBHelper(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelSay_alice.db"))
+                .ExecuteNonQuery("insert into _LiaoT(_Endpoint,_sUsErId,_Message,_IsRich,_sTime) values(@from,'alice',@text,'false','now')",
+                    new[] { new System.Data.SQLite.SQLiteParameter("@from", "carol"), new System.Data.SQLite.SQLiteParameter("@text", "from carol") });
             CMain chat = this.OpenChatWith("bob");
             Input(chat).Text = "hello bob [/3]";
             ((IButtonControl)chat.AcceptButton).PerformClick();
@@ -181,6 +195,7 @@ namespace Tests
             ClickTool(chat, "记录");
             string history = History(chat).Text;
             Assert.InRange(history.IndexOf("hello bob [/3]"), 0, history.IndexOf("hi alice") - 1);
+            Assert.DoesNotContain("carol", history);
         }
 
         [Fact]
@@ -255,6 +270,14 @@ namespace Tests
             ChatClientTests.WaitFor(() => kicked);
             Assert.DoesNotContain(Costom.StaticTool.UserSerLis.ReadLogin("1", "").Cast<string>(), record => record.Contains("|bob|"));
             Assert.Equal(new[] { "已分配权限", "已撤销权限", "此用户被踢出房间,暂不能发送信息" }, this.messageBoxes.Where(text => text != null && text.Length > 2).Distinct());
+
+            this.messageBoxCloser.Interval = 4000;
+            using (TransportConnection carol = this.server.Logon("carol"))
+            {
+                carol.BasicOutter.KickOut("alice");
+                ChatClientTests.WaitFor(() => this.main.IsDisposed);
+            }
+            Assert.Contains("您已被踢出房间", this.messageBoxes);
         }
 
         [Fact]
@@ -310,23 +333,6 @@ namespace Tests
             this.Start("1");
             CMain chat = this.OpenChatWith("bob");
             ChatClientTests.WaitFor(() => All<PictureBox>(chat).Any(box => (box.ImageLocation ?? "").EndsWith("_default.jpg")));
-        }
-
-        [Fact]
-        public void HistoryShowsOnlyTheMessagesBetweenTheTwoUsers()
-        {
-            this.Start("2");
-            USqlist.SQLiteDBHelper db = new USqlist.SQLiteDBHelper(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelSay_alice.db"));
-            foreach (string[] row in new[] { new[] { "alice", "bob", "to bob" }, new[] { "carol", "alice", "from carol" }, new[] { "bob", "alice", "from bob" }, new[] { "alice", "carol", "to carol" } })
-            {
-                db.ExecuteNonQuery("insert into _LiaoT(_Endpoint,_sUsErId,_Message,_IsRich,_sTime) values(@from,@to,@text,'false','now')",
-                    new[] { new System.Data.SQLite.SQLiteParameter("@from", row[0]), new System.Data.SQLite.SQLiteParameter("@to", row[1]), new System.Data.SQLite.SQLiteParameter("@text", row[2]) });
-            }
-            CMain chat = this.OpenChatWith("bob");
-            ClickTool(chat, "记录");
-            string history = History(chat).Text;
-            Assert.InRange(history.IndexOf("to bob"), 0, history.IndexOf("from bob") - 1);
-            Assert.DoesNotContain("carol", history);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using ESFramework.Passive;
 using ESPlus.Application.Basic;
@@ -35,14 +36,14 @@ namespace SelSayChat
         }
 
         /// <summary>
-        /// 登录并建好主窗口；登录失败时提示并返回null.
+        /// 登录并建好主窗口；连不上服务器或登录失败时提示并返回null.
         /// </summary>
         internal static QCMain Start(NameValueCollection settings)
         {
             Tools.User_ID = settings["UserID"];
             Tools.USER_NAME = settings["UserName"];
             Tools.User = int.Parse(settings["Role"]);
-            Costom.StaticTool.UserSerLis = new RoomServiceClient(Environment.ExpandEnvironmentVariables(settings["RoomServiceStore"]));
+            Costom.StaticTool.UserSerLis = new RoomServiceClient(Path.Combine(Path.GetTempPath(), Environment.ExpandEnvironmentVariables(settings["RoomServiceStore"])));
 
             SQLiteDBHelper sqliteHelper = new SQLiteDBHelper(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelSay_" + Tools.USER_NAME + ".db"));
             using (SQLiteDataReader reader = sqliteHelper.ExecuteReader("select _IfEnter from _User where _Id=1", null))
@@ -51,10 +52,19 @@ namespace SelSayChat
             }
 
             TransportConnection engine = new TransportConnection();
-            LogonResult result = engine.Initialize(Tools.USER_NAME, settings["Password"], settings["ServerIP"], int.Parse(settings["ServerPort"]));
-            if (result != LogonResult.Succeed)
+            string failure;
+            try
             {
-                MessageBox.Show("登录失败：" + result);
+                LogonResult result = engine.Initialize(Tools.USER_NAME, settings["Password"], settings["ServerIP"], int.Parse(settings["ServerPort"]));
+                failure = result == LogonResult.Succeed ? null : result.ToString();
+            }
+            catch (SocketException ex)
+            {
+                failure = ex.Message;
+            }
+            if (failure != null)
+            {
+                MessageBox.Show("登录失败：" + failure);
                 engine.Dispose();
                 return null;
             }

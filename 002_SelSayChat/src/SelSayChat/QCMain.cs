@@ -156,8 +156,12 @@ namespace SelSayChat
             }
         }
 
+        /// <summary>
+        /// 被踢出或被挤掉：引擎已关闭，停止刷新在线用户，提示后关闭窗口.
+        /// </summary>
         private void Quit(string reason)
         {
+            this.onlineTimer.Stop();
             MessageBox.Show(reason);
             this.Close();
         }
