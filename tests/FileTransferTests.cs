@@ -100,6 +100,14 @@ namespace Tests
             Assert.Equal(new[] { "/empty", "/sub", "/sub/deep" }, Directory.GetDirectories(landed, "*", SearchOption.AllDirectories).Select(d => d.Substring(landed.Length)).OrderBy(d => d));
             Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "sub", "deep", "two.bin")), File.ReadAllBytes(Path.Combine(landed, "sub", "deep", "two.bin")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "one.txt")), File.ReadAllBytes(Path.Combine(landed, "one.txt")));
+
+            // A file where a subfolder must go stops the receiver: it reports a failure, not completion.
+            string blocked = Path.Combine(this.root, "blocked");
+            this.MakeFile(Path.Combine(blocked, "XAA=", "sub"), 1);
+            this.savePath = blocked + "\\";
+            this.alice.FileOutter.BeginSendFile("bob", folder);
+            string bobEvent = this.Next();
+            Assert.Equal("bob " + FileTransDisrupttedType.ReceiveFailed, bobEvent.StartsWith("alice") ? this.Next() : bobEvent);
         }
 
         [Fact]

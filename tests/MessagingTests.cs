@@ -62,6 +62,21 @@ namespace Tests
             Assert.Equal(MessageHeader.HeaderSize, first.ToStream().Length);
             Assert.Null(this.formatter.DeserializeBody<RequestContract>(first));
             Assert.NotEqual(first.Header.MessageID, second.Header.MessageID);
+
+            // Ids taken at once on two threads stay distinct.
+            HashSet<int>[] taken = { new HashSet<int>(), new HashSet<int>() };
+            System.Threading.Barrier together = new System.Threading.Barrier(2);
+            Action<int> take = i =>
+            {
+                together.SignalAndWait();
+                for (int n = 0; n < 200000; n++)
+                {
+                    taken[i].Add(this.formatter.Serialize("alice", 5).Header.MessageID);
+                }
+            };
+            System.Threading.Tasks.Task.WaitAll(System.Threading.Tasks.Task.Run(() => take(0)), System.Threading.Tasks.Task.Run(() => take(1)));
+            taken[0].UnionWith(taken[1]);
+            Assert.Equal(400000, taken[0].Count);
         }
 
         [Fact]

@@ -26,6 +26,7 @@ using System.Media;
 using System.Net;
 using ESPlus.Application.CustomizeInfo.Passive;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using Costom;
 namespace SelSayChat
 {
@@ -274,6 +275,7 @@ namespace SelSayChat
             gr.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             Rectangle destRect = new Rectangle(0, 0, width, height);
             gr.DrawImage(image, destRect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+            gr.Dispose();
             return bmp;
         }
         //加载头像
@@ -287,7 +289,7 @@ namespace SelSayChat
                 {
                     case 1:
                         {
-                             this.pictureBox1.ImageLocation = path;
+                             this.Invoke(new UiCallback(() => this.pictureBox1.ImageLocation = path));
 
                              ArrayList arr = Costom.StaticTool.UserSerLis.FXSImg(USERID);
                              try
@@ -300,19 +302,30 @@ namespace SelSayChat
                                      WebResponse imgResponse = imgrequest.GetResponse();
                                      Stream imgStream = imgResponse.GetResponseStream();
                                      Image image = Image.FromStream(imgStream);
-                                     this.pictureBox2.Image = this.GetThumbnail(image, 150, 205);
-                                     this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                     Image thumbnail = this.GetThumbnail(image, 150, 205);
+                                     imgResponse.Close();
+                                     this.Invoke(new UiCallback(delegate
+                                     {
+                                         this.pictureBox2.Image = thumbnail;
+                                         this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                     }));
                                  }
                                  else
                                  {
-                                     this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\_default.jpg";
-                                     this.headPanel.BackgroundImage = this.pictureBox2.Image; 
+                                     this.Invoke(new UiCallback(delegate
+                                     {
+                                         this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\_default.jpg";
+                                         this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                     }));
                                  }
                              }
                              catch
                              {
-                                 this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\_default.jpg";
-                                 this.headPanel.BackgroundImage = this.pictureBox2.Image; 
+                                 this.Invoke(new UiCallback(delegate
+                                 {
+                                     this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\_default.jpg";
+                                     this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                 }));
                              }
                              arr.Clear();
 
@@ -323,7 +336,9 @@ namespace SelSayChat
                         {
                             //头像
                             System.Drawing.Image serImage = System.Drawing.Image.FromFile(path);
-                            this.pictureBox1.Image = this.GetThumbnail(serImage, 150, 205);
+                            Image head = this.GetThumbnail(serImage, 150, 205);
+                            serImage.Dispose();
+                            this.Invoke(new UiCallback(() => this.pictureBox1.Image = head));
                             //二维码
                             ArrayList arr = Costom.StaticTool.UserSerLis.UserImg(USERID);
                             try
@@ -336,19 +351,30 @@ namespace SelSayChat
                                     WebResponse imgResponse = imgrequest.GetResponse();
                                     Stream imgStream = imgResponse.GetResponseStream();
                                     Image image = Image.FromStream(imgStream);
-                                    this.pictureBox2.Image = this.GetThumbnail(image, 150, 205);
-                                    this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                    Image thumbnail = this.GetThumbnail(image, 150, 205);
+                                    imgResponse.Close();
+                                    this.Invoke(new UiCallback(delegate
+                                    {
+                                        this.pictureBox2.Image = thumbnail;
+                                        this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                    }));
                                 }
                                 else
                                 {
-                                    this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\默认海报.jpg";
-                                    this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                    this.Invoke(new UiCallback(delegate
+                                    {
+                                        this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\默认海报.jpg";
+                                        this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                    }));
                                 }
                             }
                             catch
                             {
-                                this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\默认海报.jpg";
-                                this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                this.Invoke(new UiCallback(delegate
+                                {
+                                    this.pictureBox2.ImageLocation = Application.StartupPath + @"\头像\默认海报.jpg";
+                                    this.headPanel.BackgroundImage = this.pictureBox2.Image;
+                                }));
                             }
                             arr.Clear();
                             break;
@@ -521,8 +547,16 @@ namespace SelSayChat
             catch
             { }
 
-            //显示收到的图片
-            TextChatContract shit = (TextChatContract)ESBasic.Helpers.SerializeHelper.DeserializeBytes(broadcastContent, 0, broadcastContent.Length);
+            //显示收到的图片；不是聊天内容的数据被丢弃
+            TextChatContract shit;
+            try
+            {
+                shit = (TextChatContract)new BinaryFormatter { Binder = new TextChatContractBinder() }.Deserialize(new MemoryStream(broadcastContent));
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             #region 聊天记录保存
             try

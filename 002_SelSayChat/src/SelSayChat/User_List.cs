@@ -139,18 +139,17 @@ namespace SelSayChat
 
 		public void OnLineUser(string _userid, string user_name, string _type)
 		{
-			// These fields are assigned before the flag check so the worker thread sees the newest
-			// id, name and room type.
+			// These fields are assigned before the flag check, so loginRoom reads the newest id, name
+			// and room type.
 			this.new_user_id = _userid;
 			this.userName = user_name;
 			this.current_home_type = _type;
 			if (!this.joinIsOk)
 			{
 				this.joinIsOk = true;
-				// loginRoom runs on a worker thread. Once joinIsOk is set, later calls only
-				// overwrite the three fields above, and nothing shown ever resets the flag. The
-				// thread therefore reads whatever values are current when it runs.
-				new Thread(new ThreadStart(this.loginRoom)).Start();
+				// loginRoom fills the list on the calling (UI) thread. Once joinIsOk is set, later
+				// calls only overwrite the three fields above, and nothing shown ever resets the flag.
+				this.loginRoom();
 			}
 		}
 
@@ -449,7 +448,7 @@ namespace SelSayChat
 			try
 			{
 				// The action proceeds only for a user who is not yet an admin. The label is set
-				// before the service call and is not restored if the call fails.
+				// before the service call and cleared again if the call fails.
 				if (this.chatListBoxMain.SelectSubItem.PersonalMsg.Equals(""))
 				{
 					this.chatListBoxMain.SelectSubItem.PersonalMsg = "管理员";
@@ -469,6 +468,7 @@ namespace SelSayChat
 					}
 					else
 					{
+						this.chatListBoxMain.SelectSubItem.PersonalMsg = "";
 						MessageBox.Show("数据库错误,没有执行");
 					}
 				}
@@ -485,8 +485,8 @@ namespace SelSayChat
 			{
 				if (this.chatListBoxMain.SelectSubItem.PersonalMsg.Equals("管理员"))
 				{
-					// The label is cleared before the service call and stays cleared even if the
-					// call returns something other than 1.
+					// The label is cleared before the service call and set again if the call
+					// returns something other than 1.
 					this.chatListBoxMain.SelectSubItem.PersonalMsg = "";
 					string displayName = this.chatListBoxMain.SelectSubItem.DisplayName;
 					Tool.Event.MyControlEventArgs myControlEventArgs = new Tool.Event.MyControlEventArgs(true, "deleteAdmin");
@@ -504,6 +504,7 @@ namespace SelSayChat
 					}
 					else
 					{
+						this.chatListBoxMain.SelectSubItem.PersonalMsg = "管理员";
 						MessageBox.Show("数据库错误,没有执行");
 					}
 				}

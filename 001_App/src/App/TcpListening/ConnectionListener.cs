@@ -259,6 +259,7 @@ namespace App.TcpListening
         int idleSleepMs = 10;//毫秒
         protected override bool DoDetect()
         {
+            Socket socket = null;
             try
             {
                 bool canAccept = true;
@@ -292,7 +293,6 @@ namespace App.TcpListening
                     isListening = true;
                 }
 
-                Socket socket = null;
                 if (listenerV4.Pending())
                 {
                     socket = listenerV4.AcceptSocket();
@@ -329,6 +329,11 @@ namespace App.TcpListening
             }
             catch (Exception ee)
             {
+                if (socket != null) //接受后设置失败（如对方已断开）：关闭该连接，继续监听。
+                {
+                    socket.Close();
+                    return true;
+                }
                 return false;
             }
         }
@@ -357,6 +362,10 @@ namespace App.TcpListening
         public void Dispose()
         {
             listenerV4.Server.Close();
+            if (listenerV6 != null)
+            {
+                listenerV6.Server.Close();
+            }
         }
 
         #endregion

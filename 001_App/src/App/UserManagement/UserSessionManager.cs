@@ -289,11 +289,10 @@ namespace App.UserManagement
 
         private void OnMessageReceived(MessageKind messageType, Protocol2.Message messageInfo)
         {
-            if (messageType != MessageKind.RequestToBind)
+            if (messageType == MessageKind.RequestToBind)
             {
-                return;
+                this.RegisterUser(messageInfo.Header.UserID, messageInfo.SourceAddress, messageInfo.Header.ClientType);
             }
-            this.RegisterUser(messageInfo.Header.UserID, messageInfo.SourceAddress, messageInfo.Header.ClientType);
             this.heartBeatChecker.RegisterOrActivate(messageInfo.Header.UserID);
             this.userDisplayer.OnMessageReceived(messageInfo.Header.UserID, messageInfo.Header.MessageType);
         }

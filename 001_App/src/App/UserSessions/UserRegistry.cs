@@ -111,7 +111,10 @@ namespace App.UserSessions
         /// </summary>
         public bool ContainsUserId(string userID)
         {
-            return userTable.ContainsKey(userID);
+            lock (syncLock)
+            {
+                return userTable.ContainsKey(userID);
+            }
         }
 
         /// <summary>
@@ -119,7 +122,10 @@ namespace App.UserSessions
         /// </summary>
         public bool ContainsAddress(IPEndPoint endPoint)
         {
-            return addressTable.ContainsKey(endPoint);
+            lock (syncLock)
+            {
+                return addressTable.ContainsKey(endPoint);
+            }
         }
 
         /// <summary>
@@ -163,7 +169,10 @@ namespace App.UserSessions
         /// </summary>
         public int GetCount()
         {
-            return userTable.Count;
+            lock (syncLock)
+            {
+                return userTable.Count;
+            }
         }
         #endregion
 

@@ -29,12 +29,8 @@ namespace Basic.Controllers
 
         private int NextMessageID()
         {
-            if (this.messageID == int.MaxValue)
-            {
-                this.messageID = 0;
-            }
-            Interlocked.Increment(ref this.messageID);
-            return this.messageID;
+            Interlocked.CompareExchange(ref this.messageID, 0, int.MaxValue);
+            return Interlocked.Increment(ref this.messageID);
         }
 
         public Message Serialize(string userID, int messageType)

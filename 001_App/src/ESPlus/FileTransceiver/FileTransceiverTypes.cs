@@ -18,7 +18,12 @@ namespace ESPlus.FileTransceiver
         /// <summary>
         /// 接收者拒绝接收.
         /// </summary>
-        DestRejected
+        DestRejected,
+
+        /// <summary>
+        /// 接收者处理传输包出错（如写盘失败）.
+        /// </summary>
+        ReceiveFailed
     }
 
     internal enum PackageType

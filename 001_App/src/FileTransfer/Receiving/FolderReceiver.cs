@@ -238,6 +238,7 @@ namespace FileTransfer.Receiving
             catch (Exception ex)
             {
                 this.logger.Log(ex, TextCodec.DecodeBase64Unicode("RQBTAFAAbAB1AHMALgBGAGkAbABlAFQAcgBhAG4AcwBjAGUAaQB2AGUAcgAuAEQAaQByAGUAYwB0AG8AcgB5AFIAZQBjAGUAaQB2AGUAcgAuAFIAZQBjAGUAaQB2AGUA"), ErrorLevel.Standard);
+                this.FileTransDisruptted(this.projectID, FileTransDisrupttedType.ReceiveFailed, null);
             }
         }
         #endregion

@@ -33,7 +33,9 @@ namespace Messages.Payload
 
         public static UShortPacketBody FromOffset(byte[] buffer, int offset)
         {
-            return new UShortPacketBody((ushort)(buffer.Length - offset));
+            UShortPacketBody body = new UShortPacketBody((ushort)(buffer.Length - offset));
+            Buffer.BlockCopy(buffer, offset, body.payload, 0, body.payload.Length);
+            return body;
         }
     }
 }

@@ -80,7 +80,7 @@ namespace App.Transport.Receiving
                     if (status != MessageModel.ParseStatus.Invalid)
                     {
                         //断开连接
-                        this.OnSessionClose(_receiveBuffer, MessageModel.ParseStatus.WrongMessage);
+                        this.OnSessionClose(_receiveBuffer, status);
                         stream.Close();
                         this.OnSessionCloseInCatch(stream, false);
                         return;
@@ -106,6 +106,7 @@ namespace App.Transport.Receiving
                     {
                         log.Log(ee, TextCodec.DecodeBase64Unicode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFAAYQBzAHMAaQB2AGUALgBQAGEAcwBzAGkAdgBlAFQAZQB4AHQAVABjAHAARQBuAGcAaQBuAGUALgBSAGUAYwBlAGkAdgBlAEMAYQBsAGwAYgBhAGMAawA="), ErrorLevel.Standard);
                     }
+                    this.OnSessionCloseInCatch(stream, false);
                 }
             }
         }

@@ -109,6 +109,7 @@ namespace ESFramework.Demos.Client
         {
             this.bFlag = true;
             hProc = new Win32Api.HookProc(Hook_Clear);
+            Win32Api.UnhookWindowsHookEx(hHook);
             hHook = Win32Api.SetWindowsHookEx(WH_MOUSE_LL, hProc, IntPtr.Zero, 0);
         }
 
