@@ -106,9 +106,9 @@ namespace Tests
 
         private sealed class RefusingSpy(bool outgoing, bool incoming) : IMessageSpy
         {
-            public bool AllowOutgoing(Message a) => outgoing;
+            public bool AllowOutgoing(Message message) => outgoing;
 
-            public bool AllowIncoming(Message a) => incoming;
+            public bool AllowIncoming(Message message) => incoming;
         }
 
         private MessageDispatcher CreateDispatcher(MessageFilter filter)

@@ -9,11 +9,11 @@ namespace Callbacks
         private object state;
         private DateTime requestTime = DateTime.Now;
 
-        public PendingCallback(string _key, ResponseHandler handler, object _state)
+        public PendingCallback(string key, ResponseHandler handler, object state)
         {
-            this.key = _key;
+            this.key = key;
             this.handler = handler;
-            this.state = _state;
+            this.state = state;
         }
 
         public string GetKey()

@@ -16,10 +16,10 @@ namespace ChannelValidation
         int maxMessageSize = 1024;
         string appServerID = "";
 
-        public DatagramValidator(ContractDescriptor helper, int _maxMessageSize, string appServerID)
+        public DatagramValidator(ContractDescriptor descriptor, int maxMessageSize, string appServerID)
         {
-            this.descriptor = helper;
-            this.maxMessageSize = _maxMessageSize;
+            this.descriptor = descriptor;
+            this.maxMessageSize = maxMessageSize;
             this.appServerID = appServerID;
         }
 

@@ -13,9 +13,9 @@ namespace ConnectionNotices
     internal class BasicMessageRouter : IMessageHandler
     {
         private IChannel messageTransceiver;
-        private RoomClient manager;
+        private RoomClient notifier;
         private BasicMessageTypeRoom messageTypeRoom = null;
-        private FileMessageHelper messageTypeHelper = null;
+        private FileMessageHelper messageHelper = null;
 
         public BasicMessageRouter()
         {
@@ -33,7 +33,7 @@ namespace ConnectionNotices
 
         public void SetHelper(FileMessageHelper value)
         {
-            this.messageTypeHelper = value;
+            this.messageHelper = value;
         }
 
         public void SetTransceiver(IChannel value)
@@ -43,7 +43,7 @@ namespace ConnectionNotices
 
         internal void SetNotifier(RoomClient value)
         {
-            this.manager = value;
+            this.notifier = value;
         }
 
         #region IMessageHandler Members
@@ -58,9 +58,9 @@ namespace ConnectionNotices
         {
             if (msg.Header.MessageType == this.messageTypeRoom.PingByServer)
             {
-                ResponseContext header = this.messageTypeHelper.CloneEnvelope(msg.Header);
+                ResponseContext header = this.messageHelper.CloneEnvelope(msg.Header);
                 header.MessageType = this.messageTypeRoom.PingAck;
-                Message pingAck = this.messageTypeHelper.Serialize<IRequestMarker>(header, null);
+                Message pingAck = this.messageHelper.Serialize<IRequestMarker>(header, null);
                 this.messageTransceiver.SendMessage(pingAck, true, ActionTypeOnChannelIsBusy.Continue);
 
                 return null;
@@ -68,9 +68,9 @@ namespace ConnectionNotices
 
             if (msg.Header.MessageType == this.messageTypeRoom.PingByP2PChannel)
             {
-                ResponseContext header = this.messageTypeHelper.CloneEnvelope(msg.Header);
+                ResponseContext header = this.messageHelper.CloneEnvelope(msg.Header);
                 header.MessageType = this.messageTypeRoom.PingAck;
-                Message pingAck = this.messageTypeHelper.Serialize<IRequestMarker>(header, null);
+                Message pingAck = this.messageHelper.Serialize<IRequestMarker>(header, null);
                 this.messageTransceiver.SendMessage(pingAck, true, ActionTypeOnChannelIsBusy.Continue);
 
                 return null;
@@ -78,13 +78,13 @@ namespace ConnectionNotices
 
             if (msg.Header.MessageType == this.messageTypeRoom.BeingPushedOutNotify)
             {
-                this.manager.RaisePushedOut();
+                this.notifier.RaisePushedOut();
                 return null;
             }
 
             if (msg.Header.MessageType == this.messageTypeRoom.BeingKickedOutNotify)
             {
-                this.manager.RaiseKickedOut();
+                this.notifier.RaiseKickedOut();
                 return null;
             }
 

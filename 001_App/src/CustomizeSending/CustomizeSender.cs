@@ -286,20 +286,20 @@ namespace CustomizeSending
 
         #region 过时
 
-        public void Send(int idx, byte[] by)
+        public void Send(int informationType, byte[] info)
         {
-            this.Send(null, idx, by);
+            this.Send(null, informationType, info);
         }
 
-        public void Send(string receiver, int idx, byte[] by)
+        public void Send(string receiver, int informationType, byte[] info)
         {
-            Send(receiver, idx, by, false, ActionTypeOnChannelIsBusy.Continue);
+            Send(receiver, informationType, info, false, ActionTypeOnChannelIsBusy.Continue);
         }
        
 
-        public byte[] Query(int idx, byte[] info)
+        public byte[] Query(int informationType, byte[] info)
         {
-            return this.Query(null, idx, info);
+            return this.Query(null, informationType, info);
         }
 
         #endregion

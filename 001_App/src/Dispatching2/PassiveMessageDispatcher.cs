@@ -19,10 +19,10 @@ namespace Dispatching2
         private Queue<Message> messageQueue = new Queue<Message>();
         private object syn = new object();
         private IList<IMessageHandler> processers = new List<IMessageHandler>();
-        private ResponseManager taskDispatcher = null;
-        private DispersiveKeyScope externalKeyScope = new DispersiveKeyScope();
+        private ResponseManager responseManager = null;
+        private DispersiveKeyScope directTypes = new DispersiveKeyScope();
         private IAgileLogger logger = new EmptyAgileLogger();
-        private bool isSyn = true;
+        private bool queueingEnabled = true;
         #region Cnstructors
 
         public PassiveMessageDispatcher()
@@ -32,7 +32,7 @@ namespace Dispatching2
         public PassiveMessageDispatcher(IEnumerable<IMessageHandler> processers, ResponseManager mgr)
         {
             this.processers = new List<IMessageHandler>(processers);
-            this.taskDispatcher = mgr;     
+            this.responseManager = mgr;     
         }
 
         public void SetProcessors(IList<IMessageHandler> value)
@@ -42,17 +42,17 @@ namespace Dispatching2
 
         public void SetResponseManager(ResponseManager value)
         {
-            this.taskDispatcher = value;
+            this.responseManager = value;
         }
 
         public DispersiveKeyScope GetDirectTypes()
         {
-            return externalKeyScope;
+            return directTypes;
         }
 
         public void SetDirectTypes(DispersiveKeyScope value)
         {
-            externalKeyScope = value==null ? new DispersiveKeyScope(): value; 
+            directTypes = value==null ? new DispersiveKeyScope(): value; 
         }
 
         public void SetLogger(IAgileLogger value)
@@ -65,17 +65,17 @@ namespace Dispatching2
 
         public bool IsQueueingEnabled()
         {
-            return isSyn;
+            return queueingEnabled;
         }
 
         public void SetQueueingEnabled(bool value)
         {
-            if (isStarted&&value!=this.isSyn)
+            if (isStarted&&value!=this.queueingEnabled)
             {
                 throw new Exception(TextCodec.DecodeBase64Unicode("QwBhAG4AJwB0ACAAYwBoAGEAbgBnAGUAIAB0AGgAZQAgAHYAYQBsAHUAZQAgAG8AZgAgAEEAcwB5AG4ATQBlAHMAcwBhAGcAZQBRAHUAZQB1AGUARQBuAGEAYgBsAGUAZAAgAGEAZgB0AGUAcgAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAAuAA=="));
             }
 
-            this.isSyn = value;
+            this.queueingEnabled = value;
         }
         #endregion
 
@@ -86,7 +86,7 @@ namespace Dispatching2
 
         public void Start2()
         {
-            if(isSyn)
+            if(queueingEnabled)
             {
                 this.engine = new AgileCycleEngine(this);
                 this.engine.DetectSpanInSecs = 0;
@@ -98,18 +98,18 @@ namespace Dispatching2
 
         public void AddDirectType(int messageType)
         {
-            this.externalKeyScope.Add(messageType);
+            this.directTypes.Add(messageType);
         }
 
         public Message ProcessMessage(Message msg)
         {
-            if (this.externalKeyScope.Contains(msg.Header.MessageType))
+            if (this.directTypes.Contains(msg.Header.MessageType))
             {
-                this.taskDispatcher.PushResponse(msg);
+                this.responseManager.PushResponse(msg);
                 return null;
             }
 
-            if (!isSyn)
+            if (!queueingEnabled)
             {
                 return this.ProcessMessageOneByOne(msg);
             }

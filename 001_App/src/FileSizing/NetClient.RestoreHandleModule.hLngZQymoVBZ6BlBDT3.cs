@@ -27,7 +27,7 @@ namespace FileSizing
 
                 if (channelState.ProtocolType == ESFramework.Core.ProtocolType.UDP)
                 {
-                    UdpSessionState session = ((P2PControllerImpl)(object)p2pController).GetTransceiverForApi().GetEnhancedUdpClient().GetUdpSessionState(channelState.DestIPE.IPEndPoint);
+                    UdpSessionState session = ((P2PControllerImpl)p2pController).GetTransceiverForApi().GetEnhancedUdpClient().GetUdpSessionState(channelState.DestIPE.IPEndPoint);
 
                     return new ESPlus.FileTransceiver.SendingFileParas(session.GetAvailableBufferSize()-120, 0);
                 }

@@ -123,7 +123,7 @@ namespace MessageHeaders
         /// </summary>
         public object Clone()
         {
-            return new MessageHeader(this.userID, (int)this.messageType, this.bodyLength,
+            return new MessageHeader(this.userID, this.messageType, this.bodyLength,
                                 this.destUserID, this.messageID);
         }
 
@@ -231,40 +231,40 @@ namespace MessageHeaders
             #region 处理UserID
 
 
-            byte[] tmpDD = UTF8Encoder.GetInstance().GetBytes(this.userID);
+            byte[] userIDBytes = UTF8Encoder.GetInstance().GetBytes(this.userID);
             // Limit is in UTF-8 bytes, not characters, so multi-byte IDs fit fewer characters.
-            if (tmpDD.Length > maxIdLength)
+            if (userIDBytes.Length > maxIdLength)
             {
                 throw new Exception(string.Format(TextCodec.DecodeBase64Unicode("TABlAG4AZwB0AGgAIABvAGYAIABVAHMAZQByAEkARAAgAFsAewAwAH0AXQAgAGUAeABjAGUAZQBkACAAbABpAG0AaQB0AGUAZAAgACEA"), this.userID));
             }
 
-            buffer[offset] = (byte)tmpDD.Length;
+            buffer[offset] = (byte)userIDBytes.Length;
             offset++;
 
             index = 0;
-            for (; index < tmpDD.Length; index++)
+            for (; index < userIDBytes.Length; index++)
             {
-                buffer[offset + index] = tmpDD[index];
+                buffer[offset + index] = userIDBytes[index];
             }
             offset += maxIdLength;
 
             #endregion
 
             #region 处理DestUserID
-            byte[] tmpSS = UTF8Encoder.GetInstance().GetBytes(this.destUserID);
-            if (tmpSS.Length > maxIdLength)
+            byte[] destUserIDBytes = UTF8Encoder.GetInstance().GetBytes(this.destUserID);
+            if (destUserIDBytes.Length > maxIdLength)
             {
                 throw new Exception(string.Format(TextCodec.DecodeBase64Unicode("TABlAG4AZwB0AGgAIABvAGYAIABEAGUAcwB0AFUAcwBlAHIASQBEACAAWwB7ADAAfQBdACAAZQB4AGMAZQBlAGQAIABsAGkAbQBpAHQAZQBkACAAIQA="), this.destUserID));
             }
 
-            buffer[offset] = (byte)tmpSS.Length;
+            buffer[offset] = (byte)destUserIDBytes.Length;
             offset++;
 
 
             index = 0;
-            for (; index < tmpSS.Length; index++)
+            for (; index < destUserIDBytes.Length; index++)
             {
-                buffer[offset + index] = tmpSS[index];
+                buffer[offset + index] = destUserIDBytes[index];
             }
             offset += maxIdLength;
 

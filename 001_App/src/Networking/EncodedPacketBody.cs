@@ -28,9 +28,9 @@ internal class EncodedPacketBody(ulong gramID, byte[] _data, int _offset, int le
         return type;
     }
 
-    public void SetKind(FrameKind a)
+    public void SetKind(FrameKind kind)
     {
-        type = a;
+        type = kind;
     }
 
     public byte[] GetData()
@@ -42,13 +42,13 @@ internal class EncodedPacketBody(ulong gramID, byte[] _data, int _offset, int le
     {
         return len;
     }
-    public static EncodedPacketBody Parse(byte[] a, int b)
+    public static EncodedPacketBody Parse(byte[] buffer, int offset)
     {
-        ulong gramId = BitConverter.ToUInt64(a, b);
-        FrameKind kind = (FrameKind)a[b + 8];
+        ulong gramId = BitConverter.ToUInt64(buffer, offset);
+        FrameKind kind = (FrameKind)buffer[offset + 8];
         // The header is 12 bytes: an 8-byte id, 1 kind byte, then 3 skipped bytes. The payload
-        // runs to the array end, e.g. b=0 in a 100-byte array gives offset 12 and length 88.
-        return new EncodedPacketBody(gramId, a, b + 12, a.Length - b - 12, kind);
+        // runs to the array end, e.g. offset=0 in a 100-byte array gives offset 12 and length 88.
+        return new EncodedPacketBody(gramId, buffer, offset + HeaderLength, buffer.Length - offset - HeaderLength, kind);
     }
 
     public byte[] GetBodyBytes()
@@ -58,16 +58,16 @@ internal class EncodedPacketBody(ulong gramID, byte[] _data, int _offset, int le
         {
             return _data;
         }
-        byte[] a = new byte[len];
-        Buffer.BlockCopy(_data, _offset, a, 0, len);
-        return a;
+        byte[] body = new byte[len];
+        Buffer.BlockCopy(_data, _offset, body, 0, len);
+        return body;
     }
-    public void ToStream(byte[] a, int b)
+    public void ToStream(byte[] buffer, int offset)
     {
         byte[] idBytes = BitConverter.GetBytes(gramID);
-        Buffer.BlockCopy(idBytes, 0, a, b, 8);
-        a[b + 8] = (byte)type;
-        Buffer.BlockCopy(_data, _offset, a, b + 12, len);
+        Buffer.BlockCopy(idBytes, 0, buffer, offset, 8);
+        buffer[offset + 8] = (byte)type;
+        Buffer.BlockCopy(_data, _offset, buffer, offset + HeaderLength, len);
     }
 
     public static int HeaderLength = 12;

@@ -41,9 +41,9 @@ namespace P2PSessions
 
         #region IP2PSessionContext Members
 
-        public void SetTransceiver(IChannel Transceiver)
+        public void SetTransceiver(IChannel transceiver)
         {
-            this.messageTransceiver = Transceiver;
+            this.messageTransceiver = transceiver;
         }
 
         public void SetHelper(FileMessageHelper helper)
@@ -65,36 +65,35 @@ namespace P2PSessions
 
         public UserAddressInfo GetUserData(string userID)
         {
-            Message req_request = this.messageTypeHelper.Serialize<ReqUserDataContract>(this.currentUserID, this.messageTypes.ReqUserData, new ReqUserDataContract(userID));
-            Message rsp_request = this.messageTransceiver.QueryBlocking(req_request, this.messageTypes.ReqUserData);
+            Message request = this.messageTypeHelper.Serialize<ReqUserDataContract>(this.currentUserID, this.messageTypes.ReqUserData, new ReqUserDataContract(userID));
+            Message response = this.messageTransceiver.QueryBlocking(request, this.messageTypes.ReqUserData);
 
-            ResUserDataContract rsp_content = this.messageTypeHelper.DeserializeBody<ResUserDataContract>(rsp_request);
-            return (rsp_content);
+            return this.messageTypeHelper.DeserializeBody<ResUserDataContract>(response);
         }
 
-        public void SendTcpInvite(string p2pAddress)
+        public void SendTcpInvite(string destUserID)
         {
-            Message request = this.messageTypeHelper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypes.InviteTcpP2P, null, p2pAddress);
+            Message request = this.messageTypeHelper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypes.InviteTcpP2P, null, destUserID);
             this.messageTransceiver.PostReq(request, null);
         }
 
-        public void SendUdpInvite(string p2pAddress)
+        public void SendUdpInvite(string destUserID)
         {
-            Message request = this.messageTypeHelper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypes.InviteUdpP2P, null, p2pAddress);
+            Message request = this.messageTypeHelper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypes.InviteUdpP2P, null, destUserID);
             this.messageTransceiver.PostReq(request, null);
         }
 
         public System.Net.IPEndPoint GetPublicEndPoint()
         {
-            Message rsp_request = this.messageTransceiver.QueryBlocking(this.messageTypeHelper.Serialize(this.currentUserID, this.messageTypes.GetMyPublicIPE), this.messageTypes.GetMyPublicIPE);
-            PublicIPEResponseContract rsp_content = this.messageTypeHelper.DeserializeBody<PublicIPEResponseContract>(rsp_request);
+            Message response = this.messageTransceiver.QueryBlocking(this.messageTypeHelper.Serialize(this.currentUserID, this.messageTypes.GetMyPublicIPE), this.messageTypes.GetMyPublicIPE);
+            PublicIPEResponseContract rsp_content = this.messageTypeHelper.DeserializeBody<PublicIPEResponseContract>(response);
             return new System.Net.IPEndPoint(System.Net.IPAddress.Parse(rsp_content.IP), rsp_content.PublicTcpPort);
         }
 
-        public void SendProbeNotify(string p2pAddress, AgileIPE stackIPE, AgileIPE availableIPE)
+        public void SendProbeNotify(string destUserID, AgileIPE stackIPE, AgileIPE availableIPE)
         {
             ReceiveP2PProbeNotifyContract content = new ReceiveP2PProbeNotifyContract(stackIPE, availableIPE);
-            Message request = this.messageTypeHelper.Serialize<ReceiveP2PProbeNotifyContract>(this.currentUserID, this.messageTypes.ReceiveUdpP2PProbe, content, p2pAddress);
+            Message request = this.messageTypeHelper.Serialize<ReceiveP2PProbeNotifyContract>(this.currentUserID, this.messageTypes.ReceiveUdpP2PProbe, content, destUserID);
             this.messageTransceiver.PostReq(request, null);
         }
         #endregion

@@ -24,10 +24,10 @@ namespace Room
 
 		/// <summary>
 		/// Stays false until SetSession is called; no request method checks it, so requests before
-		/// SetSession go to an empty server address.
+		/// SetSession go out with an empty user ID.
 		/// </summary>
-		private Boolean m_IsServerSet = false;
-		private String m_ServerUrl = "";
+		private Boolean m_IsUserIDSet = false;
+		private String m_CurrentUserID = "";
 		private BasicMessageTypeRoom m_MessageTypes = null;
 		private FileMessageHelper m_Transport = null;
 		private IChannel m_Channel = null;
@@ -64,13 +64,13 @@ namespace Room
 
         public Boolean HasSession()
         {
-            return m_IsServerSet;
+            return m_IsUserIDSet;
         }
 
-        public void SetSession(String url)
+        public void SetSession(String userID)
         {
-            m_ServerUrl = url;
-            m_IsServerSet = true;
+            m_CurrentUserID = userID;
+            m_IsUserIDSet = true;
         }
 
         public BasicMessageTypeRoom GetMessageTypes()
@@ -106,7 +106,7 @@ namespace Room
 
             // The request goes out under the PingByServer type while the reply is awaited as
             // PingAck.
-            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_CurrentUserID, m_MessageTypes.PingByServer, null);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.PingAck);
 
             TimeSpan ts = DateTime.Now - t;
@@ -121,7 +121,7 @@ namespace Room
         {
             DateTime t = DateTime.Now;
 
-            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByServer, null, user);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_CurrentUserID, m_MessageTypes.PingByServer, null, user);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.PingAck);
 
             TimeSpan ts = DateTime.Now - t;
@@ -141,7 +141,7 @@ namespace Room
 
             DateTime t = DateTime.Now;
 
-            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.PingByP2PChannel, null, user);
+            Message reqPack = m_Transport.Serialize<IRequestMarker>(this.m_CurrentUserID, m_MessageTypes.PingByP2PChannel, null, user);
             // Discard means the message is dropped rather than rerouted if the direct channel
             // vanishes after the check above.
             this.m_Channel.SendByP2PChannel(reqPack, ESFramework.Passive.ActionTypeOnNoP2PChannel.Discard, false, user, ESFramework.ActionTypeOnChannelIsBusy.Continue);
@@ -158,7 +158,7 @@ namespace Room
         /// </summary>
         public IPEndPoint GetMyIPE()
         {
-            Message reqPack = m_Transport.Serialize(this.m_ServerUrl, m_MessageTypes.GetMyIPE);
+            Message reqPack = m_Transport.Serialize(this.m_CurrentUserID, m_MessageTypes.GetMyIPE);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetMyIPE);
             UserIpeResContract temp = m_Transport.DeserializeBody<UserIpeResContract>(resPack);
             return new IPEndPoint(IPAddress.Parse(temp.IP), temp.Port);
@@ -166,7 +166,7 @@ namespace Room
 
         public IPEndPoint GetUserIPE(String userName)
         {
-            Message reqPack = m_Transport.Serialize<QueryIPEContract>(this.m_ServerUrl, m_MessageTypes.GetUserIPE, new QueryIPEContract(userName));
+            Message reqPack = m_Transport.Serialize<QueryIPEContract>(this.m_CurrentUserID, m_MessageTypes.GetUserIPE, new QueryIPEContract(userName));
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetUserIPE);
 
             UserIpeResContract temp = m_Transport.DeserializeBody<UserIpeResContract>(resPack);
@@ -181,7 +181,7 @@ namespace Room
 
         public List<String> GetAllOnlineUsers()
         {
-            Message reqPack = m_Transport.Serialize(this.m_ServerUrl, m_MessageTypes.GetAllOnlineUsers);
+            Message reqPack = m_Transport.Serialize(this.m_CurrentUserID, m_MessageTypes.GetAllOnlineUsers);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.GetAllOnlineUsers);
 
             ResUsersContract temp = m_Transport.DeserializeBody<ResUsersContract>(resPack);
@@ -192,7 +192,7 @@ namespace Room
         public bool IsUserOnline(string userName)
         {
             QueryOnlineContract contract = new QueryOnlineContract(userName);
-            Message reqPack = m_Transport.Serialize<QueryOnlineContract>(this.m_ServerUrl, m_MessageTypes.QueryOnline, contract);
+            Message reqPack = m_Transport.Serialize<QueryOnlineContract>(this.m_CurrentUserID, m_MessageTypes.QueryOnline, contract);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.QueryOnline);
 
             ResOnlineContract resContract = m_Transport.DeserializeBody<ResOnlineContract>(resPack);
@@ -204,28 +204,26 @@ namespace Room
             // The client-wide AuthorizedUserType from ClientContext travels with the credentials in
             // every logon request.
             ReqLogonContract contract = new ReqLogonContract(passWord, userName, ClientContext.Instance.AuthorizedUserType);
-            Message reqPack = m_Transport.Serialize<ReqLogonContract>(this.m_ServerUrl, m_MessageTypes.Logon, contract);
+            Message reqPack = m_Transport.Serialize<ReqLogonContract>(this.m_CurrentUserID, m_MessageTypes.Logon, contract);
             Message resPack = this.m_Channel.QueryBlocking(reqPack, m_MessageTypes.Logon);
 
-            ResLogonContract  lContract = m_Transport.DeserializeBody<ResLogonContract>(resPack);
-
             // ResLogonContract is returned directly as the LogonFullResponse.
-            return lContract;
+            return m_Transport.DeserializeBody<ResLogonContract>(resPack);
         }
 
         public void SendHeartBeatMessage()
         {
             // Fire-and-forget: Send is not waited on, and a busy channel does not stop the
             // heartbeat.
-            Message request = m_Transport.Serialize<IRequestMarker>(this.m_ServerUrl, m_MessageTypes.HeartBeat, null, TextCodec.DecodeBase64Unicode("XwAwAA=="), 0);
+            Message request = m_Transport.Serialize<IRequestMarker>(this.m_CurrentUserID, m_MessageTypes.HeartBeat, null, TextCodec.DecodeBase64Unicode("XwAwAA=="), 0);
             this.m_Channel.Send(request, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
 
-        public void KickOut(String reason)
+        public void KickOut(String userID)
         {
             // Sent without waiting for a reply; the caller gets no confirmation that the kick-out
             // was accepted.
-            Message request = m_Transport.Serialize<KickOutContract>(this.m_ServerUrl, m_MessageTypes.KickOut, new KickOutContract(reason), TextCodec.DecodeBase64Unicode("XwAwAA=="));
+            Message request = m_Transport.Serialize<KickOutContract>(this.m_CurrentUserID, m_MessageTypes.KickOut, new KickOutContract(userID), TextCodec.DecodeBase64Unicode("XwAwAA=="));
             this.m_Channel.Send(request, false, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
         #endregion

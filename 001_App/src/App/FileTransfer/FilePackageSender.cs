@@ -19,10 +19,10 @@ namespace App.FileTransfer
 
         public void SendPackage(string destUserID, ESPlus.FileTransceiver.FilePackage _package)
         {
-            Protocol2.Message __msg = messageHelper.Serialize<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
+            Protocol2.Message message = messageHelper.Serialize<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
                 _package, destUserID);
 
-            regularSender.SendMessage(__msg, destUserID, ESFramework.ActionTypeOnChannelIsBusy.Continue);
+            regularSender.SendMessage(message, destUserID, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace App.Packets
         static ProtocolPacket()
         {
             //不能是0，识别时用到之。
-            checkCode = (byte)new Random().Next(1, (int)byte.MaxValue);
+            checkCode = (byte)new Random().Next(1, byte.MaxValue);
         }
 
         /// <summary>
@@ -74,13 +74,13 @@ namespace App.Packets
         /// 建立DataMessage帧。
         /// </summary>
         public static ProtocolPacket CreateDataMessage(
-            ulong _fromUserID, byte[] _data, int _offset, int _count, FrameKind _deliverCounter)
+            ulong _gramID, byte[] _data, int _offset, int _count, FrameKind _kind)
         {
             //创建包头.
             PacketHeader _header = new PacketHeader(0, checkCode);
 
             //创建包体.
-            EncodedPacketBody _body = new EncodedPacketBody(_fromUserID, _data, _offset, _count, _deliverCounter);
+            EncodedPacketBody _body = new EncodedPacketBody(_gramID, _data, _offset, _count, _kind);
 
             return new ProtocolPacket(_header, _body);
         }
@@ -140,7 +140,7 @@ namespace App.Packets
         public static ProtocolPacket CreateConnectionlessMessage(DateTime _time, uint _un1, ulong _un2, uint _un3, int _n)
         {
             PacketHeader _header = new PacketHeader(4, checkCode);
-            DateTimePacketBody _body = new DateTimePacketBody(_time, (ulong)_un1, _un2, _un3, _n);
+            DateTimePacketBody _body = new DateTimePacketBody(_time, _un1, _un2, _un3, _n);
             return new ProtocolPacket(_header, _body);
         }
 

@@ -11,12 +11,12 @@ namespace App.Policies
             
         }
 
-		public bool AllowOutgoing(Protocol2.Message a)
+		public bool AllowOutgoing(Protocol2.Message message)
         {
 			return true;
         }
 
-		public bool AllowIncoming(Protocol2.Message a)
+		public bool AllowIncoming(Protocol2.Message message)
         {
 			return true;
         }

@@ -349,12 +349,12 @@ namespace App.TcpListening
         /// </summary>
         internal static byte[] CreateKeepAliveOptions(int onOff, int keepAliveTime, int keepAliveInterval)
         {
-            byte[] numArray = new byte[12];
-            BitConverter.GetBytes(onOff).CopyTo(numArray, 0);
-            BitConverter.GetBytes(keepAliveTime).CopyTo(numArray, 4);
-            BitConverter.GetBytes(keepAliveInterval).CopyTo(numArray, 8);
+            byte[] options = new byte[12];
+            BitConverter.GetBytes(onOff).CopyTo(options, 0);
+            BitConverter.GetBytes(keepAliveTime).CopyTo(options, 4);
+            BitConverter.GetBytes(keepAliveInterval).CopyTo(options, 8);
 
-            return numArray;
+            return options;
         }
 
         #region IDisposable 成员

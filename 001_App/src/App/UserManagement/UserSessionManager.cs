@@ -188,13 +188,13 @@ namespace App.UserManagement
 
 
         //向用户发送消息时是否也视为该用户活跃
-        private bool detectClientHeartBeat = false;
+        private bool registerOnSend = false;
         /// <summary>
         /// 向用户发送消息时是否也视为该用户活跃。
         /// </summary>
         public bool GetRegisterOnSend()
         {
-            return this.detectClientHeartBeat;
+            return this.registerOnSend;
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace App.UserManagement
         /// </summary>
         public void SetRegisterOnSend(bool registerOnSend)
         {
-            this.detectClientHeartBeat = registerOnSend;
+            this.registerOnSend = registerOnSend;
         }
 
        
@@ -280,7 +280,7 @@ namespace App.UserManagement
                 return;
             }
              
-            if (this.detectClientHeartBeat) //有可能服务器控制程序会主动发消息（比如权限变化了）
+            if (this.registerOnSend) //有可能服务器控制程序会主动发消息（比如权限变化了）
             {
                 this.heartBeatChecker.RegisterOrActivate(userID);
             }

@@ -35,7 +35,7 @@ namespace Basic.Controllers
 
         public Message Serialize(string userID, int messageType)
         {
-            return this.Serialize<IRequestMarker>(userID, messageType, (IRequestMarker)null, TextCodec.DecodeBase64Unicode("XwAwAA=="), this.NextMessageID());
+            return this.Serialize<IRequestMarker>(userID, messageType, null, TextCodec.DecodeBase64Unicode("XwAwAA=="), this.NextMessageID());
         }
 
         public Message Serialize<TBody>(string userID, int messageType, TBody body) where TBody : class

@@ -100,7 +100,7 @@ namespace Basic.Server
 
         private void OnSomeOneBeingPushedOut(UserData userData)
         {
-            Message notifyMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingPushedOutNotify, (IRequestMarker)null, userData.UserID);
+            Message notifyMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingPushedOutNotify, null, userData.UserID);
             this.messageSender.PostMessage(notifyMessage, userData.Address, ESFramework.ActionTypeOnChannelIsBusy.Continue);
         }
 
@@ -118,7 +118,7 @@ namespace Basic.Server
                 {
                     ResponseContext ackHeader = this.messageFactory.CloneEnvelope(reqMessage.Header);
                     ackHeader.MessageType = this.messageTypeRoom.PingAck;
-                    return this.messageFactory.Serialize<IRequestMarker>(ackHeader, (IRequestMarker)null);
+                    return this.messageFactory.Serialize<IRequestMarker>(ackHeader, null);
                 }
                 this.messageSender.PostMessage(reqMessage, ESFramework.ActionTypeOnChannelIsBusy.Continue);
                 return null;
@@ -170,7 +170,7 @@ namespace Basic.Server
             IPEndPoint userAddress = this.userManager.GetUserAddress(userID);
             if (userAddress != null)
             {
-                Message bornMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingKickedOutNotify, (IRequestMarker)null, userID);
+                Message bornMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingKickedOutNotify, null, userID);
                 this.messageSender.PostMessage(bornMessage, userAddress, ESFramework.ActionTypeOnChannelIsBusy.Continue);
             }
         }
@@ -287,7 +287,7 @@ namespace Basic.Server
 
             if (null != userBeKickedOut)
             {
-                Message bornMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingKickedOutNotify, (IRequestMarker)null, reqBody.UserBeKickedOut);
+                Message bornMessage = this.messageFactory.Serialize<IRequestMarker>(TextCodec.DecodeBase64Unicode("XwAwAA=="), this.messageTypeRoom.BeingKickedOutNotify, null, reqBody.UserBeKickedOut);
                 this.messageSender.PostMessage(bornMessage, userBeKickedOut, ESFramework.ActionTypeOnChannelIsBusy.Continue);
             }
             return null;

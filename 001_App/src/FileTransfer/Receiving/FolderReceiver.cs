@@ -202,33 +202,33 @@ namespace FileTransfer.Receiving
         /// <summary>
         /// 得到文件分块数据包，将其保存到文件中
         /// </summary>
-        /// <param name="a"></param>
-        public void HandlePackage(FilePackage a)
+        /// <param name="package"></param>
+        public void HandlePackage(FilePackage package)
         {
             try
             {
-                if (a.PackageType == PackageType.NewChildFolder)//该datapackage对应新的Folder
+                if (package.PackageType == PackageType.NewChildFolder)//该datapackage对应新的Folder
                 {
-                    string text = Encoding.UTF8.GetString(a.Data);
-                    string text1 = this.CombineWithSavePath(text);
-                    Directory.CreateDirectory(text1);
+                    string folderRelativePath = Encoding.UTF8.GetString(package.Data);
+                    string folderPath = this.CombineWithSavePath(folderRelativePath);
+                    Directory.CreateDirectory(folderPath);
                 }
-                else if (a.PackageType == PackageType.FoldTransferingNextFile)//第一个文件或者下个文件 
+                else if (package.PackageType == PackageType.FoldTransferingNextFile)//第一个文件或者下个文件 
                 {
                     if (this.currentFileReceiver != null && this.currentFileReceiver.TotalSize > this.currentFileReceiver.ReceivedCount)
                     {//文件夹传输却新建了一个文件准备接收，却没有接收完上一个！这种情况不可能出现。假如出现，则记录错误。
                         this.logger.LogWithTime(string.Format(TextCodec.DecodeBase64Unicode("XAABABYAAAAMABUAAAAuACMAAQAYABkAAAAqABgABgAcAAMAAQAeAAsALAAUACIABgAlACMAJwAQAAYAHwADAB8A"), this.currentFileReceiver.ProjectName));
                     }
-                    FoldTransferingNextFileInfo h = CompactPropertySerializer.Default.Deserialize<FoldTransferingNextFileInfo>(a.Data, 0);
-                    string relativePath = this.CombineWithSavePath(h.RelativeFilePath);
-                    this.currentFileReceiver = new FileReceiver(this.logger, this.projectID, relativePath, h.FileLength, this.tempFileExtendName);
+                    FoldTransferingNextFileInfo nextFileInfo = CompactPropertySerializer.Default.Deserialize<FoldTransferingNextFileInfo>(package.Data, 0);
+                    string filePath = this.CombineWithSavePath(nextFileInfo.RelativeFilePath);
+                    this.currentFileReceiver = new FileReceiver(this.logger, this.projectID, filePath, nextFileInfo.FileLength, this.tempFileExtendName);
                     this.currentFileReceiver.FileTransDisruptted += new CbFileTransDisruptted(this.OnFileDisruptted);
                     this.currentFileReceiver.FileTransCompleted += new CbGeneric<string>(this.OnFileCompleted);
                     this.currentFileReceiver.FileTransProgress += new CbFileSendedProgress(this.OnFileProgress);
                 }
-                else if (a.PackageType == PackageType.FileTransferingPackage)
+                else if (package.PackageType == PackageType.FileTransferingPackage)
                 {
-                    this.currentFileReceiver.HandlePackage(a);
+                    this.currentFileReceiver.HandlePackage(package);
                 }
                 else
                 {
@@ -336,27 +336,27 @@ namespace FileTransfer.Receiving
         }
         #endregion
 
-        static void OnNewCompleted(string a)
+        static void OnNewCompleted(string projectID)
         {
         }
 
-        static void OnNewDisruptted(string a, FileTransDisrupttedType b, string c)
+        static void OnNewDisruptted(string projectID, FileTransDisrupttedType type, string fileTransID)
         {
         }
 
-        static void OnNewProgress(string a, ulong b, ulong c)
+        static void OnNewProgress(string projectID, ulong totalSize, ulong receivedCount)
         {
         }
 
-        static void OnResumedCompleted(string a)
+        static void OnResumedCompleted(string projectID)
         {
         }
 
-        static void OnResumedDisruptted(string a, FileTransDisrupttedType b, string c)
+        static void OnResumedDisruptted(string projectID, FileTransDisrupttedType type, string fileTransID)
         {
         }
 
-        static void OnResumedProgress(string a, ulong b, ulong c)
+        static void OnResumedProgress(string projectID, ulong totalSize, ulong receivedCount)
         {
         }
 

@@ -20,7 +20,7 @@ namespace App.Connections.Monitoring
         //连接进行改变时引发，参数给出当前的大小
         CbSimpleInt _userCountChanged;
         //连接建立后在规定时间内没有收到第一个消息时引发
-        CbGeneric<ClientConnection> _newSessionCreated;
+        CbGeneric<ClientConnection> _firstMessageTimedOut;
 
         int _firstConnectionWaitSeconds;//第一次连接后，应当等待多少秒来接收用户的第一次友好请求。
 
@@ -35,7 +35,7 @@ namespace App.Connections.Monitoring
 
             _userCountChanged += new CbSimpleInt(DumbSimpleIntCallback);
 
-            _newSessionCreated += new CbGeneric<ClientConnection>(DumbGenericParaCallback);
+            _firstMessageTimedOut += new CbGeneric<ClientConnection>(DumbGenericParaCallback);
         }
 
         public event CbSimpleInt CountChanged
@@ -44,10 +44,10 @@ namespace App.Connections.Monitoring
             remove { _userCountChanged -= value; }
         }
 
-        public event CbGeneric<ClientConnection> ConnectionAdded
+        public event CbGeneric<ClientConnection> FirstMessageTimedOut
         {
-            add { _newSessionCreated += value; }
-            remove { _newSessionCreated -= value; }
+            add { _firstMessageTimedOut += value; }
+            remove { _firstMessageTimedOut -= value; }
         }
 
         public int GetDetectSpan()
@@ -97,7 +97,7 @@ namespace App.Connections.Monitoring
 
             foreach (ClientConnection session in list)
             {
-                _newSessionCreated(session);
+                _firstMessageTimedOut(session);
             }
         }
         #endregion

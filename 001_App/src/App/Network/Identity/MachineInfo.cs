@@ -16,18 +16,18 @@ namespace App.Network.Identity
               localIp = "";
               macAddress = "";
 			  appPath = "";
-              randomPort = 0;
+              randomId = 0;
               try
               {
-                  Random tmpRandom = new Random();
+                  Random random = new Random();
                   // The range is 1000000 to 4999999, since the upper bound of Random.Next is
                   // exclusive.
-                  randomPort = tmpRandom.Next(1000000, 5000000);
+                  randomId = random.Next(1000000, 5000000);
 
-                  System.Collections.Generic.IList<string> nacList = MachineHelper.GetMacAddress();
-                  if (nacList != null && nacList.Count > 0)
+                  System.Collections.Generic.IList<string> macList = MachineHelper.GetMacAddress();
+                  if (macList != null && macList.Count > 0)
                   {
-                      macAddress = nacList[0];
+                      macAddress = macList[0];
                   }
 
                   localIp = NetworkHelper.GetFirstIP();
@@ -48,7 +48,7 @@ namespace App.Network.Identity
           internal static string localIp; //本机内网IP;
           internal static string macAddress; //本机MAC地址；
           internal static string appPath;//执行程序的全路径；
-          internal static int randomPort; //用于区分重复实例的本地随机数；
+          internal static int randomId; //用于区分重复实例的本地随机数；
 
     }
 }

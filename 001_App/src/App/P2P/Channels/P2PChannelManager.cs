@@ -101,13 +101,13 @@ namespace App.P2P.Channels
           }
 
           /// <summary>
-          /// a becomes the sender ID and b the public IP that ConnectTo compares with peers. Only
+          /// userID becomes the sender ID and publicIP the public IP that ConnectTo compares with peers. Only
           /// the first call builds the client; every call sends the port request again.
           /// </summary>
-          public void StartUdp(string a, string b)
+          public void StartUdp(string userID, string publicIP)
         {
-            this.currentUserID = a;
-            this.myPublicIP = b;
+            this.currentUserID = userID;
+            this.myPublicIP = publicIP;
 
             //如果为空，说明是第一次开始
             if (udpClient == null)

@@ -27,9 +27,9 @@ namespace App.P2P.Messages
               return this.text;
           }
 
-          public void SetText(string a)
+          public void SetText(string text)
           {
-              this.text = a;
+              this.text = text;
           }
 
           public ResponseContext Header

@@ -33,10 +33,9 @@ namespace App.Transport.Receiving
         #region 处理消息
         protected override void StartReceive()
         {
-            object obj = base.ContractHelper;
-            formater = (ContractDescriptor)obj;
+            formater = (ContractDescriptor)base.ContractHelper;
 
-            DelimitedStreamReader receiver = new DelimitedStreamReader(socket, this.MaxMessageSize, formater.EndToken, (ContractFormatter)formater);
+            DelimitedStreamReader receiver = new DelimitedStreamReader(socket, this.MaxMessageSize, formater.EndToken, formater);
             _receiveHelper = new MessageReader(receiver, _receiveBuffer, null);
 
             socket.BeginRead(_receiveHelper.Buffer, _receiveHelper.BasePosition, _receiveHelper.Capacity, new AsyncCallback(this.ReceiveCallBack), socket);

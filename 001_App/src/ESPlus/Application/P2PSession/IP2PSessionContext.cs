@@ -19,12 +19,12 @@ namespace ESPlus.Application.P2PSession
 
         UserAddressInfo GetUserData(string userID);
 
-        void SendTcpInvite(string p2pAddress);
+        void SendTcpInvite(string destUserID);
 
-        void SendUdpInvite(string p2pAddress);
+        void SendUdpInvite(string destUserID);
 
         IPEndPoint GetPublicEndPoint();
 
-        void SendProbeNotify(string p2pAddress, AgileIPE stackIPE, AgileIPE availableIPE);
+        void SendProbeNotify(string destUserID, AgileIPE stackIPE, AgileIPE availableIPE);
     }
 }

@@ -34,7 +34,7 @@ namespace ESPlus.Application.Basic.Passive
         /// <summary>
         /// 请服务器通知该用户其被踢出.
         /// </summary>
-        void KickOut(string reason);
+        void KickOut(string userID);
     }
 
     /// <summary>

@@ -32,10 +32,10 @@ namespace ESPlus.Application.CustomizeInfo.Passive
 
         void Query(string receiver, int informationType, byte[] info, CallbackHandler handler, object tag);
 
-        void Send(int idx, byte[] by);
+        void Send(int informationType, byte[] info);
 
-        void Send(string receiver, int idx, byte[] by);
+        void Send(string receiver, int informationType, byte[] info);
 
-        byte[] Query(int idx, byte[] info);
+        byte[] Query(int informationType, byte[] info);
     }
 }
