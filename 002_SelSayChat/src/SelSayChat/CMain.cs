@@ -158,17 +158,17 @@ namespace SelSayChat
                     new SQLiteParameter("@UsErId", USERNAME)
                 };
      
-                SQLiteDataReader eAdReader = sqliteHelper.ExecuteReader(sendsql, parameters);
-                while (eAdReader.Read())
+                SQLiteDataReader reader = sqliteHelper.ExecuteReader(sendsql, parameters);
+                while (reader.Read())
                 {
                     try
                     {
                         showtext.AppendRichText(string.Format("\r\n{0} {1}",
-                                       eAdReader.GetValue(1).ToString(), eAdReader.GetValue(7).ToString()), null, null, Color.DarkGreen);
-                        string formatText = eAdReader.GetValue(3).ToString().Replace("dddddddd", "\r\n");
+                                       reader.GetValue(1).ToString(), reader.GetValue(7).ToString()), null, null, Color.DarkGreen);
+                        string formatText = reader.GetValue(3).ToString().Replace("dddddddd", "\r\n");
 
-                        string aaa = eAdReader.GetValue(5).ToString();
-                        if (aaa.ToLower().Equals("true"))
+                        string isRich = reader.GetValue(5).ToString();
+                        if (isRich.ToLower().Equals("true"))
                         {
                             showtext.AppendRtf(formatText);
                         }
@@ -182,8 +182,8 @@ namespace SelSayChat
                     catch
                     { }
                 }
-                eAdReader.Close();
-                eAdReader.Dispose();
+                reader.Close();
+                reader.Dispose();
 
             }
             catch
@@ -431,7 +431,7 @@ namespace SelSayChat
                 this.AcceptButton = this.sendButton;
                 Tools.IFENTER = true;
                 string updatesql = "update _User set _IfEnter=1  where _Id=1";
-                int  cd = sqliteHelper.ExecuteNonQuery(updatesql, null);
+                sqliteHelper.ExecuteNonQuery(updatesql, null);
             }
             catch
             { }
@@ -446,7 +446,7 @@ namespace SelSayChat
                 if (sqliteHelper != null)
                 {
                     string updatesql = "update _User set _IfEnter=0  where _Id=1";
-                    int cd = sqliteHelper.ExecuteNonQuery(updatesql, null);
+                    sqliteHelper.ExecuteNonQuery(updatesql, null);
                 }
             }
             catch
@@ -472,18 +472,18 @@ namespace SelSayChat
             try
             {
                 //要发送给对方的对象
-                TextChatContract shit = this.textChatControl.button_send_Click();
+                TextChatContract contract = this.textChatControl.button_send_Click();
                 //要序列化的对象
-                byte[] serializedData = SerializeHelper.SerializeObject (shit);
+                byte[] serializedData = SerializeHelper.SerializeObject (contract);
 
-                string ssss = "";
-                if (shit.ContainsForeignObject)
+                string message = "";
+                if (contract.ContainsForeignObject)
                 {
-                    ssss = shit.Rtf;
+                    message = contract.Rtf;
                 }
                 else
                 {
-                    ssss = shit.Text;
+                    message = contract.Text;
                 }
 
 
@@ -491,32 +491,32 @@ namespace SelSayChat
                 {
                     #region 聊天记录保存
                     try
-                    {   string MessageOnlyaa = Guid.NewGuid().ToString();
-                        string aa =
+                    {   string messageOnly = Guid.NewGuid().ToString();
+                        string insertSql =
                         "insert into _LiaoT" +
                         "(_MessageOnly,_Endpoint,_sTime,_Message,_IsRich,_sUsErId,_IfSee,_LocalId,_iTime,_iTiCk)" +
                         " values(@MessageOnly,@Endpoint,@sTime,@Message,@IsRich,@sUsErId,0,@LocalId,@iTime,@iTiCk)";
                         SQLiteParameter[] parameters = new SQLiteParameter[]
                         {
-                            new SQLiteParameter("@MessageOnly", MessageOnlyaa),
+                            new SQLiteParameter("@MessageOnly", messageOnly),
                             new SQLiteParameter("@Endpoint", SelfTol.Tools.USER_NAME),
                             new SQLiteParameter("@sTime", DateTime.Now.ToString()),
-                            new SQLiteParameter("@Message", ssss.Replace("\r\n", "dddddddd")),
-                            new SQLiteParameter("@IsRich", shit.ContainsForeignObject.ToString().ToLower()),
+                            new SQLiteParameter("@Message", message.Replace("\r\n", "dddddddd")),
+                            new SQLiteParameter("@IsRich", contract.ContainsForeignObject.ToString().ToLower()),
                             new SQLiteParameter("@sUsErId", USERNAME),
                             new SQLiteParameter("@LocalId", SelfTol.Tools.User_ID),
                             new SQLiteParameter("@iTime", DateTime.Now.ToString()),
                             new SQLiteParameter("@iTiCk", DateTime.Now.Ticks.ToString())
                         };
-                        int aaa = sqliteHelper.ExecuteNonQuery(aa, parameters);
+                        sqliteHelper.ExecuteNonQuery(insertSql, parameters);
                         
 
                     }
                     catch
                     { }
                     #endregion
-                    ESBasic.CbGeneric<byte[], string> newAdd = new ESBasic.CbGeneric<byte[], string>(pluginhostSendBlob);
-                    newAdd.BeginInvoke(serializedData, USERNAME, null, null);
+                    ESBasic.CbGeneric<byte[], string> sendBlob = new ESBasic.CbGeneric<byte[], string>(pluginhostSendBlob);
+                    sendBlob.BeginInvoke(serializedData, USERNAME, null, null);
                 }
             }
             catch (Exception)
@@ -548,10 +548,10 @@ namespace SelSayChat
             { }
 
             //显示收到的图片；不是聊天内容的数据被丢弃
-            TextChatContract shit;
+            TextChatContract contract;
             try
             {
-                shit = (TextChatContract)new BinaryFormatter { Binder = new TextChatContractBinder() }.Deserialize(new MemoryStream(broadcastContent));
+                contract = (TextChatContract)new BinaryFormatter { Binder = new TextChatContractBinder() }.Deserialize(new MemoryStream(broadcastContent));
             }
             catch (Exception)
             {
@@ -561,38 +561,38 @@ namespace SelSayChat
             #region 聊天记录保存
             try
             {
-                string ssss = "";
-                if (shit.ContainsForeignObject)
+                string message = "";
+                if (contract.ContainsForeignObject)
                 {
-                    ssss = shit.Rtf;
+                    message = contract.Rtf;
                 }
                 else
                 {
-                    ssss = shit.Text;
+                    message = contract.Text;
                 }
-                string MessageOnlyaa = Guid.NewGuid().ToString();
-                string aa =
+                string messageOnly = Guid.NewGuid().ToString();
+                string insertSql =
                 "insert into _LiaoT" +
                 "(_MessageOnly,_Endpoint,_sTime,_Message,_IsRich,_sUsErId,_IfSee,_LocalId,_iTime,_iTiCk)" +
                 " values(@MessageOnly,@Endpoint,@sTime,@Message,@IsRich,@sUsErId,0,@LocalId,@iTime,@iTiCk)";
                 SQLiteParameter[] parameters = new SQLiteParameter[]
                 {
-                    new SQLiteParameter("@MessageOnly", MessageOnlyaa),
+                    new SQLiteParameter("@MessageOnly", messageOnly),
                     new SQLiteParameter("@Endpoint", USERNAME),
                     new SQLiteParameter("@sTime", DateTime.Now.ToString()),
-                    new SQLiteParameter("@Message", ssss.Replace("\r\n", "dddddddd")),
-                    new SQLiteParameter("@IsRich", shit.ContainsForeignObject.ToString().ToLower()),
+                    new SQLiteParameter("@Message", message.Replace("\r\n", "dddddddd")),
+                    new SQLiteParameter("@IsRich", contract.ContainsForeignObject.ToString().ToLower()),
                     new SQLiteParameter("@sUsErId", SelfTol.Tools.USER_NAME),
                     new SQLiteParameter("@LocalId", SelfTol.Tools.User_ID),
                     new SQLiteParameter("@iTime", DateTime.Now.ToString()),
                     new SQLiteParameter("@iTiCk", DateTime.Now.Ticks.ToString())
                 };
-                int aaa = sqliteHelper.ExecuteNonQuery(aa, parameters);
+                sqliteHelper.ExecuteNonQuery(insertSql, parameters);
             }
             catch
             { }
             #endregion
-            this.textChatControl.ShowOtherTextChat(userID, shit);
+            this.textChatControl.ShowOtherTextChat(userID, contract);
         }
 
 

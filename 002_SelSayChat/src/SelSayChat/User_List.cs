@@ -51,12 +51,12 @@ namespace SelSayChat
 			this.person_Info1.Size = new global::System.Drawing.Size(124, 22);
 			this.person_Info1.Text = "传送消息";
 			this.person_Info1.Visible = true;
-			this.person_Info1.Click += new global::System.EventHandler(this.ctms_ExitHome_Click);
+			this.person_Info1.Click += new global::System.EventHandler(this.ctms_SendMessage_Click);
 			this.mng_Admin.Name = "mng_Admin";
 			this.mng_Admin.Size = new global::System.Drawing.Size(124, 22);
 			this.mng_Admin.Text = "踢出房间";
 			this.mng_Admin.Visible = false;
-			this.mng_Admin.Click += new global::System.EventHandler(this.call_privateChat_event);
+			this.mng_Admin.Click += new global::System.EventHandler(this.ctms_KickOut_Click);
 			this.ctms_AddHome.Name = "ctms_AddHome";
 			this.ctms_AddHome.Size = new global::System.Drawing.Size(124, 22);
 			this.ctms_AddHome.Text = "设为管理员";
@@ -117,11 +117,11 @@ namespace SelSayChat
 		{
 			get
 			{
-				return this.userName;
+				return this.roomOwnerName;
 			}
 			set
 			{
-				this.userName = value;
+				this.roomOwnerName = value;
 			}
 		}
 
@@ -137,12 +137,12 @@ namespace SelSayChat
 			}
 		}
 
-		public void OnLineUser(string _userid, string user_name, string _type)
+		public void OnLineUser(string roomID, string roomOwnerName, string _type)
 		{
 			// These fields are assigned before the flag check, so loginRoom reads the newest id, name
 			// and room type.
-			this.new_user_id = _userid;
-			this.userName = user_name;
+			this.roomID = roomID;
+			this.roomOwnerName = roomOwnerName;
 			this.current_home_type = _type;
 			if (!this.joinIsOk)
 			{
@@ -171,13 +171,13 @@ namespace SelSayChat
 				{
 					if (this.current_home_type.Equals("公开"))
 					{
-						this.ListAddPer(Costom.StaticTool.UserSerLis.ReadLogin(this.new_user_id, "访客"));
+						this.ListAddPer(Costom.StaticTool.UserSerLis.ReadLogin(this.roomID, "访客"));
 					}
 					else
 					{
-						this.ListAddPer(Costom.StaticTool.UserSerLis.ReadLogin(this.new_user_id, ""));
+						this.ListAddPer(Costom.StaticTool.UserSerLis.ReadLogin(this.roomID, ""));
 					}
-					ArrayList groupUser = Costom.StaticTool.UserSerLis.GetGroupUser(this.new_user_id);
+					ArrayList groupUser = Costom.StaticTool.UserSerLis.GetGroupUser(this.roomID);
 					if (groupUser != null)
 					{
 						for (int i = 0; i < groupUser.Count; i++)
@@ -190,7 +190,7 @@ namespace SelSayChat
 							// entries from ReadLogin keep their own nick and message.
 							if (parts.Length == 2)
 							{
-								if (parts[1].Equals(this.userName))
+								if (parts[1].Equals(this.roomOwnerName))
 								{
 									this.addUserOne(parts[1], "管理员", parts[0], "", true, "");
 								}
@@ -214,7 +214,7 @@ namespace SelSayChat
 
 		private void getAdmin()
 		{
-			this.OnAdminUser(Costom.StaticTool.UserSerLis.ReadRoomAdmin(this.userName));
+			this.OnAdminUser(Costom.StaticTool.UserSerLis.ReadRoomAdmin(this.roomOwnerName));
 		}
 
 		public void OnAdminUser(ArrayList userList)
@@ -322,22 +322,22 @@ namespace SelSayChat
 			}
 		}
 
-		private void addUserOne(string luseName, string _userName, string _userID, string _personMsg, bool _joinIsok, string photoName)
+		private void addUserOne(string displayName, string nicName, string _userID, string _personMsg, bool _joinIsok, string photoName)
 		{
 			try
 			{
 				// Duplicates are detected by display name, not by id. Two ids with the same name
 				// produce one row.
-				if (!this.ifUser(luseName))
+				if (!this.ifUser(displayName))
 				{
 					global::_CUSTOM_CONTROLS._ChatListBox.ChatListSubItem chatListSubItem = new global::_CUSTOM_CONTROLS._ChatListBox.ChatListSubItem();
-					chatListSubItem.DisplayName = luseName;
+					chatListSubItem.DisplayName = displayName;
 					chatListSubItem.PersonalMsg = _personMsg;
-					chatListSubItem.NicName = _userName;
+					chatListSubItem.NicName = nicName;
 					chatListSubItem.Tag = _userID;
 					// Only the "超级管理员" nick or the local user starts online. Everyone else starts
 					// offline until OnLineUser marks them.
-					if (_userName.Equals("超级管理员") || luseName.Equals(SelfTol.Tools.USER_NAME))
+					if (nicName.Equals("超级管理员") || displayName.Equals(SelfTol.Tools.USER_NAME))
 					{
 						chatListSubItem.Status = _CUSTOM_CONTROLS._ChatListBox.ChatListSubItem.UserStatus.OnLine;
 					}
@@ -401,7 +401,7 @@ namespace SelSayChat
 			return result;
 		}
 
-		private void call_privateChat_event(object sender, EventArgs e)
+		private void ctms_KickOut_Click(object sender, EventArgs e)
 		{
 			try
 			{
@@ -417,7 +417,7 @@ namespace SelSayChat
 					myControlEventArgs.USER_NAME = displayName;
 					// This call accepts any count of 1 or more, while the admin calls below accept
 					// only exactly 1.
-					if (Costom.StaticTool.UserSerLis.RoomBlackListUser(this.userName, displayName, SelfTol.Tools.USER_NAME) >= 1)
+					if (Costom.StaticTool.UserSerLis.RoomBlackListUser(this.roomOwnerName, displayName, SelfTol.Tools.USER_NAME) >= 1)
 					{
 						try
 						{
@@ -455,7 +455,7 @@ namespace SelSayChat
 					string displayName = this.chatListBoxMain.SelectSubItem.DisplayName;
 					Tool.Event.MyControlEventArgs myControlEventArgs = new Tool.Event.MyControlEventArgs(true, "adminUser");
 					myControlEventArgs.USER_NAME = displayName;
-					if (Costom.StaticTool.UserSerLis.RoomAdminUser(this.userName, displayName, SelfTol.Tools.USER_NAME) == 1)
+					if (Costom.StaticTool.UserSerLis.RoomAdminUser(this.roomOwnerName, displayName, SelfTol.Tools.USER_NAME) == 1)
 					{
 						try
 						{
@@ -491,7 +491,7 @@ namespace SelSayChat
 					string displayName = this.chatListBoxMain.SelectSubItem.DisplayName;
 					Tool.Event.MyControlEventArgs myControlEventArgs = new Tool.Event.MyControlEventArgs(true, "deleteAdmin");
 					myControlEventArgs.USER_NAME = displayName;
-					if (Costom.StaticTool.UserSerLis.DeleteRoomAdminUser(this.userName, displayName, SelfTol.Tools.USER_NAME) == 1)
+					if (Costom.StaticTool.UserSerLis.DeleteRoomAdminUser(this.roomOwnerName, displayName, SelfTol.Tools.USER_NAME) == 1)
 					{
 						try
 						{
@@ -515,7 +515,7 @@ namespace SelSayChat
 			}
 		}
 
-		private void ctms_ExitHome_Click(object sender, EventArgs e)
+		private void ctms_SendMessage_Click(object sender, EventArgs e)
 		{
 			try
 			{
@@ -590,9 +590,9 @@ namespace SelSayChat
 
 		private bool joinIsOk;
 
-		private string new_user_id;
+		private string roomID;
 
-		private string userName;
+		private string roomOwnerName;
 
 		private string current_home_type;
 

@@ -35,7 +35,7 @@ namespace ESFramework.Demos.Client
             if (EmotionForm.cbDoNothing == null)
                 EmotionForm.cbDoNothing = new CbSimpleInt(EmotionForm.DoNothing);
             // A static no-op handler is always subscribed, so EmotionClicked is never null and
-            // line 110 can raise it without a null check.
+            // ctrlEmotionClicked can raise it without a null check.
             this.EmotionClicked += EmotionForm.cbDoNothing;
             this.faceEmotionBoard1.EmotionClicked += new CbSimpleInt(this.ctrlEmotionClicked);
         }
