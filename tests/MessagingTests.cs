@@ -9,7 +9,7 @@ using MessageHeaders;
 using Messages;
 using Messages.Dispatch;
 using ProcessorCache;
-using Protocol2;
+using Protocol;
 using Xunit;
 
 namespace Tests

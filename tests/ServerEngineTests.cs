@@ -8,7 +8,7 @@ using ESFramework.Server;
 using ESFramework.Server.UserManagement;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Server;
-using Protocol2;
+using Protocol;
 using Xunit;
 
 namespace Tests

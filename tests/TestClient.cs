@@ -8,7 +8,7 @@ using ESFramework.Server;
 using ESPlus.Application.Basic;
 using MessageHeaders;
 using Net.Connections;
-using Protocol2;
+using Protocol;
 
 namespace Tests
 {

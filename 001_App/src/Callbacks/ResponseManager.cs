@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Protocol2;
+using Protocol;
 
 namespace Callbacks
 {

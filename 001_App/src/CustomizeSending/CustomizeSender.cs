@@ -78,7 +78,7 @@ namespace CustomizeSending
                       // post selects the post-type message code instead of the send-type code; the
                       // same flag is passed to the channel.
                       int messageType = post?this.messageTypeRoom.InformationByPost:this.messageTypeRoom.InformationBySend;
-                Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                Protocol.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
                if (receiver == TextCodec.DecodeBase64Unicode("XwAwAA==") || mode == ChannelMode.TransferByServer)
             {
@@ -107,7 +107,7 @@ namespace CustomizeSending
         public bool SendByP2PChannel(string receiver, int informationType, byte[] info, ESFramework.Passive.ActionTypeOnNoP2PChannel noChannelAction, bool post, ActionTypeOnChannelIsBusy action)
         {
             int messageType = post ? this.messageTypeRoom.InformationByPost : this.messageTypeRoom.InformationBySend;
-            Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+            Protocol.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, messageType, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
 
             return this.channel.SendByP2PChannel(message, noChannelAction, post, receiver, action);
@@ -116,7 +116,7 @@ namespace CustomizeSending
 
         public void TransferByServer(string receiver, int informationType, byte[] info)
         {
-            Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationBySend, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+            Protocol.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationBySend, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
             this.channel.PostReq(message, null);
         }
 
@@ -129,7 +129,7 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationNeedAck, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                      Protocol.Message message = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.InformationNeedAck, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
                this.channel.QueryBlocking(message, this.messageTypeRoom.Ack);        
         }
 
@@ -192,7 +192,7 @@ namespace CustomizeSending
                                // The final flag marks the last fragment so the receiver knows when
                                // the blob is complete.
                                ESPlus.Application.BlobFragmentContract contract = new ESPlus.Application.BlobFragmentContract(blobID, informationType, index, fragment, index == fragmentCount - 1);
-                Protocol2.Message message = this.messageHelper.Serialize<ESPlus.Application.BlobFragmentContract>(this.channelName, this.messageTypeRoom.BlobInformation, contract, receiver);
+                Protocol.Message message = this.messageHelper.Serialize<ESPlus.Application.BlobFragmentContract>(this.channelName, this.messageTypeRoom.BlobInformation, contract, receiver);
 
                 if (receiver == TextCodec.DecodeBase64Unicode("XwAwAA==") || mode == ChannelMode.TransferByServer)
                 {
@@ -225,9 +225,9 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                      Protocol.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
-               Protocol2.Message response = this.channel.QueryBlocking(request, this.messageTypeRoom.Response);
+               Protocol.Message response = this.channel.QueryBlocking(request, this.messageTypeRoom.Response);
             ESPlus.Application.CustomizeInfo.BinaryInformationContract contract = this.messageHelper.DeserializeBody<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(response);
 
                 if (contract == null)
@@ -247,7 +247,7 @@ namespace CustomizeSending
             {
                 receiver = TextCodec.DecodeBase64Unicode("XwAwAA==");
             }
-                      Protocol2.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
+                      Protocol.Message request = this.messageHelper.Serialize<ESPlus.Application.CustomizeInfo.BinaryInformationContract>(this.channelName, this.messageTypeRoom.Request, new ESPlus.Application.CustomizeInfo.BinaryInformationContract(informationType, info), receiver);
 
 
             // Non-blocking variant: handler and tag travel in a CallbackState and come back in
@@ -259,7 +259,7 @@ namespace CustomizeSending
         /// Turns a reply that fails to deserialize into a HandingException, so the handler gets
         /// either an error or content.
         /// </summary>
-        void OnQueryCompleted(Exception error, Protocol2.Message response, object state)
+        void OnQueryCompleted(Exception error, Protocol.Message response, object state)
         {
                       ESPlus.Application.CustomizeInfo.CallbackState callbackState = (ESPlus.Application.CustomizeInfo.CallbackState)state; 
                       byte[] content = null;

@@ -1,6 +1,6 @@
 using Callbacks;
 using ESFramework.Passive;
-using Protocol2;
+using Protocol;
 
 namespace ESFramework
 {

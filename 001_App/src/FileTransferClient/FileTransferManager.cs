@@ -4,7 +4,7 @@ using ESBasic;
 using ESBasic.Loggers;
 using ESFramework;
 using ESFramework.Server;
-using FileTransfer4;
+using FileTransfer.Sending;
 using Serialization.Bodies;
 
 namespace FileTransferClient
@@ -24,13 +24,13 @@ namespace FileTransferClient
         }
 
         private string address = "";
-        private Transport2.PackageSender packageSender;
+        private FileTransfer.Sending.PackageSender packageSender;
 
         //发送者传输项目管理器
         private ESBasic.ObjectManagement.Managers.ObjectManager<string, ESPlus.FileTransceiver.TransferingProject> projectManager;
 
         //传输线程
-        private ESBasic.ObjectManagement.Managers.ObjectManager<string, Core2.ITransferTask> transferTaskManager;
+        private ESBasic.ObjectManagement.Managers.ObjectManager<string, FileTransfer.Sending.ITransferTask> transferTaskManager;
 
 
         public event CbGeneric<TransferingProject> FileTransStarted
@@ -115,7 +115,7 @@ namespace FileTransferClient
         /// </summary>
         public void SetSendingParasProvider(IFileParasProvider value)
         {
-            sendingParasProvider = value ?? new FileTransfer2.FileSendingParasFactory();
+            sendingParasProvider = value ?? new FileTransfer.Sending.FileSendingParasFactory();
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace FileTransferClient
         public FileTransferManager()
         {
             projectManager = new ESBasic.ObjectManagement.Managers.ObjectManager<string, TransferingProject>();
-            transferTaskManager = new ESBasic.ObjectManagement.Managers.ObjectManager<string, Core2.ITransferTask>();
-            sendingParasProvider = new FileTransfer2.FileSendingParasFactory();
+            transferTaskManager = new ESBasic.ObjectManagement.Managers.ObjectManager<string, FileTransfer.Sending.ITransferTask>();
+            sendingParasProvider = new FileTransfer.Sending.FileSendingParasFactory();
 
             this.FileTransStarted += EmptyTransStarted;
             this.FileResumedTransStarted += EmptyResumedTransStarted;
@@ -178,7 +178,7 @@ namespace FileTransferClient
                 span = project.GetSendingFileParasInTransfering().SendingSpanInMSecs;
             }
             
-            Core2.ITransferTask transThread = null;
+            FileTransfer.Sending.ITransferTask transThread = null;
                         
             if (project.IsFolder)
             {
@@ -186,7 +186,7 @@ namespace FileTransferClient
             }
             else
             {
-                transThread = new FileTransfer3.ChunkedFileSender(this.logger, this.packageSender, project.OriginPath, project.AccepterID, resumedPosition);
+                transThread = new FileTransfer.Sending.ChunkedFileSender(this.logger, this.packageSender, project.OriginPath, project.AccepterID, resumedPosition);
             }
             transThread.PackageSize = packageSize;
             transThread.SendingSpan = span;
@@ -246,7 +246,7 @@ namespace FileTransferClient
 
         public void DisruptTransfer(string projectID, FileTransDisrupttedType type, string tipPath)
         {
-            Core2.ITransferTask transferingThread = this.transferTaskManager.Get(projectID);
+            FileTransfer.Sending.ITransferTask transferingThread = this.transferTaskManager.Get(projectID);
             if (null != transferingThread)
             {
                 transferingThread.Disrupt(type, tipPath);
@@ -301,7 +301,7 @@ namespace FileTransferClient
             span = 0;
             packageSize = 0;
 
-            Core2.ITransferTask thread = this.transferTaskManager.Get(projectID);
+            FileTransfer.Sending.ITransferTask thread = this.transferTaskManager.Get(projectID);
             if (null != thread)
             {
                 span = thread.SendingSpan;

@@ -1,4 +1,4 @@
-using Protocol2;
+using Protocol;
 
 namespace MessageDispatch
 {

@@ -1,6 +1,6 @@
-using Messaging2;
+using Messaging;
 using ProcessorCache;
-using Protocol2;
+using Protocol;
 
 namespace MessageDispatch
 {

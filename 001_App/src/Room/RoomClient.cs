@@ -6,7 +6,7 @@ using ESBasic;
 using ESFramework;
 using ESPlus.Application.Basic;
 using ESPlus.Application.Basic.Passive;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace Room

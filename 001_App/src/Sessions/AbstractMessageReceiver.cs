@@ -7,7 +7,7 @@ using ESBasic;
 using Envelopes;
 using MessageHeaders;
 using Messages;
-using Protocol2;
+using Protocol;
 
 namespace Sessions
 {

@@ -1,9 +1,10 @@
 using ESFramework.Server;
 using Serialization.Bodies;
+using FileTransfer.Sending;
 
 namespace App.FileTransfer
 {
-    internal class FilePackageSender : Transport2.PackageSender
+    internal class FilePackageSender : PackageSender
     {
         private string currentUserID;
         private FileMessageHelper messageHelper;
@@ -19,7 +20,7 @@ namespace App.FileTransfer
 
         public void SendPackage(string destUserID, ESPlus.FileTransceiver.FilePackage _package)
         {
-            Protocol2.Message message = messageHelper.Serialize<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
+            Protocol.Message message = messageHelper.Serialize<ESPlus.FileTransceiver.FilePackage>(currentUserID, filePackageMessageType,
                 _package, destUserID);
 
             regularSender.SendMessage(message, destUserID, ESFramework.ActionTypeOnChannelIsBusy.Continue);

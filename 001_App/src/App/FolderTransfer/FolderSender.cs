@@ -4,8 +4,7 @@ using System.Threading;
 using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
 using ESPlus.Serialization;
-using FileTransfer3;
-using Transport2;
+using FileTransfer.Sending;
 
 namespace App.FolderTransfer
 {

@@ -5,8 +5,8 @@ namespace App.MessageFiltering
     /// </summary>
     internal interface IMessageTransformer
     {
-        Protocol2.Message TransformOutbound(Protocol2.Message message);
+        Protocol.Message TransformOutbound(Protocol.Message message);
 
-        Protocol2.Message TransformInbound(Protocol2.Message message);
+        Protocol.Message TransformInbound(Protocol.Message message);
     }
 }

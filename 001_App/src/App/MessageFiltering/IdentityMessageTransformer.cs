@@ -5,12 +5,12 @@ namespace App.MessageFiltering
     /// </summary>
     internal sealed class IdentityMessageTransformer : IMessageTransformer
     {
-        public Protocol2.Message TransformOutbound(Protocol2.Message message)
+        public Protocol.Message TransformOutbound(Protocol.Message message)
         {
             return message;
         }
 
-        public Protocol2.Message TransformInbound(Protocol2.Message message)
+        public Protocol.Message TransformInbound(Protocol.Message message)
         {
             return message;
         }

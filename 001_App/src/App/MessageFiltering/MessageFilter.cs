@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using ESFramework;
 
 using App.Policies;
-using Messaging2;
+using Messaging;
 using ESBasic;
 
 namespace App.MessageFiltering
@@ -59,16 +59,16 @@ namespace App.MessageFiltering
         #endregion
 
 
-        private CbGeneric<Protocol2.Message> messageForbidden;
-        public event CbGeneric<Protocol2.Message> MessageForbidden
+        private CbGeneric<Protocol.Message> messageForbidden;
+        public event CbGeneric<Protocol.Message> MessageForbidden
         {
             add
             {
-                messageForbidden = (CbGeneric<Protocol2.Message>)Delegate.Combine(messageForbidden, value);
+                messageForbidden = (CbGeneric<Protocol.Message>)Delegate.Combine(messageForbidden, value);
             }
             remove
             {
-                messageForbidden = (CbGeneric<Protocol2.Message>)Delegate.Remove(messageForbidden, value);
+                messageForbidden = (CbGeneric<Protocol.Message>)Delegate.Remove(messageForbidden, value);
             }
         }
 
@@ -81,7 +81,7 @@ namespace App.MessageFiltering
             messageTransformer = new IdentityMessageTransformer();
             innerMessageSpy = new NullMessageSpy();
             gatewayMessageSpy = new NullMessageSpy();
-            MessageForbidden += new CbGeneric<Protocol2.Message>(delegate { });
+            MessageForbidden += new CbGeneric<Protocol.Message>(delegate { });
         }
 
         #region 数据转换.
@@ -89,7 +89,7 @@ namespace App.MessageFiltering
         /// <summary>
         /// 变换上行数据。
         /// </summary>
-        public Protocol2.Message FilterOutbound(Protocol2.Message sourceMessage)
+        public Protocol.Message FilterOutbound(Protocol.Message sourceMessage)
         {
             bool canForward;
             //在第一层Mananger之后监听数据.
@@ -99,7 +99,7 @@ namespace App.MessageFiltering
                 this.messageForbidden.Invoke(sourceMessage);
                 return null;
             }
-            Protocol2.Message destinationMessage = messageTransformer.TransformOutbound(sourceMessage);
+            Protocol.Message destinationMessage = messageTransformer.TransformOutbound(sourceMessage);
             //在最后一层Mananger之后监听数据.
             canForward = gatewayMessageSpy.AllowOutgoing(destinationMessage);
             if (!canForward)
@@ -113,7 +113,7 @@ namespace App.MessageFiltering
         /// <summary>
         /// 变换下行数据。
         /// </summary>
-        public Protocol2.Message FilterInbound(Protocol2.Message sourceMessage)
+        public Protocol.Message FilterInbound(Protocol.Message sourceMessage)
         {
             bool canForward;
             //在最后一层Mananger之前监听数据.
@@ -123,7 +123,7 @@ namespace App.MessageFiltering
                 this.messageForbidden.Invoke(sourceMessage);
                 return null;
             }
-            Protocol2.Message destinationMessage = messageTransformer.TransformInbound(sourceMessage);
+            Protocol.Message destinationMessage = messageTransformer.TransformInbound(sourceMessage);
             //在第一层Mananger之前监听数据.
             canForward = innerMessageSpy.AllowIncoming(destinationMessage);
             if (!canForward)

@@ -4,8 +4,8 @@ using App.P2P.Messages;
 using Basic.Controllers;
 using Envelopes;
 using ESPlus.Serialization;
-using Messaging3;
-using Protocol2;
+using Messaging;
+using Protocol;
 using Serialization.Bodies;
 
 namespace App.Networking

@@ -5,8 +5,8 @@ namespace App.Policies
     /// </summary>
     internal interface IMessageSpy
     {
-        bool AllowOutgoing(Protocol2.Message message);
+        bool AllowOutgoing(Protocol.Message message);
 
-        bool AllowIncoming(Protocol2.Message message);
+        bool AllowIncoming(Protocol.Message message);
     }
 }

@@ -11,12 +11,12 @@ namespace App.Policies
             
         }
 
-		public bool AllowOutgoing(Protocol2.Message message)
+		public bool AllowOutgoing(Protocol.Message message)
         {
 			return true;
         }
 
-		public bool AllowIncoming(Protocol2.Message message)
+		public bool AllowIncoming(Protocol.Message message)
         {
 			return true;
         }

@@ -217,8 +217,8 @@ namespace App.UserManagement
             this.heartBeatChecker.SomeOneTimeOuted += new ESBasic.CbSimpleStr(this.OnSomeOneTimeOuted);
             this.heartBeatChecker.Initialize();
 
-            this.serverEngine.MessageReceived2 += new CbGeneric<MessageKind, Protocol2.Message>(this.OnMessageReceived);
-            this.serverEngine.MessageSent += new CbGeneric<IPEndPoint, Protocol2.Message>(this.OnMessageSent);
+            this.serverEngine.MessageReceived2 += new CbGeneric<MessageKind, Protocol.Message>(this.OnMessageReceived);
+            this.serverEngine.MessageSent += new CbGeneric<IPEndPoint, Protocol.Message>(this.OnMessageSent);
             this.serverEngine.EngineDisposed += new CbGeneric<EngineDisposedArgs>(this.OnEngineDisposed);
             this.serverEngine.SomeOneDisconnected += new CbGeneric<IPEndPoint, DisconnectedType>(this.OnSomeOneDisconnected);
             this.serverEngine.ConnectionBound += new CbGeneric<IPEndPoint, string, ClientType>(this.OnConnectionBound);
@@ -271,7 +271,7 @@ namespace App.UserManagement
             this.UnregisterUser(userID, reason);
         }
 
-        private void OnMessageSent(IPEndPoint remote, Protocol2.Message messageInfo)
+        private void OnMessageSent(IPEndPoint remote, Protocol.Message messageInfo)
         {
             //可能已经由于掉线或者被踢出被删除了。这里是异步的。
             string userID = this.onlineUser.GetUserIdByAddress(remote);
@@ -287,7 +287,7 @@ namespace App.UserManagement
             this.userDisplayer.OnMessageSent(userID, messageInfo.Header.MessageType);
         }
 
-        private void OnMessageReceived(MessageKind messageType, Protocol2.Message messageInfo)
+        private void OnMessageReceived(MessageKind messageType, Protocol.Message messageInfo)
         {
             if (messageType == MessageKind.RequestToBind)
             {

@@ -2,7 +2,7 @@ using System.Threading;
 
 using App.Contracts;
 using Envelopes;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace Basic.Controllers

@@ -2,7 +2,7 @@ using ESBasic;
 using ESPlus.Serialization;
 using MessageHeaders;
 using Messages;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace Basic.Controllers

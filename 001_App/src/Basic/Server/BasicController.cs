@@ -13,7 +13,7 @@ using ESFramework.Server;
 using App.Contracts;
 using MessageDispatch;
 using Envelopes;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace Basic.Server

@@ -1,5 +1,5 @@
 using System.Net;
-using Protocol2;
+using Protocol;
 
 namespace ESFramework.Server
 {

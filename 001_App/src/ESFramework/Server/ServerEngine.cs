@@ -21,7 +21,7 @@ using MessageHeaders;
 using Messages.Dispatch;
 using Net.Connections;
 using ProcessorCache;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 using ServerRouting;
 using Sessions;

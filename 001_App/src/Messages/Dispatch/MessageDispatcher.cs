@@ -2,8 +2,8 @@ using System;
 
 using ESBasic.Loggers;
 
-using Messaging2;
-using Protocol2;
+using Messaging;
+using Protocol;
 
 namespace Messages.Dispatch
 {

@@ -3,7 +3,7 @@ using System.Net.Sockets;
 
 using ESBasic;
 
-using Protocol2;
+using Protocol;
 using Sessions;
 
 namespace Net.Connections

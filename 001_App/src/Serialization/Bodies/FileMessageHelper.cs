@@ -1,5 +1,5 @@
 using Envelopes;
-using Protocol2;
+using Protocol;
 
 namespace Serialization.Bodies
 {

@@ -124,7 +124,7 @@ namespace App.P2P.Channels
                 udpClient.SocketSendBuffSize = masterEngine.SocketSendBuffSize;
                 udpClient.UseEnhancedUdp = true;//使用增强UDp
 
-                udpClient.MessageReceived += new CbGeneric<Protocol2.Message>(OnMessageReceived);
+                udpClient.MessageReceived += new CbGeneric<Protocol.Message>(OnMessageReceived);
 
                 udpClient.Initialize();
                 // These lines reach EnhancedUdpClient, so they stay after Initialize().
@@ -143,7 +143,7 @@ namespace App.P2P.Channels
               else
               {
                   FileMessageHelper helper = (FileMessageHelper)this.masterEngine.ContractHelper;
-                  Protocol2.Message requestMessage = helper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypeRoom.GetMyPublicUdpPort, null, TextCodec.DecodeBase64Unicode("XwAwAA=="));
+                  Protocol.Message requestMessage = helper.Serialize<IRequestMarker>(this.currentUserID, this.messageTypeRoom.GetMyPublicUdpPort, null, TextCodec.DecodeBase64Unicode("XwAwAA=="));
                   // UDP may drop datagrams, so the same request goes out three times. Each reply
                   // that arrives runs the handler again and raises PublicUdpPortReceived again.
                   for (int i = 0; i < 3; i++)
@@ -178,7 +178,7 @@ namespace App.P2P.Channels
           }
 
         //监听UDP数据报消息的到来
-          void OnMessageReceived(Protocol2.Message msg)
+          void OnMessageReceived(Protocol.Message msg)
           {
               try
               {
@@ -289,8 +289,8 @@ namespace App.P2P.Channels
         {
             FileMessageHelper helper = (FileMessageHelper)udpClient.ContractHelper;
             P2PUdpProbeContract contract = new P2PUdpProbeContract(recAddress);
-            Protocol2.Message probeMessage = helper.Serialize<P2PUdpProbeContract>(this.currentUserID, messageTypeRoom.P2PUdpProbe, contract, destUserid);
-            Protocol2.Message pipedMessage = this.masterEngine.MessageDispatcher.MessagePipe.FilterOutbound(probeMessage);
+            Protocol.Message probeMessage = helper.Serialize<P2PUdpProbeContract>(this.currentUserID, messageTypeRoom.P2PUdpProbe, contract, destUserid);
+            Protocol.Message pipedMessage = this.masterEngine.MessageDispatcher.MessagePipe.FilterOutbound(probeMessage);
             udpClient.SendMessageToClient(recAddress, pipedMessage, ActionTypeOnChannelIsBusy.Continue);
         }
         
@@ -352,7 +352,7 @@ namespace App.P2P.Channels
             return udpClient.EnhancedUdpClient.ChannelIsBusy(state.DestIPE.IPEndPoint);
         }
 
-          public bool SendMessage(string destUserID, Protocol2.Message msg, bool post, ActionTypeOnChannelIsBusy actionType)
+          public bool SendMessage(string destUserID, Protocol.Message msg, bool post, ActionTypeOnChannelIsBusy actionType)
         {
             P2PChannelState state = this.channelManager.Get(destUserID);
 

@@ -9,7 +9,7 @@ namespace App.P2P.Messages
     /// ToStream returns bytes from the header's encoder, so the two need not match.
     /// </summary>
     [Serializable]
-     class ParsedMessage : Protocol2.Message
+     class ParsedMessage : Protocol.Message
     {
           string text;
           MessageFormat header;

@@ -53,7 +53,7 @@ namespace App.P2PSession.Handlers
             return _p2pMsgTypeRoom.Contains(messageType);
         }
 
-        public Protocol2.Message ProcessMessage(Protocol2.Message msg)
+        public Protocol.Message ProcessMessage(Protocol.Message msg)
         {
             if (msg.Header.MessageType == _p2pMsgTypeRoom.P2PLogon)
             {

@@ -85,7 +85,7 @@ namespace App.Transport.Receiving
                         return;
                     }
 
-                    Protocol2.Message msg = new ParsedMessage(format, contract, _receiveBuffer);
+                    Protocol.Message msg = new ParsedMessage(format, contract, _receiveBuffer);
                     this.HandleMessage(msg);
                     
                     contract = _receiveHelper.NextContract();

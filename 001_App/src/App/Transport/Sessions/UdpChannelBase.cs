@@ -10,8 +10,8 @@ using ESFramework;
 using ESFramework.Engine.Udp.EnhancedP2P;
 using MessageHeaders;
 using Messages;
-using Messaging2;
-using Protocol2;
+using Messaging;
+using Protocol;
 using Serialization.Bodies;
 using UdpTransport;
 

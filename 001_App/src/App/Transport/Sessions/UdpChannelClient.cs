@@ -37,7 +37,7 @@ namespace App.Transport.Sessions
           /// Returns false only when the remote is busy and actionType is Discard. Otherwise it
           /// sends and returns true, which does not confirm delivery.
           /// </summary>
-          public bool SendMessageToClient(IPEndPoint remote, Protocol2.Message msg, ActionTypeOnChannelIsBusy actionType)
+          public bool SendMessageToClient(IPEndPoint remote, Protocol.Message msg, ActionTypeOnChannelIsBusy actionType)
         {
             if (this.ChannelIsBusy(remote) && actionType == ActionTypeOnChannelIsBusy.Discard)
             {
@@ -50,7 +50,7 @@ namespace App.Transport.Sessions
           /// <summary>
           /// Same busy and Discard rule as SendMessageToClient, but it goes through PostMessage.
           /// </summary>
-          public bool PostMessageToClient(IPEndPoint remote, Protocol2.Message msg, ActionTypeOnChannelIsBusy actionType)
+          public bool PostMessageToClient(IPEndPoint remote, Protocol.Message msg, ActionTypeOnChannelIsBusy actionType)
         {
             if (this.ChannelIsBusy(remote) && actionType == ActionTypeOnChannelIsBusy.Discard)
             {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ESPlus.FileTransceiver;
 using MessageDispatch;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace ESPlus.Application.FileTransfering

@@ -4,7 +4,7 @@ using ESBasic;
 using Envelopes;
 using Fragments;
 using MessageDispatch;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace ESPlus.Application.CustomizeInfo.Passive

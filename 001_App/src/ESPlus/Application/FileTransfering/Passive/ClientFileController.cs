@@ -9,7 +9,7 @@ using ESPlus.FileTransceiver;
 using FileItems;
 using FileTransfer.Receiving;
 using FileTransferClient;
-using Protocol2;
+using Protocol;
 
 namespace ESPlus.Application.FileTransfering.Passive
 {

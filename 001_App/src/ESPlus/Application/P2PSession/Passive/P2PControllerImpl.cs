@@ -5,7 +5,7 @@ using ESFramework;
 using ESFramework.Passive;
 using MessageDispatch;
 using P2PSessions;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace ESPlus.Application.P2PSession.Passive

@@ -2,7 +2,7 @@ using ESPlus.Application.P2PSession;
 using ESFramework;
 using ESFramework.Server.UserManagement;
 using App.Contracts;
-using Protocol2;
+using Protocol;
 using Serialization.Bodies;
 
 namespace P2PSessions

@@ -1,7 +1,7 @@
 using ESFramework;
 using ESFramework.Server;
 using MessageDispatch;
-using Protocol2;
+using Protocol;
 
 namespace ServerRouting
 {

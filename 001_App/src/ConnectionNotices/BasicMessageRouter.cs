@@ -2,7 +2,7 @@ using System;
 using ESFramework;
 using ESPlus.Application.Basic;
 using App.Contracts;
-using Protocol2;
+using Protocol;
 using MessageDispatch;
 using Envelopes;
 using Room;

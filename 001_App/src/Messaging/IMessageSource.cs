@@ -1,6 +1,6 @@
-using Protocol2;
+using Protocol;
 
-namespace Messaging2
+namespace Messaging
 {
     /// <summary>
     /// 处理一条消息，返回应答消息或null.

@@ -1,6 +1,6 @@
 using ESPlus.FileTransceiver;
 
-namespace Transport2
+namespace FileTransfer.Sending
 {
     /// <summary>
     /// 把传输包发给接收者.

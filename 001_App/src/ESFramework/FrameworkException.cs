@@ -1,4 +1,4 @@
-namespace kfSVtZ0y2011os0JL9N;
+namespace ESFramework;
 
 using System;
 

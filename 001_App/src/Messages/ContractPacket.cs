@@ -1,6 +1,6 @@
 using System;
 using ESBasic;
-using Protocol2;
+using Protocol;
 using Envelopes;
 
 namespace Messages

@@ -1,7 +1,7 @@
 using ESBasic;
 using ESPlus.FileTransceiver;
 
-namespace Core2
+namespace FileTransfer.Sending
 {
     /// <summary>
     /// 发送一个传输项目的任务.

@@ -1,4 +1,4 @@
-namespace Messaging2
+namespace Messaging
 {
     /// <summary>
     /// 让消息先经过消息管道再交给处理器.

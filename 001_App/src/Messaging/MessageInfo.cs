@@ -1,4 +1,4 @@
-namespace Messaging3;
+namespace Messaging;
 
 using App.Encoding;
 using Envelopes;

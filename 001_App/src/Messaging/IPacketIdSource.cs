@@ -1,6 +1,6 @@
-using Protocol2;
+using Protocol;
 
-namespace Messaging2
+namespace Messaging
 {
     /// <summary>
     /// 消息管道：变换或拦截收到与发出的消息，拦截时返回null.

@@ -1,6 +1,6 @@
-using Protocol2;
+using Protocol;
 
-namespace Messaging2
+namespace Messaging
 {
     /// <summary>
     /// 原样放行所有消息.

@@ -1,7 +1,7 @@
 using System.Net;
 using Envelopes;
 
-namespace Protocol2
+namespace Protocol
 {
     /// <summary>
     /// 消息：消息头、来源地址及其字节流.

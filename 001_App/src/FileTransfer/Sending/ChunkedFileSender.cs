@@ -1,13 +1,11 @@
 using System;
 using System.IO;
 using System.Threading;
-using Core2;
 using ESBasic;
 using ESBasic.Loggers;
 using ESPlus.FileTransceiver;
-using Transport2;
 
-namespace FileTransfer3
+namespace FileTransfer.Sending
 {
     /// <summary>
     /// 在自己的线程上从resumedPosition起按PackageSize分块读出文件并发给接收者，每包之后停SendingSpan毫秒.
@@ -59,7 +57,7 @@ namespace FileTransfer3
                 }
                 catch (Exception ee)
                 {
-                    this.logger.Log(ee, "FileTransfer3.ChunkedFileSender", ErrorLevel.Standard);
+                    this.logger.Log(ee, "FileTransfer.Sending.ChunkedFileSender", ErrorLevel.Standard);
                     this.Disrupt(FileTransDisrupttedType.SelfOffline, this.originPath);
                     this.CheckDisrupted();
                 }

@@ -5,11 +5,11 @@ using ESFramework;
 using ESBasic.Threading.Engines;
 using ESBasic.Loggers;
 using ESBasic.Collections;
-using Protocol2;
+using Protocol;
 using MessageDispatch;
 using Callbacks;
 
-namespace Dispatching2
+namespace Dispatching
 {
     internal sealed class PassiveMessageDispatcher : IEngineActor, IMessageHandler, IDisposable
     {

@@ -1,7 +1,7 @@
 using System;
 using ESPlus.FileTransceiver;
 
-namespace FileTransfer2
+namespace FileTransfer.Sending
 {
     class FileSendingParasFactory : IFileParasProvider
     {

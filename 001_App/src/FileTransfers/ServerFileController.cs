@@ -2,7 +2,7 @@ using ESPlus.Application.FileTransfering;
 using ESFramework;
 using ESFramework.Server;
 using ESFramework.Server.UserManagement;
-using Protocol2;
+using Protocol;
 
 
 namespace FileTransfers

@@ -1,9 +1,8 @@
-namespace FileTransfer4;
+namespace FileTransfer.Sending;
 
 using ESFramework;
 using ESPlus.FileTransceiver;
 using Serialization.Bodies;
-using Transport2;
 
 /// <summary>
 /// Sends file packages as messages from curUserID. The helper serializes each package under the
@@ -13,7 +12,7 @@ internal class ServerTransferChannel(string curUserID, int _filePackageMessageTy
 {
     public void SendPackage(string destUserID, FilePackage package)
     {
-        Protocol2.Message message = fileMessageHelper.Serialize<FilePackage>(currentUserID, filePackageMessageType, package, destUserID);
+        Protocol.Message message = fileMessageHelper.Serialize<FilePackage>(currentUserID, filePackageMessageType, package, destUserID);
         channel.Send(message, false, ActionTypeOnChannelIsBusy.Continue);
     }
     private string currentUserID = curUserID;
