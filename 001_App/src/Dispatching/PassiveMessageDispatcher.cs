@@ -84,7 +84,7 @@ namespace Dispatching
             this.messageTransceiver = value;
         }
 
-        public void Start2()
+        public void Start()
         {
             if(queueingEnabled)
             {

@@ -283,9 +283,9 @@ namespace SelSayChat
         {
             try
             {
-                string path = Application.StartupPath + @"\headimg\" + Tools.User + "_" + Tools.User_ID + ".jpg";
+                string path = Application.StartupPath + @"\headimg\" + Tools.Role + "_" + Tools.User_ID + ".jpg";
 
-                switch (SelfTol.Tools.User)
+                switch (SelfTol.Tools.Role)
                 {
                     case 1:
                         {

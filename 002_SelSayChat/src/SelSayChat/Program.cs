@@ -42,7 +42,7 @@ namespace SelSayChat
         {
             Tools.User_ID = settings["UserID"];
             Tools.USER_NAME = settings["UserName"];
-            Tools.User = int.Parse(settings["Role"]);
+            Tools.Role = int.Parse(settings["Role"]);
             Costom.StaticTool.UserSerLis = new RoomServiceClient(Path.Combine(Path.GetTempPath(), Environment.ExpandEnvironmentVariables(settings["RoomServiceStore"])));
 
             SQLiteDBHelper sqliteHelper = new SQLiteDBHelper(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelSay_" + Tools.USER_NAME + ".db"));

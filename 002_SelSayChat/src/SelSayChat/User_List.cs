@@ -549,9 +549,9 @@ namespace SelSayChat
 		{
 			try
 			{
-				// The menu is toggled only when Tools.User is 2. For any other PersonalMsg value,
+				// The menu is toggled only when Tools.Role is 2. For any other PersonalMsg value,
 				// both items keep their previous visibility.
-				if (SelfTol.Tools.User == 2)
+				if (SelfTol.Tools.Role == 2)
 				{
 					if (this.chatListBoxMain.SelectSubItem.PersonalMsg.Equals("管理员"))
 					{

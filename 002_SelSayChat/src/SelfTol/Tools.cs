@@ -18,7 +18,7 @@ namespace SelfTol
         /// <summary>
         /// 角色：1为普通用户，2为可管理房间的用户.
         /// </summary>
-        public static int User;
+        public static int Role;
 
         /// <summary>
         /// true时按Enter发送，false时按Ctrl+Enter发送.

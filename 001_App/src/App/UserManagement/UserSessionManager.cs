@@ -217,7 +217,7 @@ namespace App.UserManagement
             this.heartBeatChecker.SomeOneTimeOuted += new ESBasic.CbSimpleStr(this.OnSomeOneTimeOuted);
             this.heartBeatChecker.Initialize();
 
-            this.serverEngine.MessageReceived2 += new CbGeneric<MessageKind, Protocol.Message>(this.OnMessageReceived);
+            this.serverEngine.MessageReceived += new CbGeneric<MessageKind, Protocol.Message>(this.OnMessageReceived);
             this.serverEngine.MessageSent += new CbGeneric<IPEndPoint, Protocol.Message>(this.OnMessageSent);
             this.serverEngine.EngineDisposed += new CbGeneric<EngineDisposedArgs>(this.OnEngineDisposed);
             this.serverEngine.SomeOneDisconnected += new CbGeneric<IPEndPoint, DisconnectedType>(this.OnSomeOneDisconnected);

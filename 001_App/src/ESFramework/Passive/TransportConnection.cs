@@ -66,7 +66,7 @@ namespace ESFramework.Passive
         /// <summary>
         /// 服务器的地址，即收到的消息的来源.
         /// </summary>
-        protected IPEndPoint _receiveBuffer;
+        protected IPEndPoint _serverAddress;
 
         protected IAgileLogger log = new EmptyAgileLogger();
 
@@ -177,9 +177,9 @@ namespace ESFramework.Passive
             this.tcpClient = new TcpClient();
             this.tcpClient.Connect(serverIP, port);
             this.socket = this.tcpClient.GetStream();
-            this._receiveBuffer = (IPEndPoint)this.tcpClient.Client.RemoteEndPoint;
+            this._serverAddress = (IPEndPoint)this.tcpClient.Client.RemoteEndPoint;
             this.connected = true;
-            this.passiveDispatcher.Start2();
+            this.passiveDispatcher.Start();
             this.StartReceive();
 
             LogonResult result = this.roomClient.Logon(userID, password).LogonResult;
@@ -213,7 +213,7 @@ namespace ESFramework.Passive
         /// </summary>
         protected virtual void StartReceive()
         {
-            HeaderedConnection connection = new HeaderedConnection(this.socket, this._receiveBuffer, MessageHeader.HeaderSize, (source, msg) => this.HandleMessage(msg));
+            HeaderedConnection connection = new HeaderedConnection(this.socket, this._serverAddress, MessageHeader.HeaderSize, (source, msg) => this.HandleMessage(msg));
             Thread thread = new Thread(delegate ()
             {
                 connection.ReceiveMessages(connection.HeaderBuffer);

@@ -48,7 +48,7 @@ namespace ESFramework.Server
         private readonly HashSet<IPEndPoint> invalidConnections = new HashSet<IPEndPoint>();
         private IUdpClientHost udpServer;
 
-        public event CbGeneric<MessageKind, Message> MessageReceived2;
+        public event CbGeneric<MessageKind, Message> MessageReceived;
         public event CbGeneric<IPEndPoint, Message> MessageSent;
         public event CbGeneric<EngineDisposedArgs> EngineDisposed;
         public event CbGeneric<IPEndPoint, DisconnectedType> SomeOneDisconnected;
@@ -187,7 +187,7 @@ namespace ESFramework.Server
             }
             if (loggedOn)
             {
-                this.MessageReceived2?.Invoke(MessageKind.RequestToBind, msg);
+                this.MessageReceived?.Invoke(MessageKind.RequestToBind, msg);
             }
             else if (connection.LoggedOn)
             {

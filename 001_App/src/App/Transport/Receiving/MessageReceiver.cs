@@ -36,7 +36,7 @@ namespace App.Transport.Receiving
             formater = (ContractDescriptor)base.ContractHelper;
 
             DelimitedStreamReader receiver = new DelimitedStreamReader(socket, this.MaxMessageSize, formater.EndToken, formater);
-            _receiveHelper = new MessageReader(receiver, _receiveBuffer, null);
+            _receiveHelper = new MessageReader(receiver, _serverAddress, null);
 
             socket.BeginRead(_receiveHelper.Buffer, _receiveHelper.BasePosition, _receiveHelper.Capacity, new AsyncCallback(this.ReceiveCallBack), socket);
         }
@@ -79,13 +79,13 @@ namespace App.Transport.Receiving
                     if (status != MessageModel.ParseStatus.Invalid)
                     {
                         //断开连接
-                        this.OnSessionClose(_receiveBuffer, status);
+                        this.OnSessionClose(_serverAddress, status);
                         stream.Close();
                         this.OnSessionCloseInCatch(stream, false);
                         return;
                     }
 
-                    Protocol.Message msg = new ParsedMessage(format, contract, _receiveBuffer);
+                    Protocol.Message msg = new ParsedMessage(format, contract, _serverAddress);
                     this.HandleMessage(msg);
                     
                     contract = _receiveHelper.NextContract();
