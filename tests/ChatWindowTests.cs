@@ -25,7 +25,7 @@ namespace Tests
     /// Alice uses the chat client's forms; bob is a client of the client API. Both log on to a server
     /// engine behind the licence gate.
     /// </summary>
-    public class ChatJobTests : IDisposable
+    public class ChatWindowTests : IDisposable
     {
         private readonly GateServer server = new GateServer();
         private readonly string store = Path.Combine(Path.GetTempPath(), "roomstore-" + Guid.NewGuid().ToString("N"));
@@ -35,7 +35,7 @@ namespace Tests
         private readonly Timer messageBoxCloser = new Timer { Interval = 100 };
         private QCMain main;
 
-        public ChatJobTests()
+        public ChatWindowTests()
         {
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelSay_alice.db"));
             this.bob = this.server.Logon("bob");
