@@ -381,10 +381,10 @@ namespace App.P2P.Channels
             return false;
         }
 
-          static void IgnoreChannelOpened(P2PChannelState a)
+          static void IgnoreChannelOpened(P2PChannelState state)
           { }
 
-          static void IgnoreChannelClosed(P2PChannelState a)
+          static void IgnoreChannelClosed(P2PChannelState state)
           { }
     }
 }
